@@ -1,0 +1,7 @@
+public enum EndReason
+{
+    NA = 0,
+    TurnEnd,
+    NoRoom,
+    NoTime
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum FirmType
+{
+    none,
+    fall,
+    firm,
+}

@@ -1,0 +1,5 @@
+public enum FriendTableType
+{
+    STAGE,
+    STAR
+}

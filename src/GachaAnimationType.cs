@@ -1,0 +1,14 @@
+public enum GachaAnimationType
+{
+    IDLE,           
+    START,          
+    WAIT,           
+    GETGOLD,        
+    GETGRAY,        
+    RESULT,         
+    EXP,            
+    BREAK,          
+    COIN,
+    END,
+    BREAKCOIN,
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum IN_STAT
+{
+    BLOCK,
+    READY,
+    TOUCH
+}

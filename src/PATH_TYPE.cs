@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum PATH_TYPE
+{
+    COMMON,
+    EPISODE,
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+class RequestPacketFrame {
+    public string code = null;
+    public ToS_Base data = null;
+}

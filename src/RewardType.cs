@@ -1,0 +1,12 @@
+public enum RewardType
+{
+    RewardStardust = 0,
+    RewardStarCrystal,
+    RewardLightning,
+    RewardCubeBomb,
+    RewardVerticalBomb,
+    RewardHorizontalBomb,
+    RewardNapalm,
+    RewardHoming,
+    RewardTypeMax
+};

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public enum SORTING_TYPE {
+    COMMON = 0,
+    OVERLAY
+}

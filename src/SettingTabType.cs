@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum SettingTabType
+{
+    GAME = 0,
+    SUPPORT,
+}
