@@ -45,7 +45,7 @@ public class DataLoader
 
 	public IEnumerator Init() 
 	{ 
-		if( this.loadingStatus != LoadingStatus.notStarted )
+		if( this.loadingStatus != LoadingStatus.notStart )
 		{ 
 			yield break;
 		}

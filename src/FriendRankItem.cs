@@ -61,7 +61,7 @@ public class FriendRankItem : MonoBehaviour
     Set_Heart(_data);
 
     txt_Name.text = _data.userName;
-    if (type == FriendTableType.FRIEND_STAGE)
+    if (type == FriendTableType.STAGE)
     {
       txt_ScoreTitle.text = "FRIENDS_STAGE";
       txt_Score.text = _data.maxStage.ToString();

@@ -11,4 +11,8 @@ public enum GachaAnimationType
     COIN,
     END,
     BREAKCOIN,
+    Egg_g3,
+    Egg_g4,
+    SUPER,
+    TEN_PLUS,
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 // Level Shape
 public enum LevelShapeType  // X:Y shape

@@ -509,7 +509,7 @@ public class PanelEpisode : MonoBehaviour {
 
 			popup.onMainStepChange(
 				delegate {
-					if(TutorialManager.type1Step == TutorialManager.Type1Step.intro){
+					if(TutorialManager.type1Step == TutorialManager.Type1Step.episodeStart){
 						Singleton<PopupManager>.instance.Close<PrologueUI>();
 						GlobalDataManager.episodeFilename = "Episode0";
 						GlobalDataManager.mapIndex = 1;
@@ -536,7 +536,7 @@ public class PanelEpisode : MonoBehaviour {
 					}
 				}
 			);			
-			if(TutorialManager.type1Step == TutorialManager.Type1Step.intro){
+			if(TutorialManager.type1Step == TutorialManager.Type1Step.episodeStart){
 				return;
 			}
 		}

@@ -9,8 +9,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BuildSettings;
-using StoryGirlLexy;
 using UnityEngine;
 
 public class PopupGoods : MonoBehaviour

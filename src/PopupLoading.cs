@@ -4,10 +4,8 @@
  * drawn, while a new tip prefab is instantiated on every Init. SetProgressValue is how callers
  * advance the bar.
  */
-using DataStructs;
 using System.Collections.Generic;
 using UnityEngine;
-using STORY;
 using System;
 using Spine.Unity;
 

@@ -9,6 +9,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using MultiLanguage;
 
 public class PopupMailBoxList : MonoBehaviour
 {
@@ -311,7 +312,7 @@ public class PopupMailBoxList : MonoBehaviour
 
         // Notice mails and ordinary gifts remove their row after the frame ends. An episode pass
         // instead clears the whole list, runs the close callback and closes the popup at once.
-        if (data.mailType == (int)MailType.MT_NOTICE)
+        if (data.mailType == (int)MAIL_TYPE.MT_SYSTEM)
         {
             item.Set_AcceptCallback(delegate(int idx){
                 StartCoroutine(CorUpdateTableView(idx));

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using SimpleJSON;
 using System.Collections.Generic;
 using System;
 using UnityStandardAssets.ImageEffects;

@@ -3,13 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using DG.Tweening;
-using State;
-
-public enum SettingTabType
-{
-    GAME = 0,
-    SUPPORT,
-}
 
 public class PopupSetting : MonoBehaviour
 {
@@ -283,7 +276,7 @@ public class PopupSetting : MonoBehaviour
     public void Set_LoginBtn()
     {
 
-        if (UIManager.instance.loginType == LOGINTYPE.None)
+        if (UIManager.instance.loginType == LOGINTYPE.GUEST)
         {
             this.obj_GuestBtnState.SetActive(true);
             this.obj_GameCenterState.SetActive(false);

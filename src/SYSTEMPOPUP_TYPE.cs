@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 public enum SYSTEMPOPUP_TYPE
 {
@@ -12,5 +11,7 @@ public enum SYSTEMPOPUP_TYPE
     INGAME_BUY_CASH,
     WARNING,
     EQUIP_CHARACTER,
-    CHARACTERBREAK
+    CHARACTERBREAK,
+    REWARD,
+    SYSTEM_OK_REWARD
 }

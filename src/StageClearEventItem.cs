@@ -1,9 +1,6 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 using System;
-using TMNetwork;
-using Stats;
 using TMDefine;
 
 public class StageClearEventItem : MonoBehaviour

@@ -891,7 +891,7 @@ public class PopupTitle : MonoBehaviour
             ToC_login resLogin = res as ToC_login;
             txt_ID.text = Singleton<UIManager>.instance.StringAdder("User ID = ", resLogin.userId.ToString());
             txt_Token.text = resLogin.accessToken;
-            TutorialManager.type1Step = (resLogin.prologFlag == 0) ? TutorialManager.Type1Step.STEP_START : TutorialManager.Type1Step.NONE;
+            TutorialManager.type1Step = (resLogin.prologFlag == 0) ? TutorialManager.Type1Step.episodeStart : TutorialManager.Type1Step.noNeed;
             GlobalDataManager.UserData.userID = resLogin.userId;
             GlobalDataManager.UserData.accessToken = resLogin.accessToken;
             GlobalDataManager.UserData.gameId = resLogin.gameId;
@@ -957,7 +957,7 @@ public class PopupTitle : MonoBehaviour
             ToC_guestlogin resGuestLogin = res as ToC_guestlogin;
             txt_ID.text = Singleton<UIManager>.instance.StringAdder("User ID = ", resGuestLogin.userId.ToString());
             txt_Token.text = resGuestLogin.accessToken;
-            TutorialManager.type1Step = (resGuestLogin.prologFlag == 0) ? TutorialManager.Type1Step.STEP_START : TutorialManager.Type1Step.NONE;
+            TutorialManager.type1Step = (resGuestLogin.prologFlag == 0) ? TutorialManager.Type1Step.episodeStart : TutorialManager.Type1Step.noNeed;
             GlobalDataManager.UserData.userID = resGuestLogin.userId;
             GlobalDataManager.UserData.accessToken = resGuestLogin.accessToken;
             GlobalDataManager.UserData.mid = resGuestLogin.mid;

@@ -1,0 +1,56 @@
+// Stand-in for UnityEngine.PlayerPrefs: kept in memory and written to
+// <persistentDataPath>/PlayerPrefs.json on every change.
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class PlayerPrefs
+    {
+        sealed class Store
+        {
+            public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
+            public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
+            public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
+        }
+
+        static Store store;
+
+        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+
+        // Read from the file on first use after start or EngineHost.Reset.
+        static Store S
+        {
+            get
+            {
+                if (store != null) return store;
+                try { if (File.Exists(FilePath)) store = JsonSerializer.Deserialize<Store>(File.ReadAllText(FilePath)); }
+                catch (JsonException e) { EngineHost.Log.WriteLine("[PlayerPrefs] unreadable " + FilePath + ": " + e.Message); }
+                return store ??= new Store();
+            }
+        }
+
+        internal static void Reload() => store = null;
+
+        static void Write() => File.WriteAllText(FilePath, JsonSerializer.Serialize(S, new JsonSerializerOptions { WriteIndented = true }));
+
+        static void Remove(string key)
+        {
+            S.ints.Remove(key);
+            S.floats.Remove(key);
+            S.strings.Remove(key);
+        }
+
+        public static void SetInt(string key, int value) { Remove(key); S.ints[key] = value; Write(); }
+        public static void SetFloat(string key, float value) { Remove(key); S.floats[key] = value; Write(); }
+        public static void SetString(string key, string value) { Remove(key); S.strings[key] = value ?? ""; Write(); }
+        public static int GetInt(string key, int defaultValue = 0) => S.ints.TryGetValue(key, out int v) ? v : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => S.floats.TryGetValue(key, out float v) ? v : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => S.strings.TryGetValue(key, out string v) ? v : defaultValue;
+        public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key);
+        public static void DeleteKey(string key) { Remove(key); Write(); }
+        public static void DeleteAll() { store = new Store(); Write(); }
+        public static void Save() => Write();
+    }
+}
