@@ -137,6 +137,13 @@ public class GameManager : MonoBehaviour
         playGameBGM();
 
         ChangeGameStatus(GameState.GS_READY);
+        if (isGuideTutorial())
+        {
+            ChangeGameStatus(GameState.GS_PLAY);
+            startGuideTutorial();
+            yield break;
+        }
+
         if (isTimeLimit() == false)
         {
             missionPopup.setupPopup(goal);
@@ -152,6 +159,7 @@ public class GameManager : MonoBehaviour
         ChangeGameStatus(GameState.GS_PLAY);
         checkStageEnd();
     }
+
 
     // The stage's level: the tutorial's own map file, else the episode map's level for the stage.
     IEnumerator loadLevel(Action<Level> done)
@@ -246,6 +254,58 @@ public class GameManager : MonoBehaviour
 
     #endregion
 
+    #region Guide tutorial
+
+    // The first play's guided stage (TutorialManager.type1Step from ingameBlockFocusFirst to
+    // ingameGift): PrologueUI explains each step; the board takes a shape only in the draw steps,
+    // each placement moves to the next step, and the stage neither clears nor fails.
+    PrologueUI prologue;
+
+    static bool isGuideTutorial()
+    {
+        return TutorialManager.type1Step >= TutorialManager.Type1Step.ingameBlockFocusFirst
+            && TutorialManager.type1Step <= TutorialManager.Type1Step.ingameGift;
+    }
+
+    static bool isDrawStep()
+    {
+        var step = TutorialManager.type1Step;
+        return step == TutorialManager.Type1Step.ingameDrawFirst
+            || step == TutorialManager.Type1Step.ingameDrawSecond
+            || step == TutorialManager.Type1Step.ingameDrawThird;
+    }
+
+    void startGuideTutorial()
+    {
+        prologue = Singleton<PopupManager>.instance.Open<PrologueUI>();
+        prologue.initialize();
+        prologue.onSubStepChange(() => prologue.onTutorialStep(this));
+        prologue.onMainStepChange(nextGuideStep);
+        showGuideStep();
+    }
+
+    void showGuideStep()
+    {
+        resetFrontLayers();
+        blockUI.showBlockSprite(true);
+        setDimmedMode(false, true, false);
+
+        prologue.setTarget((int)TutorialManager.type1Step);
+        prologue.onTutorialStep(this);
+        shapeManager.inputStatus = isDrawStep() ? IN_STAT.READY : IN_STAT.BLOCK;
+    }
+
+    void nextGuideStep()
+    {
+        if (TutorialManager.type1Step >= TutorialManager.Type1Step.ingameGift)
+            return;
+
+        TutorialManager.advancedType1Step();
+        showGuideStep();
+    }
+
+    #endregion
+
     #region State
 
     public void ChangeGameStatus(GameState state)
@@ -335,13 +395,22 @@ public class GameManager : MonoBehaviour
             if (obj == null || obj == go || obj.transform.IsChildOf(go.transform))
                 moved.Add(obj);
         }
+        restoreLayers(moved);
+    }
 
+    void restoreLayers(List<GameObject> moved)
+    {
         foreach (GameObject obj in moved)
         {
             if (obj != null)
                 GOHelper.setLayerRecursive(obj, orgLayers[obj]);
             orgLayers.Remove(obj);
         }
+    }
+
+    void resetFrontLayers()
+    {
+        restoreLayers(new List<GameObject>(orgLayers.Keys));
     }
 
     public void playGameBGM()
@@ -591,6 +660,15 @@ public class GameManager : MonoBehaviour
     {
         if (gameState != GameState.GS_PLAY)
             return;
+
+        if (prologue != null)
+        {
+            shapeManager.FindRcdPositionAgain();
+            if (isDrawStep())
+                prologue.advanceStep();
+            shapeManager.inputStatus = isDrawStep() ? IN_STAT.READY : IN_STAT.BLOCK;
+            return;
+        }
 
         if (isGoalDone())
         {

@@ -32,7 +32,7 @@ public class UITableView : MonoBehaviour
 	int cellCount;
 
 	MonoBehaviour callbackTarget;
-	MethodInfo callback;
+	Action<int, GameObject> callback;
 
 	public void SetCellCount(int count)
 	{
@@ -122,7 +122,7 @@ public class UITableView : MonoBehaviour
 
 		FindCallback();
 		if (callback != null)
-			callback.Invoke(callbackTarget, new object[] { index, cell });
+			callback(index, cell);
 	}
 
 	void CountLoaded()
@@ -147,7 +147,7 @@ public class UITableView : MonoBehaviour
 				if (m != null)
 				{
 					callbackTarget = mb;
-					callback = m;
+					callback = (Action<int, GameObject>)Delegate.CreateDelegate(typeof(Action<int, GameObject>), mb, m);
 					return;
 				}
 			}
@@ -160,7 +160,7 @@ public class UITableView : MonoBehaviour
 		foreach (MethodInfo m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 		{
 			ParameterInfo[] ps = m.GetParameters();
-			if (ps.Length != 2 || ps[0].ParameterType != typeof(int) || ps[1].ParameterType != typeof(GameObject))
+			if (ps.Length != 2 || ps[0].ParameterType != typeof(int) || ps[1].ParameterType != typeof(GameObject) || m.ReturnType != typeof(void))
 				continue;
 			if (!string.IsNullOrEmpty(onCellUpdate))
 			{
