@@ -123,7 +123,7 @@ public class Player
 		UIButton.current = button;
 		if (button != null)
 			NGUIClickListener.prevClick(button);
-		method.Invoke(method.IsStatic ? null : component, values);
+		EngineHost.Invoke(() => method.Invoke(method.IsStatic ? null : component, values));
 		if (button != null)
 			NGUIClickListener.afterClick(button);
 		UIButton.current = null;
@@ -151,7 +151,7 @@ public class Player
 		UIInput field = go != null ? go.GetComponents<Component>().OfType<UIInput>().FirstOrDefault() : null;
 		if (field == null)
 			throw new ArgumentException("no UIInput on " + path);
-		field.value = text;
+		EngineHost.Invoke(() => field.value = text);
 		EngineHost.Step();
 		output.WriteLine("typed into " + path);
 	}

@@ -72,9 +72,31 @@ namespace UnityEngine
             SceneManager.ProcessLoads();
         }
 
-        public static void Step()
+        // Game code runs under this scheduler, so task continuations it schedules (ContinueWith) come
+        // back on the main thread at the next frame instead of racing the frame loop.
+        sealed class MainScheduler : TaskScheduler
+        {
+            protected override void QueueTask(Task task) => mainQueue.Enqueue(() => TryExecuteTask(task));
+            protected override bool TryExecuteTaskInline(Task task, bool queued) => Environment.CurrentManagedThreadId == mainThread && TryExecuteTask(task);
+            protected override IEnumerable<Task> GetScheduledTasks() => mainQueue.Count == 0 ? Array.Empty<Task>() : null;
+        }
+
+        static readonly MainScheduler scheduler = new MainScheduler();
+
+        // Runs host code (a tap, a test's call into the game) the way a frame runs game code.
+        public static void Invoke(Action action)
         {
             mainThread = Environment.CurrentManagedThreadId;
+            if (TaskScheduler.Current == scheduler) { action(); return; }
+            var task = new Task(action);
+            task.RunSynchronously(scheduler);
+            if (task.IsFaulted) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(task.Exception.InnerException).Throw();
+        }
+
+        public static void Step() => Invoke(Frame);
+
+        static void Frame()
+        {
             Task[] waiting;
             lock (requests) { waiting = requests.ToArray(); requests.Clear(); }
             foreach (Task t in waiting)
