@@ -77,9 +77,10 @@ public class AssetBundleData
 		UnityEngine.AssetBundle ab = null;
 		UnityEngine.AssetBundleCreateRequest abcr = loadAssetBundleAsync(bundleName, out ab);
 
-		if (abcr == null && onLoadError != null)
+		if (abcr == null && ab == null)
 		{
-			onLoadError();
+			if (onLoadError != null) onLoadError();
+			return;
 		}
 
 		// 이미 로드되어있으면
@@ -119,7 +120,7 @@ public class AssetBundleData
 		// AB 로딩 완료대기
 		yield return abcr;
 
-		if (!abcr.isDone)
+		if (!abcr.isDone || abcr.assetBundle == null)
 		{
 			if (onLoadError != null)
 			{

@@ -133,7 +133,7 @@ public class SqliteHelper
         {
             throw new ArgumentException("invalid tablename");
         }
-        if (String.IsNullOrEmpty(tablename))
+        if (String.IsNullOrEmpty(keyColumnName))
         {
             throw new ArgumentException("invalid keycolumnName");
         }
@@ -450,6 +450,7 @@ public class SqliteHelper
         QueryResult qr = sqlite.ExecuteQuery(query);
         qr.reader.Read();
         int count = (int)(Int64)qr.reader[0];
+        qr.Dispose();
         return count != 0;
     }
 
@@ -473,6 +474,7 @@ public class SqliteHelper
             target = BindRowToClass<T>(reader);
             result.Add(target);
         }
+        qr.Dispose();
         return result;
     }
 

@@ -77,6 +77,7 @@ public class LibraryTests
 			Assert.Null(SqliteHelper.GetRow<LibRow>(db, "LibRow", "id", 9));
 			Assert.Null(SqliteHelper.GetRows<LibRow>(db, "LibRow", "id", 9));
 			Assert.Equal(-1, SqliteHelper.GetInt(db, "LibRow", "id", 9, "big"));
+			Assert.Throws<ArgumentException>(() => SqliteHelper.GetTableToDictionary<int, LibRow>(db, "LibRow", ""));
 
 			// Creating again without force keeps the rows; with force starts empty.
 			SqliteHelper.InsertRow(db, Row(1, "a"));
@@ -212,37 +213,47 @@ public class LibraryTests
 		AssetBundleData.instance.ReadAssetBundle(list);
 	}
 
+	// Back to the defaults the other tests run with: local assets, low quality, nothing registered.
+	static void EndBundles()
+	{
+		BTBuildHelper.b_UsingLocalAsset = true;
+		BTBuildHelper.b_HighFlag = false;
+		AssetBundleData.instance.isLoaded = false;
+		AssetBundleData.instance.dic_AssetBundle.Clear();
+		AssetBundleData.instance.platformBundle = null;
+	}
+
 	static AssetBundle Bundle(string key) => AssetBundleData.instance.dic_AssetBundle[key];
 
 	[Fact]
 	public void AssetBundlesLoadThroughResourceManager()
 	{
 		try {
-			NewBundles(false, ("atlas/common.cab", "assets/atlas/common.prefab"), ("episodebg.ab", "assets/bg/ep1.png"), ("episodebg.hab", "assets/bg/ep1.png"));
-			Assert.Equal(new[] { "atlas/common.cab", "episodebg.ab" }, AssetBundleData.instance.dic_AssetBundle.Keys.OrderBy(k => k));
+			NewBundles(false, ("atlas.cab", "assets/atlas/common.prefab"), ("episodebg.ab", "assets/bg/ep1.png"), ("episodebg.hab", "assets/bg/ep1.png"));
+			Assert.Equal(new[] { "atlas.cab", "episodebg.ab" }, AssetBundleData.instance.dic_AssetBundle.Keys.OrderBy(k => k));
 
 			Texture tex = Singleton<ResourceManager>.instance.Load<Texture>("episodebg", "ep1", true);
 			Assert.NotNull(tex);
 			Assert.NotSame(Resources.Load<Texture>("episodebg/ep1"), tex);
 			Assert.Equal(new[] { "ep1" }, Bundle("episodebg.ab").GetAllAssetNames().Select(Path.GetFileNameWithoutExtension));
-			Assert.True(Bundle("atlas/common.cab") == null);
+			Assert.True(Bundle("atlas.cab") == null);
 
 			GameObject common = Singleton<ResourceManager>.instance.Load<GameObject>("Atlas", "common");
 			Assert.Equal("common", common.name);
-			Assert.True(Bundle("atlas/common.cab") != null);
+			Assert.True(Bundle("atlas.cab") != null);
 
 			// Not in the bundle, or no such bundle: from Resources.
 			Assert.Same(Resources.Load<GameObject>("Atlas/other"), Singleton<ResourceManager>.instance.Load<GameObject>("Atlas", "other"));
 			Assert.Same(Resources.Load<GameObject>("nothing/x"), Singleton<ResourceManager>.instance.Load<GameObject>("nothing", "x"));
 
-			AssetBundleData.instance.unloadAssetBundle("atlas/common.cab");
-			Assert.True(Bundle("atlas/common.cab") == null);
-			Assert.NotNull(AssetBundleData.instance.loadAsset<GameObject>("atlas/common.cab", "common"));
-			Assert.True(Bundle("atlas/common.cab") != null);
+			AssetBundleData.instance.unloadAssetBundle("atlas.cab");
+			EngineHost.Step();
+			Assert.True(Bundle("atlas.cab") == null);
+			Assert.NotNull(AssetBundleData.instance.loadAsset<GameObject>("atlas.cab", "common"));
+			Assert.True(Bundle("atlas.cab") != null);
 			Assert.Empty(EngineHost.Errors);
 		} finally {
-			BTBuildHelper.b_UsingLocalAsset = true;
-			BTBuildHelper.b_HighFlag = false;
+			EndBundles();
 		}
 	}
 
@@ -295,8 +306,7 @@ public class LibraryTests
 			Assert.NotNull(AssetBundleData.instance.loadAsset<GameObject>("later.cab", "later"));
 			Assert.Empty(EngineHost.Errors);
 		} finally {
-			BTBuildHelper.b_UsingLocalAsset = true;
-			BTBuildHelper.b_HighFlag = false;
+			EndBundles();
 		}
 	}
 
@@ -308,8 +318,8 @@ public class LibraryTests
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
 		EngineHost.Reset();
 		EngineHost.LoadScene("Title");
-		Func<bool> langOpen = () => TestGame.Find<PopupSettingLang>("PopupManager/PopupSettingLang") != null
-			&& TestGame.Find("PopupManager/PopupSettingLang").activeInHierarchy;
+		Func<bool> langOpen = () => TestGame.Find<PopupSettingLang>("PopupManager/PopupSettingLang(Clone)") != null
+			&& TestGame.Find("PopupManager/PopupSettingLang(Clone)").activeInHierarchy;
 		Assert.True(EngineHost.RunUntil(langOpen, 2f));
 		Singleton<PopupManager>.instance.Close<PopupSettingLang>();
 		EngineHost.Run(0.5f);

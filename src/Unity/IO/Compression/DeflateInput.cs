@@ -1,6 +1,8 @@
 /*
  * The bytes still to be compressed: a window of a buffer from StartIndex, Count bytes long.
  */
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Game.Tests")]
+
 namespace Unity.IO.Compression
 {
     internal class DeflateInput
