@@ -109,7 +109,10 @@ public class Player
 			throw new ArgumentException("no object " + path);
 		string componentName = target.Substring(0, target.LastIndexOf('.'));
 		string methodName = target.Substring(target.LastIndexOf('.') + 1);
-		Component component = go.GetComponents<Component>().FirstOrDefault(c => c != null && c.GetType().Name == componentName);
+		// The handler's component sits on the tapped button or on one of its parents (a popup's root).
+		Component component = null;
+		for (Transform t = go.transform; component == null && t != null; t = t.parent)
+			component = t.gameObject.GetComponents<Component>().FirstOrDefault(c => c != null && c.GetType().Name == componentName);
 		if (component == null)
 			throw new ArgumentException("no " + componentName + " on " + path);
 		MethodInfo method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)

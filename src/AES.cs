@@ -3,15 +3,12 @@ using System.Security.Cryptography;
 using System.Text;
 
 // AES-256 (CBC, PKCS7) with a 32-byte key; the IV is the key's first 16 bytes. String forms take
-// and give base64. An empty key means the game's own key (the callers that read PlayerPrefs back
-// pass ""). A string that does not decrypt gives string.Empty.
+// and give base64. A string that does not decrypt gives string.Empty.
 public static class AES
 {
-	const string gameKey = "YOUR_AES_256_KEY_32_CHARACTERS__";
-
 	static Aes Create(string key)
 	{
-		byte[] keyBytes = Encoding.UTF8.GetBytes(string.IsNullOrEmpty(key) ? gameKey : key);
+		byte[] keyBytes = Encoding.UTF8.GetBytes(key);
 		if (keyBytes.Length != 32)
 			throw new ArgumentException("AES key must be 32 bytes");
 

@@ -127,6 +127,7 @@ public class GameManager : MonoBehaviour
 
         Level level = null;
         yield return StartCoroutine(loadLevel(lv => level = lv));
+        Singleton<SceneManager>.instance.closeLoadingPopup();
         if (level == null)
         {
             Logger.LogError("no level for stage " + GlobalDataManager.UserData.userCurStage);

@@ -57,7 +57,7 @@ public static class GlobalDataManager
 	public static int maxStageCount;
 	public static int mapType;
 	public static int mapIndex;
-	public static string episodeFilename;
+	public static string episodeFilename = string.Empty;	// the tutorial's map file name, or ""
 	public static string reservecdLobbyBGM;	// played once instead of bgm_lobby
 
 	public static bool keyBlockGen;
@@ -93,7 +93,7 @@ public static class GlobalDataManager
 		UserData.playChaData = new CharacterData();
 
 		maxEpisodeCount = maxStageCount = mapType = mapIndex = 0;
-		episodeFilename = null;
+		episodeFilename = string.Empty;
 		reservecdLobbyBGM = null;
 		keyBlockGen = clearFromFinale = match_Character = b_ForceFail = false;
 		keyBoxGrade = bestScore = skillFailCount = 0;

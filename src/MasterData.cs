@@ -209,6 +209,8 @@ public class MasterData
 				if (!stringTables.ContainsKey(lang))
 					stringTables.Add(lang, new Dictionary<string, string>());
 				object text = reader[lang];
+				if (!(text is string))
+					text = reader["EN"];
 				stringTables[lang][key] = (text is string) ? ((string)text).Replace("\\n", "\n") : key;
 			}
 		});

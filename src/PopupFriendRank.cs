@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 public class PopupFriendRank : MonoBehaviour {
 
-	private const string AesCryptKey = "REPLACE_WITH_32_CHAR_AES_KEY_000";
+	private const string AesCryptKey = "YOUR_AES_256_KEY_32_CHARACTERS__";
 
 	public GameObject	obj_Screen;
     public GameObject obj_NoFriend;

@@ -1,11 +1,14 @@
 /*
- * The stage entry popup. sendStagePopup asks the server for the stage's friend ranking, keeps it
- * in UIManager.list_StageRankData and opens the popup for the stage: its number, the stars won
- * and the ranking. Start enters the stage; Close runs the caller's close callback. Boosters and
- * the heart check belong to the in-game flow and are not part of this popup yet.
+ * The stage entry popup. sendStagePopup asks the server for the stage (ToS_stagepopup), keeps the
+ * friends' ranking in UIManager.list_StageRankData, the boosters on offer in list_Item, the stage
+ * type in UIManager.stageType and the best score in GlobalDataManager.bestScore, and opens the
+ * popup for the stage: its number, goal, best score, the stars won and the ranking. Start needs a
+ * heart (or unlimited hearts; else the heart shop opens), sends ToS_stagestart, which spends it,
+ * and loads the Ingame scene; Close runs the caller's close callback.
  * computeSkillScoreBonus is the score bonus, in percent, of a character of a grade at a level.
  */
 using System;
+using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
@@ -13,6 +16,8 @@ public class PopupGameStart : MonoBehaviour
 {
 	public BTLabel txt_StageNum;
 	public BTLabel txt_Ranking;
+	public BTLabel txt_Goal;
+	public BTLabel txt_BestScore;
 	public GameObject[] list_Star;
 
 	int stage;
@@ -32,16 +37,20 @@ public class PopupGameStart : MonoBehaviour
 	{
 		int perEpisode = Singleton<UIManager>.instance.maxStageInEpisode > 0 ? Singleton<UIManager>.instance.maxStageInEpisode : 17;
 
-		ToS_stageranking req = new ToS_stageranking();
+		ToS_stagepopup req = new ToS_stagepopup();
 		req.stage = stage + 1;
 		req.episode = stage / perEpisode + 1;
 		Singleton<NetworkManager>.instance.sendPacket(req, (ToC_Base res) => {
-			ToC_stageranking resRank = res as ToC_stageranking;
-			if (resRank.ranking != null)
-				Singleton<UIManager>.instance.list_StageRankData = resRank.ranking;
+			ToC_stagepopup info = res as ToC_stagepopup;
+			UIManager uiManager = Singleton<UIManager>.instance;
+			uiManager.list_StageRankData = info.ranking ?? new List<StageRankData>();
+			uiManager.list_Item = info.items ?? new List<ItemInfoPopup>();
+			uiManager.stageType = string.IsNullOrEmpty(info.stageType) ? "normal" : info.stageType;
+			GlobalDataManager.bestScore = info.bestScore;
 
 			PopupGameStart popup = Singleton<PopupManager>.instance.Open<PopupGameStart>();
 			popup.Init(stage, onClose);
+			popup.setStageInfo(info);
 			if (showTopPanel)
 				Singleton<PopupManager>.instance.showTopPanel(true);
 			Singleton<PopupManager>.instance.panelUITop.SetPanelDepth(10001);
@@ -68,15 +77,47 @@ public class PopupGameStart : MonoBehaviour
 		txt_Ranking.applyText(sb.ToString().TrimEnd('\n'));
 	}
 
+	void setStageInfo(ToC_stagepopup info)
+	{
+		int star = Mathf.Max(info.star, Singleton<UIManager>.instance.GetStageData(stage).star);
+		for (int i = 0; i < list_Star.Length; i++)
+			list_Star[i].SetActive(i < star);
+
+		txt_Goal.Format(MissionUI.getGaolStringKey((EN_CND)info.goal) ?? "POP_INGAMEGOAL01_STR_01", info.goalCount);
+		txt_BestScore.text = StringHelper.toMonetaryString(info.bestScore);
+	}
+
+	static bool hasHeart()
+	{
+		long infRemain = GlobalDataManager.UserData.userinfHeartTime - (GOHelper.GetUnixTimeAtNow() - GlobalDataManager.UserData.packetUpdTime);
+		return GlobalDataManager.UserData.userHeart > 0 || infRemain > 0;
+	}
+
 	public void Clicked_Start()
 	{
 		if (starting)
 			return;
+
+		PopupManager pm = Singleton<PopupManager>.instance;
+		if (hasHeart() == false)
+		{
+			pm.Open<PopupGoods>().Init(GoodsTableType.HEART, () => pm.panelUITop.SetTopUI());
+			return;
+		}
 		starting = true;
 
-		GlobalDataManager.UserData.userCurStage = stage;
-		Singleton<PopupManager>.instance.Close(gameObject, 0f, null, true);
-		Singleton<SceneManager>.instance.ChangeScene("Ingame");
+		ToS_stagestart req = new ToS_stagestart();
+		req.stage = stage + 1;
+		req.episode = stage / Mathf.Max(1, Singleton<UIManager>.instance.maxStageInEpisode) + 1;
+		req.charCode = GlobalDataManager.UserData.userCharCode;
+		req.boosters = new List<ItemInfo>();
+		Singleton<NetworkManager>.instance.sendPacket(req, (ToC_Base res) => {
+			GlobalDataManager.keyBlockGen = (res as ToC_stagestart).keyBlockGen == 1;
+			GlobalDataManager.UserData.userCurStage = stage;
+			GlobalDataManager.UserData.userCurEpisode = req.episode - 1;
+			pm.Close(gameObject, 0f, null, true);
+			Singleton<SceneManager>.instance.ChangeScene("Ingame");
+		});
 	}
 
 	public void Clicked_Close()

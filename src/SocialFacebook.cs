@@ -115,8 +115,8 @@ public class SocialFacebook : Singleton<SocialFacebook>
             var localUserID = PlayerPrefs.GetString("UserSnsID", string.Empty);
             var localAccessToken = PlayerPrefs.GetString("UserSnsToken", string.Empty);
 
-            localUserID = string.IsNullOrEmpty(localUserID) ? string.Empty : AES.AESDecrypt256(localUserID, "");
-            localAccessToken = string.IsNullOrEmpty(localAccessToken) ? string.Empty : AES.AESDecrypt256(localAccessToken, "");
+            localUserID = string.IsNullOrEmpty(localUserID) ? string.Empty : AES.AESDecrypt256(localUserID, "YOUR_AES_256_KEY_32_CHARACTERS__");
+            localAccessToken = string.IsNullOrEmpty(localAccessToken) ? string.Empty : AES.AESDecrypt256(localAccessToken, "YOUR_AES_256_KEY_32_CHARACTERS__");
 
             if (string.IsNullOrEmpty(localUserID) || string.IsNullOrEmpty(localAccessToken))
             {

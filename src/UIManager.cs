@@ -48,7 +48,7 @@ public class UIManager : Singleton<UIManager>
 
 	public bool b_FirstEnterEpisodeScene = true;
 	public bool b_EnterEpisodeFromInGame;
-	public bool b_FirstNoticePopup;
+	public bool b_FirstNoticePopup = true;	// the lobby shows the notices once a session
 	public bool b_UnlockFlag;
 	public bool clickPushBoard;
 	public bool ignorePushBoard;

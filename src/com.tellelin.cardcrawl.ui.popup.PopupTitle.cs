@@ -485,19 +485,19 @@ public class PopupTitle : MonoBehaviour
             if (Singleton<UIManager>.instance.loginType == LOGINTYPE.GUEST)
             {
                 string userKey = PlayerPrefs.GetString("UserKey", string.Empty);
-                userKey = (string.IsNullOrEmpty(userKey)) ? string.Empty : AES.AESDecrypt256(userKey, "");
+                userKey = (string.IsNullOrEmpty(userKey)) ? string.Empty : AES.AESDecrypt256(userKey, "YOUR_AES_256_KEY_32_CHARACTERS__");
                 uiInput_ID.value = userKey;
             }
             else if (Singleton<UIManager>.instance.loginType == LOGINTYPE.GPGS)
             {
                 string userKey = PlayerPrefs.GetString("GoogleSnsID", string.Empty);
-                userKey = (string.IsNullOrEmpty(userKey)) ? string.Empty : AES.AESDecrypt256(userKey, "");
+                userKey = (string.IsNullOrEmpty(userKey)) ? string.Empty : AES.AESDecrypt256(userKey, "YOUR_AES_256_KEY_32_CHARACTERS__");
                 uiInput_ID.value = userKey;
             }
             else if (Singleton<UIManager>.instance.loginType == LOGINTYPE.FACEBOOK)
             {
                 string userKey = PlayerPrefs.GetString("UserSnsID", string.Empty);
-                userKey = (string.IsNullOrEmpty(userKey)) ? string.Empty : AES.AESDecrypt256(userKey, "");
+                userKey = (string.IsNullOrEmpty(userKey)) ? string.Empty : AES.AESDecrypt256(userKey, "YOUR_AES_256_KEY_32_CHARACTERS__");
                 uiInput_ID.value = userKey;
             }
 
@@ -789,13 +789,13 @@ public class PopupTitle : MonoBehaviour
                 if (Singleton<UIManager>.instance.loginType == LOGINTYPE.FACEBOOK) 
                 {
                     token = PlayerPrefs.GetString("UserSnsToken", string.Empty);
-                    token = (string.IsNullOrEmpty(token)) ? string.Empty : AES.AESDecrypt256(token, "");
+                    token = (string.IsNullOrEmpty(token)) ? string.Empty : AES.AESDecrypt256(token, "YOUR_AES_256_KEY_32_CHARACTERS__");
                     name = SocialFacebook.UserFB_Name;
                 }
                 else if( Singleton<UIManager>.instance.loginType == LOGINTYPE.GPGS)
                 {
                     token = PlayerPrefs.GetString("GoogleSnsToken", string.Empty);
-                    token = (string.IsNullOrEmpty(token)) ? string.Empty : AES.AESDecrypt256(token, "");
+                    token = (string.IsNullOrEmpty(token)) ? string.Empty : AES.AESDecrypt256(token, "YOUR_AES_256_KEY_32_CHARACTERS__");
                     name = SocialGameCenter.Instance.getUserName() ;
                 }
             }

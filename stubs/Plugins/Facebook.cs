@@ -135,7 +135,8 @@ namespace Facebook.Unity
 			}
 			else
 				r = new Result { Error = "Unsupported get request: " + query };
-			if (callback != null) callback(r);
+			// Graph answers arrive later, as from the network.
+			if (callback != null) StandInDriver.Later(() => callback(r));
 		}
 
 		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,

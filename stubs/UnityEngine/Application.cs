@@ -27,6 +27,18 @@ namespace UnityEngine
             }
         }
 
+        // What the engine itself keeps (PlayerPrefs, the device id): a folder beside persistentDataPath,
+        // as Unity keeps them outside it.
+        internal static string engineDataPath
+        {
+            get
+            {
+                string dir = persistentDataPath.TrimEnd(Path.DirectorySeparatorChar) + "-engine";
+                Directory.CreateDirectory(dir);
+                return dir;
+            }
+        }
+
         // env GAME_STREAMING_ASSETS, else <program folder>/StreamingAssets.
         public static string streamingAssetsPath
         {

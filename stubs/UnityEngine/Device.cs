@@ -32,7 +32,7 @@ namespace UnityEngine
         {
             get
             {
-                string path = Path.Combine(Application.persistentDataPath, "device_id");
+                string path = Path.Combine(Application.engineDataPath, "device_id");
                 string value = File.Exists(path) ? File.ReadAllText(path).Trim() : "";
                 if (value.Length == 0)
                 {

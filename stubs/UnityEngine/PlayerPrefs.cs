@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.PlayerPrefs: kept in memory and written to
-// <persistentDataPath>/PlayerPrefs.json on every change.
+// <data folder>-engine/PlayerPrefs.json on every change (beside persistentDataPath, which the game may clean).
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -17,7 +17,7 @@ namespace UnityEngine
 
         static Store store;
 
-        static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+        static string FilePath => Path.Combine(Application.engineDataPath, "PlayerPrefs.json");
 
         // Read from the file on first use after start or EngineHost.Reset.
         static Store S
