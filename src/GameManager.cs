@@ -45,6 +45,7 @@ public class GameManager : MonoBehaviour
     public TimeUI timeUI;
     public ClearUI clearUI;
     public FailUI failUI;
+    public RankUpUI rankUpUI;
     public BTLabel txt_Turn;
 
     public GameObject dimmed;           // over the board
@@ -87,7 +88,11 @@ public class GameManager : MonoBehaviour
 
     void Start()
     {
-        Singleton<PopupManager>.instance.onEscapeAction = Clicked_Pause;
+        // the top bar (coins, hearts, rubies) is made again for this scene, hidden until a shop needs it
+        PopupManager pm = Singleton<PopupManager>.instance;
+        pm.initPopupManager();
+        pm.panelUITop.gameObject.SetActive(false);
+        pm.onEscapeAction = Clicked_Pause;
         StartCoroutine(Cor_StartStage());
     }
 
@@ -96,6 +101,7 @@ public class GameManager : MonoBehaviour
         if (instance != null)
         {
             instance.StopAllCoroutines();
+            instance.gameObject.SetActive(false);   // the board's blocks stop with it
             if (Singleton<PopupManager>.instance.onEscapeAction == instance.Clicked_Pause)
                 Singleton<PopupManager>.instance.onEscapeAction = null;
         }
@@ -832,7 +838,22 @@ public class GameManager : MonoBehaviour
                 rank.Set_RankList(ranking.ranking);
             else
                 rank.Set_Guest(ranking.ranking[0]);
+            showRankUp(ranking.ranking);
         });
+    }
+
+    // A clear that passed a friend's score (above the best score the stage had before) shows the
+    // friend it passed first: the one of the highest score below the new one.
+    void showRankUp(List<StageRankData> ranking)
+    {
+        long me = GlobalDataManager.UserData.userID;
+        StageRankData mine = ranking.Find(r => r.userId == me);
+        StageRankData passed = ranking.Find(r => r.userId != me && r.score > GlobalDataManager.bestScore && r.score < statistics.Score);
+        if (mine == null || passed == null || rankUpUI == null)
+            return;
+
+        rankUpUI.gameObject.SetActive(true);
+        rankUpUI.ShowRankUpUI(mine, passed, null);
     }
 
     void stageFail(EndReason reason)

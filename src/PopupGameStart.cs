@@ -112,7 +112,6 @@ public class PopupGameStart : MonoBehaviour
 		req.charCode = GlobalDataManager.UserData.userCharCode;
 		req.boosters = new List<ItemInfo>();
 		Singleton<NetworkManager>.instance.sendPacket(req, (ToC_Base res) => {
-			GlobalDataManager.keyBlockGen = (res as ToC_stagestart).keyBlockGen == 1;
 			GlobalDataManager.UserData.userCurStage = stage;
 			GlobalDataManager.UserData.userCurEpisode = req.episode - 1;
 			pm.Close(gameObject, 0f, null, true);

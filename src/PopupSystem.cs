@@ -49,6 +49,9 @@ public class PopupSystem : MonoBehaviour
 		obj_Warning.SetActive(false);
 		obj_Reward.SetActive(false);
 		txt_Title.applyText(string.Empty);
+		// The maintenance popup carries its own text; its callers set none.
+		if (_type == SYSTEMPOPUP_TYPE.SERVER_MAINTAINANCE)
+			SetSystemText("POP_SERVER_MAINTENANCE");
 
 		closeDelay = question ? delay : 0f;
 		StartCoroutine(Cor_Show(serial, question ? 0f : delay));

@@ -3,7 +3,7 @@
  * packets (stage counts over every episode). The popup reply carries what the popup shows: the
  * stage's type and goal, the best score and stars so far, the friends' ranking and the boosters on
  * offer (with how many the user owns). The start spends a heart (none while unlimited hearts run)
- * and the boosters chosen; keyBlockGen asks for a key box on the board.
+ * and the boosters chosen (the key box comes with the lobby's mystery box event, not from here).
  */
 using System.Collections.Generic;
 
@@ -32,6 +32,5 @@ public class ToS_stagestart : ToS_UBase {                                      /
 
 public class ToC_stagestart : ToC_UBase {
     public int stage;
-    public int keyBlockGen;                     // 1: a key box drops on the board
     public List<ItemInfo> boosters;             // boosters used
 }

@@ -102,7 +102,7 @@ namespace GameServer
 			user.StageRecord(req.stage).plays++;
 			user.stagePlaying = req.stage;
 			user.stagePlayChar = string.IsNullOrEmpty(req.charCode) ? user.curCharCode : req.charCode;
-			return new ToC_stagestart { stage = req.stage, keyBlockGen = 0, boosters = new List<ItemInfo>() };
+			return new ToC_stagestart { stage = req.stage, boosters = new List<ItemInfo>() };
 		}
 
 		ToC_stageend stageend(User user, ToS_stageend req)

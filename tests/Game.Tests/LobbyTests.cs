@@ -179,12 +179,10 @@ public class LobbyTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
-	// The drawer tween's finish calls FinishedCallBack, as the prefab wires it (a layout cannot).
+	// The drawer tween's finish calls FinishedCallBack, as the scene layout wires it.
 	static PanelShortCut OpenDrawer()
 	{
 		PanelShortCut drawer = EpisodeManager.shortcut;
-		if (drawer.obj_Tp.onFinished.Count == 0)
-			drawer.obj_Tp.onFinished.Add(new EventDelegate(drawer, "FinishedCallBack"));
 		drawer.Clicked_ShortCut();
 		EngineHost.Run(1f);
 		return drawer;
