@@ -1,7 +1,7 @@
 /*
  * The menu that opens over a tapped character cell: the character's name, grade, level and
- * skill, read from the character list's rows (Set_Info takes the row index). Close returns to
- * the list.
+ * skill, read from the character list's rows (Set_Info takes the row index). Use equips an owned
+ * character (ToS_usecharacter) and redraws the list; Close returns to the list.
  */
 using UnityEngine;
 
@@ -35,6 +35,25 @@ public class CharacterSelectItem : MonoBehaviour
 			txt_Lv.applyText(string.Empty);
 		}
 		MasterData.instance.setSkillData(txt_Skill, info.charcode, data != null ? data.breakCount : 0);
+	}
+
+	public void Clicked_Use()
+	{
+		PanelCharacterList list = CharacterSceneManager.characterList;
+		if (list == null || list.obj_BuddySelectedItem == null)
+			return;
+		string charCode = list.list_TargetBuddy[list.obj_BuddySelectedItem.index].charcode;
+		if (!list.list_Buddy.ContainsKey(charCode) || charCode == GlobalDataManager.UserData.userCharCode)
+			return;
+
+		ToS_usecharacter req = new ToS_usecharacter();
+		req.charCode = charCode;
+		Singleton<NetworkManager>.instance.sendPacket(req, (ToC_Base res) => {
+			GlobalDataManager.UserData.userCharCode = (res as ToC_usecharacter).curCharCode;
+			PlayerPrefs.SetString("UserCharCode", GlobalDataManager.UserData.userCharCode);
+			list.Set_MyCha();
+			list.Callback_UseCharacter();
+		});
 	}
 
 	public void Clicked_Close()

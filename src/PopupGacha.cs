@@ -100,6 +100,24 @@ public class PopupGacha : MonoBehaviour
 		if (b_Busy)
 			return;
 
+		// Without a ticket the draw is paid: too little currency offers the shop instead.
+		bool rare = purchaseType == 1;
+		if ((rare ? GlobalDataManager.UserData.userGachaTicket : GlobalDataManager.UserData.userCoinGachaTicket) <= 0)
+		{
+			int price = Convert.ToInt32(MasterData.instance.startTable[rare ? "gacha_ruby_price" : "gacha_coin_price"].startvalue);
+			if ((rare ? GlobalDataManager.UserData.userRuby : GlobalDataManager.UserData.userCoin) < price)
+			{
+				string kind = rare ? "RUBY" : "COIN";
+				PopupSystem popup = Singleton<PopupManager>.instance.Open<PopupSystem>();
+				popup.Init(SYSTEMPOPUP_TYPE.INGAME_BUY_CASH, false, 0f, null, (obj) => {
+					MasterData.instance.GetListSellData(kind);
+					Singleton<PopupManager>.instance.Open<PopupGoods>().Init(rare ? GoodsTableType.RUBY : GoodsTableType.COIN, null, null);
+				});
+				popup.SetBuyCash(kind, null);
+				return;
+			}
+		}
+
 		ToS_gettinggacha req = new ToS_gettinggacha();
 		req.purchaseType = purchaseType;
 		Singleton<NetworkManager>.instance.sendPacket(req, (ToC_Base res) => {

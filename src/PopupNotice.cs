@@ -1,7 +1,8 @@
 /*
  * The lobby's notices. Init(onClose, bannerId) shows one system notice (the detail notices the
  * lobby shows first, one at a time), or with -1 the list of event banners (UIManager.list_Banner)
- * to page through. Each banner is the picture "banner_<id>". "Not today" closes it and keeps it
+ * to page through. Each banner is the picture "banner_<id>" with its text, the string table's
+ * NOTICE_<id> (master data). "Not today" closes it and keeps it
  * away until tomorrow: PanelEpisode compares the saved date (TodayNotice for the list,
  * TodayNoticeDetail for the details) with today's. However it closes, the close callback runs.
  */
@@ -13,6 +14,7 @@ public class PopupNotice : MonoBehaviour
 {
 	public UISprite img_Banner;
 	public BTLabel txt_Page;
+	public BTLabel txt_Notice;
 	public GameObject btn_Prev;
 	public GameObject btn_Next;
 
@@ -43,6 +45,7 @@ public class PopupNotice : MonoBehaviour
 		img_Banner.gameObject.SetActive(any);
 		if (any)
 			img_Banner.spriteName = "banner_" + banners[current];
+		txt_Notice.text = any ? "NOTICE_" + banners[current] : string.Empty;
 
 		txt_Page.applyText(banners.Count > 1 ? string.Format("{0}/{1}", current + 1, banners.Count) : string.Empty);
 		btn_Prev.SetActive(current > 0);
