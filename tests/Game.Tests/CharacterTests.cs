@@ -18,13 +18,7 @@ public class CharacterTests
 	static GameServer.User SignIn()
 	{
 		string dir = TestGame.NewPlayer();
-		if (!MasterData.instance.isLoaded) {
-			string path = Path.Combine(Path.GetTempPath(), "game-tests", "character-GameData.db");
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			SqliteConnection.ClearAllPools();
-			File.WriteAllBytes(path, TestGame.Server.dataFiles["GameData.db"]);
-			MasterData.instance.loadDataFromSqlite(new Dictionary<string, Sqlite> { { "GameData.db", new Sqlite(path) } });
-		}
+		TestGame.LoadMasterData();
 		foreach (var file in TestGame.Server.dataFiles.Where(f => f.Key.EndsWith(".ep")))
 			File.WriteAllBytes(Path.Combine(dir, file.Key), file.Value);
 		GameServer.User user = TestGame.Server.CreateUser();

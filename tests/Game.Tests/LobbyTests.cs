@@ -13,23 +13,11 @@ public class LobbyTests
 {
 	const string Map = "UI Root/UICam/Panel_Episode/ScrollView/Map";
 
-	// The master data the title's data loader would have read, from the server's GameData.db.
-	static void LoadMasterData()
-	{
-		if (MasterData.instance.isLoaded)
-			return;
-		string path = Path.Combine(Path.GetTempPath(), "game-tests", "lobby-GameData.db");
-		Directory.CreateDirectory(Path.GetDirectoryName(path));
-		SqliteConnection.ClearAllPools();
-		File.WriteAllBytes(path, TestGame.Server.dataFiles["GameData.db"]);
-		MasterData.instance.loadDataFromSqlite(new Dictionary<string, Sqlite> { { "GameData.db", new Sqlite(path) } });
-	}
-
 	// A new user signed in as a login leaves it (past the prologue), with the episode maps downloaded.
 	static GameServer.User SignIn()
 	{
 		string dir = TestGame.NewPlayer();
-		LoadMasterData();
+		TestGame.LoadMasterData();
 		foreach (var file in TestGame.Server.dataFiles.Where(f => f.Key.EndsWith(".ep")))
 			File.WriteAllBytes(Path.Combine(dir, file.Key), file.Value);
 		GameServer.User user = TestGame.Server.CreateUser();

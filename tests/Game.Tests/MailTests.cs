@@ -20,13 +20,7 @@ public class MailTests
 	static User InLobby(Action<User> before = null)
 	{
 		string dir = TestGame.NewPlayer();
-		if (!MasterData.instance.isLoaded) {
-			string path = Path.Combine(Path.GetTempPath(), "game-tests", "mail-GameData.db");
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			SqliteConnection.ClearAllPools();
-			File.WriteAllBytes(path, TestGame.Server.dataFiles["GameData.db"]);
-			MasterData.instance.loadDataFromSqlite(new Dictionary<string, Sqlite> { { "GameData.db", new Sqlite(path) } });
-		}
+		TestGame.LoadMasterData();
 		foreach (var file in TestGame.Server.dataFiles.Where(f => f.Key.EndsWith(".ep")))
 			File.WriteAllBytes(Path.Combine(dir, file.Key), file.Value);
 		User user = TestGame.Server.CreateUser();

@@ -1,8 +1,10 @@
 // Shared by the tests: the server stand-in started in this process, a fresh data folder per test,
 // and lookups of scene objects by path without creating anything.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Microsoft.Data.Sqlite;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +40,18 @@ public static class TestGame
 	{
 		BTBuildHelper.serverUrl = Server.GatewayUrl;
 		EngineHost.Reset();
+	}
+
+	// The master data the title's data loader would have read, from the server's GameData.db.
+	public static void LoadMasterData()
+	{
+		if (MasterData.instance.isLoaded)
+			return;
+		string path = Path.Combine(Path.GetTempPath(), "game-tests", "GameData.db");
+		Directory.CreateDirectory(Path.GetDirectoryName(path));
+		SqliteConnection.ClearAllPools();
+		File.WriteAllBytes(path, Server.dataFiles["GameData.db"]);
+		MasterData.instance.loadDataFromSqlite(new Dictionary<string, Sqlite> { { "GameData.db", new Sqlite(path) } });
 	}
 
 	public static GameObject Find(string path)
