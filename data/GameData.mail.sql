@@ -54,3 +54,11 @@ INSERT OR IGNORE INTO stringtable (strkey, KR, EN, JP, TW) VALUES
 INSERT OR IGNORE INTO stringtable (strkey, KR, EN, JP, TW) VALUES
 ('EVENT_LG_REWARD', '완료 보상 받기', 'Collect', '報酬を受け取る', '領取獎勵'),
 ('EVENT_LG_BTN_GO', '돌리기!', 'Spin!', '回す！', '轉動！');
+
+-- The mystery box and the event stage's reward, as the code fills them ({0} the grade / the stage).
+INSERT OR REPLACE INTO stringtable (strkey, EN) VALUES
+('TITLE_MYSTERY_BOX', 'Mystery Box {0}'),
+('PUSH_MYSTERYBOX_OPEN', 'Mystery box {0} is ready to open!'),
+('EVENT_SC_ALERT01', 'Stage {0} cleared during the event!'),
+('ERROR_NOT_ENOUGH_KEY', 'Not enough keys.'),
+('ERROR_NO_EVENT', 'The event is over.');

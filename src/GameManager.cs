@@ -22,6 +22,15 @@ using Spine.Unity;
  *   have no goal: they end when the time runs out (NoTime) or on NoRoom.
  * - Key box: when GlobalDataManager.keyBlockGen is set, one KEYBOX drops on the highest empty
  *   cell at the start; bursting it counts a key.
+ * - Boosters chosen in the stage popup (GlobalDataManager flags, used up by the stage): plus3 gives
+ *   3 more turns, superBomb makes the first shape a super bomb, boosterDoubleBlk counts every goal
+ *   burst twice, swap shows the swap button (current and next shape change places, no turn used).
+ * - In-game items (buttons under itemRoot named by item code, counts from UIManager.list_ItemStateData):
+ *   none owned opens PopupBuyItem and a purchase uses the item at once; IT_MGCBRUSH (block change)
+ *   is taken by the server on use and opens BlockChangeUI in the bottom tip; placing the shape or the
+ *   tip's close button closes it. The pocket (PocketUI) keeps the current shape aside, no item needed.
+ * - TIMELIMIT: a second of play is a TimeMission tick; its speed steps set how long a placed shape's
+ *   drop takes before the rows burst (0.8 s at the start), and each step checks for room.
  */
 public class GameManager : MonoBehaviour
 {
@@ -47,6 +56,11 @@ public class GameManager : MonoBehaviour
     public FailUI failUI;
     public RankUpUI rankUpUI;
     public BTLabel txt_Turn;
+    public BlockChangeUI blockChangeUI;
+    public PocketUI pocketUI;
+    public GameObject btn_Swap;
+    public Transform itemRoot;
+    public TimeMission timeMission = new TimeMission();
 
     public GameObject dimmed;           // over the board
     public GameObject dimmedUI;         // over the UI
@@ -64,6 +78,7 @@ public class GameManager : MonoBehaviour
     public EndReason endReason = EndReason.NA;
 
     string stageType = "normal";
+    bool doubleGoal;
     uint star3Score;
     float remainTime;
     IN_STAT pausedInput;
@@ -141,6 +156,7 @@ public class GameManager : MonoBehaviour
         }
 
         setupStage(level);
+        setupTutorials(level);
         playGameBGM();
 
         ChangeGameStatus(GameState.GS_READY);
@@ -182,6 +198,13 @@ public class GameManager : MonoBehaviour
             idx = GlobalDataManager.mapIndex - 1;
         }
 
+        if (isTimeLimit() && challengeStage != null)
+        {
+            map = new ThemeFile();
+            yield return map.loadFromPersistentData("Challenge.ep");
+            idx = challengeStage.stage - 1;
+        }
+
         bool found = map != null && map.levels != null && idx >= 0 && idx < map.levels.Count;
         done(found ? map.levels[idx] : null);
     }
@@ -201,6 +224,12 @@ public class GameManager : MonoBehaviour
         shapeManager.init(level.shapes);
         if (GlobalDataManager.keyBlockGen)
             supplyKeyBox();
+        timeMission.initTimeMission(level);
+        applyBoosters();
+        if (PopupGameStart.stageItems != null)
+            Singleton<UIManager>.instance.list_ItemStateData = PopupGameStart.stageItems;
+        PopupGameStart.stageItems = null;
+        refreshItems();
 
         missionUI.SetStyleMissionUI(stageType);
         missionUI.setGoalType(goal);
@@ -252,11 +281,24 @@ public class GameManager : MonoBehaviour
         touchCharacter.SetPositionButton(sa);
     }
 
+    // A type-2 tutorial's highlight: the named object of the scene (e.g. "MissionUI") over the dimmed UI.
     void onTutorialHighlight(string objName, bool show)
     {
-        Transform t = transform.Find(objName);
-        if (t != null)
-            setFrontUILayer(t.gameObject, show);
+        GameObject go = string.IsNullOrEmpty(objName) ? null : GameObject.Find(objName);
+        if (go != null)
+            setFrontUILayer(go, show);
+    }
+
+    // The stage's type-2 tutorials (its level's list, less those shown already); {0} in their text
+    // is the goal count.
+    void setupTutorials(Level level)
+    {
+        TutorialManager.type2Tutorials = new List<int>();
+        if (level.tutorials != null)
+            foreach (int id in level.tutorials)
+                if (MasterData.instance.getTutorialData(id) != null && TutorialManager.showCompleteTutorials.Contains(id) == false)
+                    TutorialManager.type2Tutorials.Add(id);
+        TutorialManager.missionCount = statistics.MissionGoalCount;
     }
 
     #endregion
@@ -288,18 +330,29 @@ public class GameManager : MonoBehaviour
         prologue.initialize();
         prologue.onSubStepChange(() => prologue.onTutorialStep(this));
         prologue.onMainStepChange(nextGuideStep);
+        setDimmedMode(false, false, false);
         showGuideStep();
     }
 
+    // The dimmed mode and the front layers PrologueUI asks for stay on through the later steps.
     void showGuideStep()
     {
-        resetFrontLayers();
         blockUI.showBlockSprite(true);
-        setDimmedMode(false, true, false);
-
         prologue.setTarget((int)TutorialManager.type1Step);
         prologue.onTutorialStep(this);
         shapeManager.inputStatus = isDrawStep() ? IN_STAT.READY : IN_STAT.BLOCK;
+        if (TutorialManager.type1Step == TutorialManager.Type1Step.ingameGift)
+            StartCoroutine(Cor_GuideGiftEnd());
+    }
+
+    // The gift: once the buddy is chosen (the server ends the prologue and PrologueUI hides) and its
+    // reveal is closed, the map's prologue goes on with its last step.
+    IEnumerator Cor_GuideGiftEnd()
+    {
+        yield return new WaitUntil(() => prologue.gameObject.activeSelf == false);
+        yield return new WaitUntil(() => Singleton<PopupManager>.instance.FindOpenPopup<PopupGacha>() == null);
+        TutorialManager.advancedType1Step();
+        Singleton<SceneManager>.instance.ChangeScene("Episode");
     }
 
     void nextGuideStep()
@@ -445,7 +498,11 @@ public class GameManager : MonoBehaviour
         int before = Mathf.CeilToInt(remainTime);
         remainTime = Mathf.Max(0f, remainTime - Time.deltaTime);
         if (Mathf.CeilToInt(remainTime) != before)
+        {
             timeUI.SetTimeUI(Mathf.CeilToInt(remainTime));
+            if (timeMission.checkNextPeriod() && shapeManager.inputStatus == IN_STAT.READY && remainTime > 0f)
+                checkStageEnd();
+        }
 
         if (remainTime <= 0f && shapeManager.inputStatus == IN_STAT.READY)
             stageFail(EndReason.NoTime);
@@ -484,6 +541,9 @@ public class GameManager : MonoBehaviour
             return false;
 
         shapeManager.inputStatus = IN_STAT.BLOCK;
+        if (bottomItemTipUI.gameObject.activeSelf)
+            closeItemTip();
+        float drop = isTimeLimit() ? timeMission.getFallingTime() : 0.2f;
 
         Vector3 from = blockUI.getCurrentPosition();
         foreach (Vector2 v in ShapeManager.getCells(cnst))
@@ -491,7 +551,7 @@ public class GameManager : MonoBehaviour
             int cx = x + (int)v.x, cy = y + (int)v.y;
             Block block = board.createBlock(cx, cy, ShapeManager.getDolKind(cnst), 0, true);
             block.InitPosition(from);
-            block.PlayMove(Board.idxToPosition(cx, cy), 0.2f, false, true);
+            block.PlayMove(Board.idxToPosition(cx, cy), drop, false, true);
             block.SetFirm(FirmType.firm);
         }
         Singleton<SoundManager>.instance.PlaySound("game_block_drop");
@@ -502,13 +562,13 @@ public class GameManager : MonoBehaviour
         refreshTurn();
 
         shapeManager.changeCurrentCnst();
-        StartCoroutine(Cor_ProcessBurst());
+        StartCoroutine(Cor_ProcessBurst(drop + 0.05f));
         return true;
     }
 
-    IEnumerator Cor_ProcessBurst()
+    IEnumerator Cor_ProcessBurst(float wait)
     {
-        yield return new WaitForSeconds(0.25f);
+        yield return new WaitForSeconds(wait);
 
         ChangeGameStatus(GameState.GS_BURST);
         if (burstFullRows() > 0)
@@ -643,7 +703,7 @@ public class GameManager : MonoBehaviour
             case EN_CND.DOLS:     counts = kind.ToString().StartsWith("BAC") || kind.ToString().StartsWith("BOSS"); break;
         }
         if (counts)
-            statistics.MissionCount++;
+            statistics.MissionCount += doubleGoal ? 2 : 1;
     }
 
     void refreshScoreAndMission()
@@ -763,6 +823,146 @@ public class GameManager : MonoBehaviour
 
     #endregion
 
+    #region Boosters and items
+
+    // The boosters chosen before the stage take effect, once.
+    void applyBoosters()
+    {
+        if (GlobalDataManager.plus3)
+        {
+            statistics.RemainTurnCount += 3;
+            refreshTurn();
+        }
+        if (GlobalDataManager.superBomb)
+            shapeManager.insertCurrent(EN_CNST.BOMB_SUPER);
+        doubleGoal = GlobalDataManager.boosterDoubleBlk;
+        btn_Swap.SetActive(GlobalDataManager.swap);
+        GlobalDataManager.plus3 = GlobalDataManager.superBomb = GlobalDataManager.boosterDoubleBlk = GlobalDataManager.swap = false;
+    }
+
+    bool canUseInput()
+    {
+        return gameState == GameState.GS_PLAY && pause == false && shapeManager.inputStatus == IN_STAT.READY;
+    }
+
+    // Swap booster: the current and the next shape change places.
+    public void Clicked_Swap()
+    {
+        if (canUseInput() == false)
+            return;
+
+        EN_CNST cur = shapeManager.cnst0;
+        shapeManager.ModifyCnstWindow(0, shapeManager.getNextCnst(), true);
+        shapeManager.ModifyCnstWindow(1, cur, true);
+        shapeManager.ApplyCnstWindows();
+        shapeManager.FindRcdPositionAgain();
+    }
+
+    static ItemStateData itemState(string code)
+    {
+        return Singleton<UIManager>.instance.list_ItemStateData.Find(i => i.itemCode == code);
+    }
+
+    void refreshItems()
+    {
+        foreach (Transform item in itemRoot)
+        {
+            ItemStateData state = itemState(item.name);
+            UILabel count = item.GetComponentInChildren<UILabel>(true);
+            count.text = (state != null && state.itemAmount > 0) ? state.itemAmount.ToString() : "+";
+        }
+    }
+
+    // An item button (named by its item code): used when owned, else offered for sale.
+    public void Clicked_Item()
+    {
+        if (UIButton.current != null)
+            tapItem(UIButton.current.name);
+    }
+
+    public void tapItem(string code)
+    {
+        if (canUseInput() == false)
+            return;
+
+        ItemStateData state = itemState(code);
+        if (state != null && state.itemAmount > 0)
+        {
+            useItem(code);
+            return;
+        }
+
+        MasterData.instance.GetListSellData(code);
+        List<SellData> offers = new List<SellData>(Singleton<UIManager>.instance.list_GoodsData);
+        if (offers.Count == 0)
+            return;
+
+        ChangeGameStatus(GameState.GS_MENU);
+        shapeManager.inputStatus = IN_STAT.BLOCK;
+        Singleton<UIManager>.instance.onBuyItemAfterUse = () =>
+        {
+            if (itemState(code) == null)
+                Singleton<UIManager>.instance.list_ItemStateData.Add(new ItemStateData { itemCode = code });
+            ItemInfoPopup bought = Singleton<UIManager>.instance.list_Item.Find(i => i.itemCode == code);
+            itemState(code).itemAmount = bought != null ? bought.itemAmount : itemState(code).itemAmount + 1;
+            useItem(code);
+        };
+        Singleton<UIManager>.instance.list_Item.RemoveAll(i => i.itemCode == code);
+        Singleton<UIManager>.instance.list_Item.Add(new ItemInfoPopup { itemCode = code });
+        Singleton<PopupManager>.instance.Open<PopupBuyItem>().InitBuyItem(offers, true);
+    }
+
+    void useItem(string code)
+    {
+        ToS_stageitem req = new ToS_stageitem();
+        req.stage = GlobalDataManager.UserData.userCurStage + 1;
+        req.itemCode = code;
+        shapeManager.inputStatus = IN_STAT.BLOCK;
+        Action<ToC_Base> onUsed = (res) =>
+        {
+            ToC_stageitem used = res as ToC_stageitem;
+            itemState(code).itemAmount = used != null ? used.itemAmount : itemState(code).itemAmount - 1;
+            refreshItems();
+            shapeManager.inputStatus = IN_STAT.READY;
+            if (code == ITEM_CODE.IT_MGCBRUSH.ToString())
+                openBlockChange();
+        };
+        if (sendChallengeProc(code, onUsed) == false)
+            Singleton<NetworkManager>.instance.sendPacket(req, onUsed);
+    }
+
+    void openBlockChange()
+    {
+        ChangeGameStatus(GameState.GS_CHANGE_BLOCK);
+        setDimmedMode(true, false, false);
+        blockUI.ShowItemUseDisplay(true);
+        bottomItemTipUI.gameObject.SetActive(true);
+        blockChangeUI.setupBlocks();
+        TutorialManager.showTutorialPopup(TutorialManager.Type2AppearType.USE_IT_CHANGE, onTutorialHighlight);
+    }
+
+    // The bottom tip closes: the item use is over.
+    public void closeItemTip()
+    {
+        blockUI.ShowItemUseDisplay(false);
+        bottomItemTipUI.CloseTipUI();
+    }
+
+    // Pocket: an empty pocket offers to keep the current shape (PocketUI's tip); a full one gives it back on its own button.
+    public void Clicked_Pocket()
+    {
+        if (canUseInput() == false || shapeManager.pocketBlock != EN_CNST.NA)
+            return;
+
+        ChangeGameStatus(GameState.GS_POCKET_USE);
+        setDimmedMode(true, true, false);
+        setFrontUILayer(blockUI.gameObject, true);
+        setFrontUILayer(pocketUI.gameObject, true);
+        pocketUI.showTip(true);
+    }
+
+    #endregion
+
     #region Stage end
 
     void stageClear()
@@ -819,6 +1019,13 @@ public class GameManager : MonoBehaviour
         clearUI.setKeyBonus();
         clearUI.StartCoroutine(clearUI.Cor_SetStar(star));
         sendStageRanking(clearUI.BottomFriendRank);
+
+        // an event stage's first clear: its reward, then the notice that it went to the mailbox
+        EventStageClearData ev = res.stageClearEvent;
+        if (ev != null)
+            Singleton<PopupManager>.instance.Open<PopupEventStageClear>().SetReward(ev, () =>
+                Singleton<PopupManager>.instance.Open<PopupGiftBox>().initGiftBoxPopup(
+                    string.IsNullOrEmpty(ev.rewardCode) ? ev.rewardType : ev.rewardCode, ev.rewardCount, null, null));
 
         TutorialManager.showTutorialPopup(TutorialManager.Type2AppearType.SUCCESS_OPEN, null);
     }
@@ -925,9 +1132,35 @@ public class GameManager : MonoBehaviour
         packet.usedTurns = statistics.UsedTurnCount;
         packet.lineCrushes = statistics.BurstCount;
         packet.score = statistics.Score;
-        packet.items = new List<ItemInfo>();
+        packet.items = challengeItems;
 
         Singleton<NetworkManager>.instance.sendPacket(packet, onReply);
+    }
+
+    // the in-game items used in this challenge play, sent with its end
+    List<ItemInfo> challengeItems = new List<ItemInfo>();
+
+    // An in-game item used in a challenge stage goes to the server as challengeproc (one of it);
+    // false, and nothing sent, in any other stage.
+    public bool sendChallengeProc(string itemCode, Action<ToC_Base> onReply)
+    {
+        if (isTimeLimit() == false || challengeStage == null)
+            return false;
+
+        ToS_challengeproc packet = new ToS_challengeproc();
+        packet.eventTplId = challengeStage.eventTplId;
+        packet.stage = challengeStage.stage;
+        packet.item = new ItemInfo { itemCode = itemCode, itemAmount = 1 };
+        Singleton<NetworkManager>.instance.sendPacket(packet, (res) =>
+        {
+            ItemInfo used = challengeItems.Find(i => i.itemCode == itemCode);
+            if (used == null)
+                challengeItems.Add(used = new ItemInfo { itemCode = itemCode });
+            used.itemAmount++;
+            if (onReply != null)
+                onReply(res);
+        });
+        return true;
     }
 
     #endregion

@@ -6,6 +6,9 @@
  * heart (or unlimited hearts; else the heart shop opens), sends ToS_stagestart, which spends it,
  * and loads the Ingame scene; Close runs the caller's close callback.
  * computeSkillScoreBonus is the score bonus, in percent, of a character of a grade at a level.
+ * Booster slots (list_Booster, one per offered booster in list_Item's order): a booster owned is
+ * chosen or dropped by its slot (GlobalDataManager's flag; the start spends one); one not owned
+ * opens PopupBuyItem with its offers, and a purchase chooses it.
  */
 using System;
 using System.Collections.Generic;
@@ -19,6 +22,10 @@ public class PopupGameStart : MonoBehaviour
 	public BTLabel txt_Goal;
 	public BTLabel txt_BestScore;
 	public GameObject[] list_Star;
+	public GameObject[] list_Booster;      // each: Icon (UISprite), Count (UILabel: owned, "+" for none), Check (chosen)
+
+	// The items owned at the start, for the stage (the scene change drops UIManager's lists).
+	public static List<ItemStateData> stageItems;
 
 	int stage;
 	Action onClose;
@@ -47,6 +54,7 @@ public class PopupGameStart : MonoBehaviour
 			uiManager.list_Item = info.items ?? new List<ItemInfoPopup>();
 			uiManager.stageType = string.IsNullOrEmpty(info.stageType) ? "normal" : info.stageType;
 			GlobalDataManager.bestScore = info.bestScore;
+			GlobalDataManager.plus3 = GlobalDataManager.superBomb = GlobalDataManager.boosterDoubleBlk = GlobalDataManager.swap = false;
 
 			PopupGameStart popup = Singleton<PopupManager>.instance.Open<PopupGameStart>();
 			popup.Init(stage, onClose);
@@ -85,6 +93,60 @@ public class PopupGameStart : MonoBehaviour
 
 		txt_Goal.Format(MissionUI.getGaolStringKey((EN_CND)info.goal) ?? "POP_INGAMEGOAL01_STR_01", info.goalCount);
 		txt_BestScore.text = StringHelper.toMonetaryString(info.bestScore);
+		refreshBoosters();
+	}
+
+	// The flag of a booster chosen for the stage (set: choose or drop it).
+	static bool boosterFlag(string code, bool? set = null)
+	{
+		switch (code)
+		{
+			case "BS_ADDTURN":  if (set.HasValue) GlobalDataManager.plus3 = set.Value; return GlobalDataManager.plus3;
+			case "BS_CTBOMB":   if (set.HasValue) GlobalDataManager.superBomb = set.Value; return GlobalDataManager.superBomb;
+			case "BS_DBLBLOCK": if (set.HasValue) GlobalDataManager.boosterDoubleBlk = set.Value; return GlobalDataManager.boosterDoubleBlk;
+			case "BS_SWAP":     if (set.HasValue) GlobalDataManager.swap = set.Value; return GlobalDataManager.swap;
+		}
+		return false;
+	}
+
+	void refreshBoosters()
+	{
+		List<ItemInfoPopup> items = Singleton<UIManager>.instance.list_Item;
+		for (int i = 0; i < list_Booster.Length; i++)
+		{
+			Transform slot = list_Booster[i].transform;
+			slot.gameObject.SetActive(i < items.Count);
+			if (i >= items.Count)
+				continue;
+
+			GOHelper.SetIcon(slot.Find("Icon").GetComponent<UISprite>(), items[i].itemCode);
+			slot.Find("Count").GetComponent<UILabel>().text = items[i].itemAmount > 0 ? items[i].itemAmount.ToString() : "+";
+			slot.Find("Check").gameObject.SetActive(boosterFlag(items[i].itemCode));
+		}
+	}
+
+	// A booster slot's button (the slot itself).
+	public void Clicked_Booster()
+	{
+		int idx = Array.IndexOf(list_Booster, UIButton.current != null ? UIButton.current.gameObject : null);
+		List<ItemInfoPopup> items = Singleton<UIManager>.instance.list_Item;
+		if (starting || idx < 0 || idx >= items.Count)
+			return;
+
+		ItemInfoPopup item = items[idx];
+		if (boosterFlag(item.itemCode) || item.itemAmount > 0)
+		{
+			boosterFlag(item.itemCode, !boosterFlag(item.itemCode));
+			refreshBoosters();
+			return;
+		}
+
+		MasterData.instance.GetListSellData(item.itemCode);
+		List<SellData> offers = new List<SellData>(Singleton<UIManager>.instance.list_GoodsData);
+		if (offers.Count == 0)
+			return;
+		Singleton<UIManager>.instance.onBuyItemAfterUse = refreshBoosters;
+		Singleton<PopupManager>.instance.Open<PopupBuyItem>().InitBuyItem(offers, false);
 	}
 
 	static bool hasHeart()
@@ -111,9 +173,13 @@ public class PopupGameStart : MonoBehaviour
 		req.episode = stage / Mathf.Max(1, Singleton<UIManager>.instance.maxStageInEpisode) + 1;
 		req.charCode = GlobalDataManager.UserData.userCharCode;
 		req.boosters = new List<ItemInfo>();
+		foreach (ItemInfoPopup item in Singleton<UIManager>.instance.list_Item)
+			if (boosterFlag(item.itemCode))
+				req.boosters.Add(new ItemInfo { itemCode = item.itemCode, itemAmount = 1 });
 		Singleton<NetworkManager>.instance.sendPacket(req, (ToC_Base res) => {
 			GlobalDataManager.UserData.userCurStage = stage;
 			GlobalDataManager.UserData.userCurEpisode = req.episode - 1;
+			stageItems = (res as ToC_stagestart).items ?? new List<ItemStateData>();
 			pm.Close(gameObject, 0f, null, true);
 			Singleton<SceneManager>.instance.ChangeScene("Ingame");
 		});

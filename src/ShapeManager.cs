@@ -220,6 +220,15 @@ public class ShapeManager
         refreshNextblockSprite();
     }
 
+    // A shape given to the player now (a booster's bomb): it becomes current, the current one is next.
+    public void insertCurrent(EN_CNST cnst)
+    {
+        queue.Insert(0, cnst0);
+        cnst0 = cnst;
+        FindRcdPositionAgain();
+        refreshNextblockSprite();
+    }
+
     public void ClearOptCnst()
     {
         optCnst = EN_OPT.NA;

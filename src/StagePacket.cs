@@ -30,4 +30,5 @@ public class ToC_stageend : ToC_UBase {
     public int nextStageOpenFlag;
     public int firstEpisodeOpenFlag;
     public CharacterData myBuddy;
+    public EventStageClearData stageClearEvent;    // the event reward this clear earned (sent to the mailbox), else null
 }

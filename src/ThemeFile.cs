@@ -36,4 +36,5 @@ public class Level {
     public int[] blocks;                        // EN_DOL per cell, -1: none
     public int[] shapes;                        // LevelShapeType supply, dealt in turn
     public int[] optionset;                     // TIMELIMIT stages: the OptionType of each period; else null
+    public int[] tutorials;                     // type-2 tutorials of the stage (tutorialdata ids); else null
 }

@@ -197,6 +197,9 @@ public class ToS_challengescene : ToS_UBase {
 }
 
 public class ToC_challengescene : ToC_UBase {
+    public long rmnTime;                        // seconds left in the challenge event
+    public ChallengeInfo challengeInfo;         // its stages, the ranking and the user's rank
+    public List<ItemStateData> items;           // the items the user owns (boosters among them)
 }
 
 // 하트 요청 / 보내기: the reply's friend holds the row's new heart state.

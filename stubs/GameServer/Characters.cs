@@ -140,27 +140,6 @@ namespace GameServer
 			return new ToC_usecharacter { curCharCode = user.curCharCode };
 		}
 
-		// Takes coins, free ones first; false (nothing taken) when the purses hold too few.
-		static bool PayCoins(User user, int cost)
-		{
-			if (user.freeCoin + user.chargedCoin < cost)
-				return false;
-			int free = Math.Min(user.freeCoin, cost);
-			user.freeCoin -= free;
-			user.chargedCoin -= cost - free;
-			return true;
-		}
-
-		static bool PayRubies(User user, int cost)
-		{
-			if (user.freeRuby + user.chargedRuby < cost)
-				return false;
-			int free = Math.Min(user.freeRuby, cost);
-			user.freeRuby -= free;
-			user.chargedRuby -= cost - free;
-			return true;
-		}
-
 		ToC_limitbreakwithcoin limitbreakwithcoin(User user, ToS_limitbreakwithcoin req)
 		{
 			ReadCharacterMaster();
@@ -172,7 +151,7 @@ namespace GameServer
 				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_INVALID_REQUEST", "no break possible");
 			string[] costs = breakCosts[c.tierNo];
 			int cost = Convert.ToInt32(costs[Math.Min(c.breakCount + 1, costs.Length) - 1].Trim());
-			if (!PayCoins(user, cost))
+			if (!user.PayCoins(cost))
 				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_COIN");
 			c.breakCount++;
 			return new ToC_limitbreakwithcoin { myBuddy = Packet(user, c, null) };
@@ -184,13 +163,13 @@ namespace GameServer
 			if (req.purchaseType == 1) {
 				if (user.gachaTicket > 0)
 					user.gachaTicket--;
-				else if (!PayRubies(user, StartValue("gacha_ruby_price")))
+				else if (!user.PayRubies(StartValue("gacha_ruby_price")))
 					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_RUBY");
 			}
 			else if (req.purchaseType == 2) {
 				if (user.coinGachaTicket > 0)
 					user.coinGachaTicket--;
-				else if (!PayCoins(user, StartValue("gacha_coin_price")))
+				else if (!user.PayCoins(StartValue("gacha_coin_price")))
 					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_COIN");
 			}
 			else {

@@ -7,9 +7,10 @@
 // by one, and the notice list (the lobby's sysBanners / banners), from the first lounge on.
 // Env GAME_SERVER_STAGE_EVENT runs a stage-clear event for StageEventDays: comma separated
 // stage:rewardType:rewardCode:count (rewardType COIN, RUBY, HEART, ITEM, BOOST, CHAR); a star on an
-// event stage sends its reward to the mailbox at the next lounge. Env GAME_SERVER_ROULETTE runs the
-// login roulette: comma separated rewardCode:count entries (COIN, RUBY, HEART, TICKET_RG...); one
-// spin each RouletteCoolTime seconds, and RouletteMax spins earn rouletteReward once.
+// event stage sends its reward to the mailbox (the stage end's reply names it; else the next lounge).
+// Env GAME_SERVER_ROULETTE runs the login roulette: comma separated rewardCode:count entries (COIN,
+// RUBY, HEART, TICKET_RG...); one spin each RouletteCoolTime seconds, and RouletteMax spins earn
+// rouletteReward once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -115,15 +116,24 @@ namespace GameServer
 				return;
 			res.eventList.Add(new EventInfoData { eventId = 1, eventType = "EV_STAGE_CLEAR", rmnTime = (long)(stageEventEnd - DateTime.UtcNow).TotalSeconds, updTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
 			foreach (EventStageClearData ev in stageEvent) {
-				if (!user.stageEventDone.Contains(ev.stage) && user.stageRecords.TryGetValue(ev.stage, out StageRecord rec) && rec.star > 0) {
-					user.stageEventDone.Add(ev.stage);
-					ATTACH_TYPE type = ev.rewardType == "CHAR" ? ATTACH_TYPE.AT_CHARACTER : ev.rewardType == "ITEM" || ev.rewardType == "BOOST" ? ATTACH_TYPE.AT_ITEM
-						: Enum.Parse<ATTACH_TYPE>("AT_" + ev.rewardType);
-					SendMail(user, MAIL_TYPE.MT_EVENT, type, ev.rewardCode, ev.rewardCount, "MAIL_EVENT_REWARD");
-				}
+				StageEventReward(user, ev.stage);
 				res.stageClearEvent.Add(new EventStageClearData { stage = ev.stage, clearFlag = user.stageEventDone.Contains(ev.stage) ? 1 : 0,
 					rewardType = ev.rewardType, rewardCode = ev.rewardCode, rewardCount = ev.rewardCount });
 			}
+		}
+
+		// An event stage with a star, its reward not sent yet: sends it to the mailbox and returns it
+		// (the stage end's reply shows it); else null.
+		public EventStageClearData StageEventReward(User user, int stage)
+		{
+			EventStageClearData ev = stageEventEnd > DateTime.UtcNow ? stageEvent.Find(e => e.stage == stage) : null;
+			if (ev == null || user.stageEventDone.Contains(stage) || !user.stageRecords.TryGetValue(stage, out StageRecord rec) || rec.star == 0)
+				return null;
+			user.stageEventDone.Add(stage);
+			ATTACH_TYPE type = ev.rewardType == "CHAR" ? ATTACH_TYPE.AT_CHARACTER : ev.rewardType == "ITEM" || ev.rewardType == "BOOST" ? ATTACH_TYPE.AT_ITEM
+				: Enum.Parse<ATTACH_TYPE>("AT_" + ev.rewardType);
+			SendMail(user, MAIL_TYPE.MT_EVENT, type, ev.rewardCode, ev.rewardCount, "MAIL_EVENT_REWARD");
+			return new EventStageClearData { stage = stage, clearFlag = 1, rewardType = ev.rewardType, rewardCode = ev.rewardCode, rewardCount = ev.rewardCount };
 		}
 
 		ToC_mailbox mailbox(User user, ToS_mailbox req)

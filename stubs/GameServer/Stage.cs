@@ -87,22 +87,24 @@ namespace GameServer
 				bestScore = rec.bestScore,
 				star = rec.star,
 				ranking = StageRanking(user, req.stage),
-				items = new List<ItemInfoPopup>(),
+				items = BoosterOffer(user),
 			};
 		}
 
 		ToC_stagestart stagestart(User user, ToS_stagestart req)
 		{
 			CheckStage(user, req.stage);
+			SpendBoosters(user, req.boosters, false);
 			if (user.infHeartEnd <= DateTime.UtcNow) {
 				if (user.heart <= 0)
 					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_HEART");
 				user.heart--;
 			}
+			List<ItemInfo> boosters = SpendBoosters(user, req.boosters, true);
 			user.StageRecord(req.stage).plays++;
 			user.stagePlaying = req.stage;
 			user.stagePlayChar = string.IsNullOrEmpty(req.charCode) ? user.curCharCode : req.charCode;
-			return new ToC_stagestart { stage = req.stage, boosters = new List<ItemInfo>() };
+			return new ToC_stagestart { stage = req.stage, boosters = boosters, items = ItemStates(user) };
 		}
 
 		ToC_stageend stageend(User user, ToS_stageend req)
@@ -125,6 +127,7 @@ namespace GameServer
 				user.freeCoin += res.coin;
 				user.stageKeys += res.key;
 				user.stageCharExp[charCode] = res.curExp;
+				res.stageClearEvent = StageEventReward(user, req.stage);
 				if (req.stage == user.stageMaxOpen) {
 					user.stageMaxOpen++;
 					bool newEpisode = req.stage % StagesPerEpisode == 0;   // the lobby's episodeopen enters it

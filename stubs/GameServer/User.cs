@@ -44,5 +44,20 @@ namespace GameServer
 			reply.userGachaTicket = gachaTicket;
 			reply.userCoinGachaTicket = coinGachaTicket;
 		}
+	
+		// Takes cost from a purse, the free part first; false (nothing taken) when it holds too little.
+		public bool PayRubies(int cost) => Pay(ref freeRuby, ref chargedRuby, cost);
+
+		public bool PayCoins(int cost) => Pay(ref freeCoin, ref chargedCoin, cost);
+
+		static bool Pay(ref int free, ref int charged, int cost)
+		{
+			if (free + charged < cost)
+				return false;
+			int fromFree = Math.Min(free, cost);
+			free -= fromFree;
+			charged -= cost - fromFree;
+			return true;
+		}
 	}
 }

@@ -35,6 +35,7 @@ namespace UnityEngine
             string file = Path.Combine(EngineHost.LayoutFolder, path + ".txt");
             GameObject root;
             if (File.Exists(file)) root = Layout.Build(file, false)[0];
+            else if (Closed(path)) return null;
             else
             {
                 string name = Path.GetFileName(path.TrimEnd('/'));
@@ -44,6 +45,14 @@ namespace UnityEngine
             }
             cache[path] = root;
             return root;
+        }
+
+        // Under a layout folder holding a file named _closed, only the prefabs with a layout exist.
+        static bool Closed(string path)
+        {
+            for (string dir = Path.GetDirectoryName(path); !string.IsNullOrEmpty(dir); dir = Path.GetDirectoryName(dir))
+                if (File.Exists(Path.Combine(EngineHost.LayoutFolder, dir, "_closed"))) return true;
+            return false;
         }
 
         // The prefab layouts in a folder, by file name.

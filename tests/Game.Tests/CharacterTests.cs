@@ -17,19 +17,7 @@ public class CharacterTests
 
 	static GameServer.User SignIn()
 	{
-		string dir = TestGame.NewPlayer();
-		TestGame.LoadMasterData();
-		foreach (var file in TestGame.Server.dataFiles.Where(f => f.Key.EndsWith(".ep")))
-			File.WriteAllBytes(Path.Combine(dir, file.Key), file.Value);
-		GameServer.User user = TestGame.Server.CreateUser();
-		user.prologDone = true;
-		GlobalDataManager.ClearUserData();
-		GlobalDataManager.UserData.userID = user.userId;
-		GlobalDataManager.UserData.accessToken = user.accessToken;
-		Singleton<NetworkManager>.instance.hmac = user.hmacKey;
-		TutorialManager.type1Step = TutorialManager.Type1Step.noNeed;
-		Singleton<UIManager>.instance.b_FirstEnterEpisodeScene = true;
-		Singleton<UIManager>.instance.list_Alarm.Clear();
+		GameServer.User user = TestGame.SignIn();
 		PlayerPrefs.SetInt("t3char", 1);
 		return user;
 	}

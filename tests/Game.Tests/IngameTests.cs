@@ -10,11 +10,11 @@ using Xunit;
 // play, clear, fail with continue, pause, the character; then the board rules they rest on.
 public class IngameTests
 {
-	const int N = -1;   // no block
+	internal const int N = -1;   // no block
 
 	// A signed-in user (as a login and the lobby leave it) with the master data read and the
 	// given levels as the episode map.
-	static GameServer.User SignIn(List<Level> levels, string charCode = "C_CH01_001")
+	internal static GameServer.User SignIn(List<Level> levels, string charCode = "C_CH01_001")
 	{
 		TestGame.NewPlayer();
 		GameServer.User user = TestGame.Server.CreateUser();
@@ -38,33 +38,33 @@ public class IngameTests
 		return user;
 	}
 
-	static GameManager WaitForPlay()
+	internal static GameManager WaitForPlay()
 	{
 		Assert.True(EngineHost.RunUntil(() => GameManager.instance != null && GameManager.instance.gameState == GameState.GS_PLAY
 			&& GameManager.instance.shapeManager.inputStatus == IN_STAT.READY, 5f), string.Join("\n", EngineHost.Errors));
 		return GameManager.instance;
 	}
 
-	static GameManager StartStage(Level level, string charCode = "C_CH01_001")
+	internal static GameManager StartStage(Level level, string charCode = "C_CH01_001")
 	{
 		SignIn(new List<Level> { level }, charCode);
 		EngineHost.LoadScene("Ingame");
 		return WaitForPlay();
 	}
 
-	static GameServer.User Me()
+	internal static GameServer.User Me()
 	{
 		return TestGame.Server.users[GlobalDataManager.UserData.userID];
 	}
 
-	static Level Board(int goalCount, int turns, int[] blocks, params LevelShapeType[] shapes)
+	internal static Level Board(int goalCount, int turns, int[] blocks, params LevelShapeType[] shapes)
 	{
 		return new Level { goal = (int)EN_CND.NORMAL, goalCount = goalCount, turn = turns, star3Score = 2000, blocks = blocks,
 			shapes = shapes.Select(s => (int)s).DefaultIfEmpty((int)LevelShapeType.D1).ToArray() };
 	}
 
 	// Blocks on the rows given, on every cell but the last column's.
-	static int[] Rows(params int[] rows)
+	internal static int[] Rows(params int[] rows)
 	{
 		int[] blocks = Enumerable.Repeat(N, IngameDefines.xSize * IngameDefines.ySize).ToArray();
 		foreach (int y in rows)
@@ -75,7 +75,7 @@ public class IngameTests
 
 	// No row is full and no 2x2 square is empty: each row misses its first (even rows) or last
 	// (odd rows) cell; row 0 misses (6, 0) too.
-	static int[] AlmostFull()
+	internal static int[] AlmostFull()
 	{
 		int[] blocks = Enumerable.Repeat((int)EN_DOL.NORMAL, IngameDefines.xSize * IngameDefines.ySize).ToArray();
 		for (int y = 0; y < IngameDefines.ySize; y++)
@@ -84,13 +84,13 @@ public class IngameTests
 		return blocks;
 	}
 
-	static void Tap(GameManager gm, int x, int y)
+	internal static void Tap(GameManager gm, int x, int y)
 	{
 		gm.tapCell(x + "," + y);
 		EngineHost.Run(1f);
 	}
 
-	static void NoErrors()
+	internal static void NoErrors()
 	{
 		Assert.True(EngineHost.Errors.Count == 0, string.Join("\n", EngineHost.Errors));
 	}

@@ -13,27 +13,6 @@ public class LobbyTests
 {
 	const string Map = "UI Root/UICam/Panel_Episode/ScrollView/Map";
 
-	// A new user signed in as a login leaves it (past the prologue), with the episode maps downloaded.
-	static GameServer.User SignIn()
-	{
-		string dir = TestGame.NewPlayer();
-		TestGame.LoadMasterData();
-		foreach (var file in TestGame.Server.dataFiles.Where(f => f.Key.EndsWith(".ep")))
-			File.WriteAllBytes(Path.Combine(dir, file.Key), file.Value);
-		GameServer.User user = TestGame.Server.CreateUser();
-		user.prologDone = true;
-		GlobalDataManager.ClearUserData();
-		GlobalDataManager.UserData.userID = user.userId;
-		GlobalDataManager.UserData.accessToken = user.accessToken;
-		Singleton<NetworkManager>.instance.hmac = user.hmacKey;
-		TutorialManager.type1Step = TutorialManager.Type1Step.noNeed;
-		UIManager ui = Singleton<UIManager>.instance;
-		ui.b_FirstEnterEpisodeScene = true;
-		ui.lastClearStageIndex = -1;
-		ui.list_Alarm.Clear();
-		return user;
-	}
-
 	// Stars on the stages [1, last] and those stages open, as clears leave them.
 	static void Clear(GameServer.User user, int last, int star = 3)
 	{
@@ -59,7 +38,7 @@ public class LobbyTests
 	[Fact]
 	public void EnteringTheLobbyShowsTheUserState()
 	{
-		GameServer.User user = SignIn();
+		GameServer.User user = TestGame.SignIn();
 		user.freeRuby = 12;
 		user.chargedRuby = 3;
 		user.freeCoin = 2500;
@@ -86,7 +65,7 @@ public class LobbyTests
 	[Fact]
 	public void TheMapShowsStarsOpenStagesAndTheCharacter()
 	{
-		GameServer.User user = SignIn();
+		GameServer.User user = TestGame.SignIn();
 		Clear(user, 3, 2);
 		user.StageRecord(4).star = 1;
 		user.stageMaxOpen = 6;
@@ -117,7 +96,7 @@ public class LobbyTests
 	[Fact]
 	public void AFriendOnAStageShowsOnItsPile()
 	{
-		GameServer.User user = SignIn();
+		GameServer.User user = TestGame.SignIn();
 		Clear(user, 5);
 		user.snsId = "me";
 		user.snsType = 1;
@@ -140,7 +119,7 @@ public class LobbyTests
 	[Fact]
 	public void TheClearedEpisodesWormholeOpensTheNextEpisode()
 	{
-		GameServer.User user = SignIn();
+		GameServer.User user = TestGame.SignIn();
 		Clear(user, 17, 1);
 		user.stageMaxOpen = 17;
 		PanelEpisode episode = EnterLobby();
@@ -167,6 +146,25 @@ public class LobbyTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	[Fact]
+	public void AFinaleClearShowsTheEpisodesStoryCutsUntilTapped()
+	{
+		GameServer.User user = TestGame.SignIn();
+		Clear(user, 17);
+		GlobalDataManager.clearFromFinale = true;
+		PanelEpisode episode = EnterLobby();
+		Func<List<Transform>> cuts = () => Singleton<PopupManager>.instance.frontPanel.Cast<Transform>().Where(t => t.name.StartsWith("EP_")).ToList();
+		Assert.Equal(new[] { "EP_1-1(Clone)" }, cuts().Select(t => t.name));
+		Assert.True(cuts()[0].gameObject.activeSelf);
+		Assert.False(GlobalDataManager.clearFromFinale);
+
+		EngineHost.Invoke(() => episode.onClickStoryCut());
+		EngineHost.Run(0.5f);
+		Assert.Empty(cuts());
+		Assert.Equal(0, Singleton<PopupManager>.instance.disableEscapeKey);
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	// The drawer tween's finish calls FinishedCallBack, as the scene layout wires it.
 	static PanelShortCut OpenDrawer()
 	{
@@ -184,7 +182,7 @@ public class LobbyTests
 	[Fact]
 	public void TheDrawerListsTheEpisodesAndShowsAnOpenedOne()
 	{
-		GameServer.User user = SignIn();
+		GameServer.User user = TestGame.SignIn();
 		Clear(user, 17, 2);
 		user.openedEpisode = 2;
 		user.stageMaxOpen = 19;
@@ -215,7 +213,7 @@ public class LobbyTests
 	[Fact]
 	public void ALockedEpisodeHasNoButtonAndTheBackKeyClosesTheDrawer()
 	{
-		SignIn();
+		TestGame.SignIn();
 		PanelEpisode episode = EnterLobby();
 		PanelShortCut drawer = OpenDrawer();
 		ShortCutItem locked = Cell(drawer, 2);
@@ -241,7 +239,7 @@ public class LobbyTests
 	[Fact]
 	public void AfterLoadingMessagesNoticesAlarmsAndTheReviewFollowEachOther()
 	{
-		GameServer.User user = SignIn();
+		GameServer.User user = TestGame.SignIn();
 		Clear(user, 18);
 		user.openedEpisode = 2;
 		user.massMessages.Add(new MassMessage { msgType = "STR_KEY", msgKey = "PUSH_HEART_FULL", rewardType = "COIN", rewardCount = 100 });
@@ -291,7 +289,7 @@ public class LobbyTests
 	[Fact]
 	public void PushCardsShowOneAfterAnother()
 	{
-		SignIn();
+		TestGame.SignIn();
 		EnterLobby();
 		PushBoard board = EpisodeManager.pushBoard;
 		board.addPush(new PushBoard.PushData { pushType = PushBoard.PushType.quest, episodeNum = 1, questCompleteCount = 2 });
@@ -313,7 +311,7 @@ public class LobbyTests
 	[Fact]
 	public void TheBackKeyOnTheMapAsksAndQuits()
 	{
-		SignIn();
+		TestGame.SignIn();
 		EnterLobby();
 		EngineHost.PressKey(KeyCode.Escape);
 		EngineHost.Step();
@@ -327,7 +325,7 @@ public class LobbyTests
 	[Fact]
 	public void TheLoadingPopupShowsATipOfTheEpisodeAndItsBar()
 	{
-		SignIn();
+		TestGame.SignIn();
 		EnterLobby();
 		PopupLoading loading = Singleton<PopupManager>.instance.Open("PopupLoading").GetComponent<PopupLoading>();
 		Transform tip = loading.tipParent.GetChild(0);

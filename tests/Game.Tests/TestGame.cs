@@ -54,6 +54,28 @@ public static class TestGame
 		MasterData.instance.loadDataFromSqlite(new Dictionary<string, Sqlite> { { "GameData.db", new Sqlite(path) } });
 	}
 
+	// A new user signed in as the title leaves a login past the prologue: master data read, the
+	// episode maps downloaded, the session's id, token and hmac key taken, no tutorial pending.
+	public static GameServer.User SignIn()
+	{
+		string dir = NewPlayer();
+		LoadMasterData();
+		foreach (var file in Server.dataFiles.Where(f => f.Key.EndsWith(".ep")))
+			File.WriteAllBytes(Path.Combine(dir, file.Key), file.Value);
+		GameServer.User user = Server.CreateUser();
+		user.prologDone = true;
+		GlobalDataManager.ClearUserData();
+		GlobalDataManager.UserData.userID = user.userId;
+		GlobalDataManager.UserData.accessToken = user.accessToken;
+		Singleton<NetworkManager>.instance.hmac = user.hmacKey;
+		TutorialManager.type1Step = TutorialManager.Type1Step.noNeed;
+		UIManager ui = Singleton<UIManager>.instance;
+		ui.b_FirstEnterEpisodeScene = true;
+		ui.lastClearStageIndex = -1;
+		ui.list_Alarm.Clear();
+		return user;
+	}
+
 	public static GameObject Find(string path)
 	{
 		string[] names = path.Split('/');
