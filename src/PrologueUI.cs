@@ -422,7 +422,7 @@ public class PrologueUI : MonoBehaviour {
 
 			case TutorialManager.Type1Step.ingameExplainBurstSecond:
 				showBlockHighlight( false );
-				showDrawI2( false );
+				showDrawO4( false );
 				enableClick( true );
 				break;
 
@@ -441,6 +441,7 @@ public class PrologueUI : MonoBehaviour {
 
 			case TutorialManager.Type1Step.ingameExplainBurstThird:
 				showBlockHighlight( false );
+				showDrawV3( false );
 				enableClick( true );
 				break;
 
