@@ -431,15 +431,16 @@ public class PopupFriendRank : MonoBehaviour {
 
                 if (SocialGameCenter.Instance.getImageUrl() != null)
                 {
+                    string snsID = GlobalDataManager.UserData.userSnsID;
                     Singleton<NetworkManager>.instance.sendDownloadImg(SocialGameCenter.Instance.getImageUrl().AbsoluteUri, (Texture2D texture2D) =>
                     {
                         if (texture2D != null)
                         {
                             Sprite sprite = Sprite.Create(texture2D, new Rect(Vector2.zero, new Vector2((float)texture2D.width, (float)texture2D.height)), Vector2.zero);
-                            if (Singleton<UIManager>.instance.list_Profile.ContainsKey(GlobalDataManager.UserData.userSnsID))
-                                Singleton<UIManager>.instance.list_Profile[GlobalDataManager.UserData.userSnsID] = sprite;
+                            if (Singleton<UIManager>.instance.list_Profile.ContainsKey(snsID))
+                                Singleton<UIManager>.instance.list_Profile[snsID] = sprite;
                             else
-                                Singleton<UIManager>.instance.list_Profile.Add(GlobalDataManager.UserData.userSnsID, sprite);
+                                Singleton<UIManager>.instance.list_Profile.Add(snsID, sprite);
                         }
                     });
                 }
@@ -469,6 +470,7 @@ public class PopupFriendRank : MonoBehaviour {
             GlobalDataManager.UserData.accessToken = recvPacekt.accessToken;
             GlobalDataManager.UserData.mid = recvPacekt.mid;
             GlobalDataManager.UserData.gameId = recvPacekt.gameId;
+            Singleton<NetworkManager>.instance.hmac = StringHelper.Base64DecodingToBytes(recvPacekt.hmacKey);
 
             PlayerPrefs.SetString("UserKey", AES.AESEncrypt256(recvPacekt.mid, AesCryptKey));
 

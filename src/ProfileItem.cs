@@ -18,6 +18,12 @@ public class ProfileItem : MonoBehaviour
 
 	Coroutine corProfile;
 
+	// Only the episode piles and the player's own tag show a character icon (SetCharIcon).
+	void Awake()
+	{
+		img_CharIcon.gameObject.SetActive(false);
+	}
+
 	public void SetCharIcon(string charCode)
 	{
 		img_CharIcon.gameObject.SetActive(!string.IsNullOrEmpty(charCode));

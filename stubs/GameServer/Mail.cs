@@ -216,6 +216,10 @@ namespace GameServer
 			Mail mail = Mails(user).FirstOrDefault(m => m.data.mailId == req.mailId);
 			if (mail == null)
 				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NO_MAIL", req.mailId.ToString());
+			if (AnswerHeartRequest(user, mail.data)) {
+				user.mails.Remove(mail);
+				return new ToC_gettingmailitem();
+			}
 			var res = new ToC_gettingmailitem();
 			res.rmnCount = Take(user, mail.data, res);
 			mail.data.attachCount = res.rmnCount;

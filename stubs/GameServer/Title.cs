@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
@@ -41,25 +42,31 @@ namespace GameServer
 				user.guestKey = string.IsNullOrEmpty(req.mid) ? Guid.NewGuid().ToString("N") : req.mid;
 				user.userName = "Guest" + user.userId;
 			}
+			return StartSession<ToC_guestlogin>(user);
+		}
+
+		// A new session of the user (fresh token and HMAC key) and the reply that hands it over:
+		// ToC_guestlogin and ToC_login carry the same session fields.
+		T StartSession<T>(User user) where T : ToC_Base
+		{
 			user.NewSession();
-			return new ToC_guestlogin {
+			return JObject.FromObject(new {
 				userId = user.userId,
 				accessToken = user.accessToken,
 				gameId = "G" + user.userId,
 				mid = user.guestKey,
 				hmacKey = Convert.ToBase64String(user.hmacKey),
 				prologFlag = user.prologDone ? 1 : 0,
-			};
+			}).ToObject<T>();
 		}
 
-		// SNS login; guestInfo with trType 1 moves the guest account onto the SNS id.
+		// SNS login: the account of the SNS id (a new one for an unknown id); with guestInfo, the
+		// account linking of Accounts.cs decides which account it is.
 		public ToC_login login(ToS_login req)
 		{
 			if (string.IsNullOrEmpty(req.snsId))
 				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_SOCIAL_LOGIN_FAIL");
-			User user = users.Values.FirstOrDefault(u => u.snsType == req.userType && u.snsId == req.snsId);
-			if (user == null && req.guestInfo != null && req.guestInfo.trType == 1)
-				users.TryGetValue(req.guestInfo.userId, out user);
+			User user = req.guestInfo != null ? LinkAccount(req) : SnsUser(req.userType, req.snsId);
 			if (user == null) {
 				user = CreateUser();
 				user.guestKey = Guid.NewGuid().ToString("N");
@@ -68,15 +75,9 @@ namespace GameServer
 			user.snsId = req.snsId;
 			if (!string.IsNullOrEmpty(req.snsUserName))
 				user.userName = req.snsUserName;
-			user.NewSession();
-			return new ToC_login {
-				userId = user.userId,
-				accessToken = user.accessToken,
-				gameId = "G" + user.userId,
-				mid = user.guestKey,
-				hmacKey = Convert.ToBase64String(user.hmacKey),
-				prologFlag = user.prologDone ? 1 : 0,
-			};
+			var res = StartSession<ToC_login>(user);
+			res.snsRegReward = FirstLinkReward(user);
+			return res;
 		}
 
 		public ToC_friendlist friendlist(User user, ToS_friendlist req)

@@ -85,7 +85,7 @@ namespace Facebook.Unity
 
 		static object Picture(string id)
 		{
-			return new { data = new { is_silhouette = false, url = "http://127.0.0.1/" + id + ".png" } };
+			return new { data = new { is_silhouette = false, url = SnsPictures.Url(id).AbsoluteUri } };
 		}
 
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)

@@ -54,7 +54,7 @@ namespace Google
 				DisplayName = string.IsNullOrEmpty(name) ? id : name,
 				Email = id + "@example.com",
 				IdToken = Configuration != null && Configuration.RequestIdToken ? "gtoken-" + id : null,
-				ImageUrl = new Uri("http://127.0.0.1/" + id + ".png")
+				ImageUrl = SnsPictures.Url(id)
 			});
 		}
 

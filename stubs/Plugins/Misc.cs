@@ -32,6 +32,7 @@ public static class NativeShare
 		LastSubject = subject;
 		LastChooserText = chooserText;
 		ShareCount++;
+		Debug.Log("NativeShare: " + body);
 	}
 }
 
