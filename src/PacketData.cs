@@ -85,7 +85,7 @@ public class SNSFriendData {
 
 public class GuestInfo {
     public long userId;
-    public int trType;                          // 1: carry the guest's progress over, 0: start anew
+    public int trType;                          // 0: the guest's progress takes the SNS id, 1: load the account that has it
 }
 
 // 로그인 보상 알림 (UIManager.list_Alarm)

@@ -141,19 +141,13 @@ namespace GameServer
 				paid = true;
 				break;
 			case "ruby":
-				if (user.freeRuby + user.chargedRuby < p.price)
+				paid = user.freeRuby < p.price;
+				if (!user.PayRubies(p.price))
 					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_RUBY");
-				int free = Math.Min(user.freeRuby, p.price);
-				user.freeRuby -= free;
-				user.chargedRuby -= p.price - free;
-				paid = free < p.price;
 				break;
 			case "coin":
-				if (user.freeCoin + user.chargedCoin < p.price)
+				if (!user.PayCoins(p.price))
 					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_COIN");
-				int freeCoin = Math.Min(user.freeCoin, p.price);
-				user.freeCoin -= freeCoin;
-				user.chargedCoin -= p.price - freeCoin;
 				break;
 			default:
 				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_INVALID_REQUEST", "price type " + p.pricetype);

@@ -148,11 +148,8 @@ namespace GameServer
 		ToC_stagecontinue stagecontinue(User user, ToS_stagecontinue req)
 		{
 			CheckStage(user, req.stage);
-			if (user.freeRuby + user.chargedRuby < ContinueRuby)
+			if (!user.PayRubies(ContinueRuby))
 				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_RUBY");
-			int free = Math.Min(user.freeRuby, ContinueRuby);
-			user.freeRuby -= free;
-			user.chargedRuby -= ContinueRuby - free;
 			user.StageRecord(req.stage).continues++;
 			return new ToC_stagecontinue();
 		}
