@@ -293,12 +293,19 @@ public class GameManager : MonoBehaviour
     // is the goal count.
     void setupTutorials(Level level)
     {
-        TutorialManager.type2Tutorials = new List<int>();
-        if (level.tutorials != null)
-            foreach (int id in level.tutorials)
-                if (MasterData.instance.getTutorialData(id) != null && TutorialManager.showCompleteTutorials.Contains(id) == false)
-                    TutorialManager.type2Tutorials.Add(id);
+        TutorialManager.type2Tutorials = waitingTutorials(level.tutorials);
         TutorialManager.missionCount = statistics.MissionGoalCount;
+    }
+
+    // The tutorials of ids still waiting to be shown: known to the master data, not shown before.
+    public static List<int> waitingTutorials(IEnumerable<int> ids)
+    {
+        var waiting = new List<int>();
+        if (ids != null)
+            foreach (int id in ids)
+                if (MasterData.instance.getTutorialData(id) != null && TutorialManager.showCompleteTutorials.Contains(id) == false)
+                    waiting.Add(id);
+        return waiting;
     }
 
     #endregion
@@ -1027,7 +1034,10 @@ public class GameManager : MonoBehaviour
                 Singleton<PopupManager>.instance.Open<PopupGiftBox>().initGiftBoxPopup(
                     string.IsNullOrEmpty(ev.rewardCode) ? ev.rewardType : ev.rewardCode, ev.rewardCount, null, null));
 
-        TutorialManager.showTutorialPopup(TutorialManager.Type2AppearType.SUCCESS_OPEN, null);
+        // the key's tutorial (a mystery box event's clear shows the key) follows the clear's
+        TutorType2 success = TutorialManager.showTutorialPopup(TutorialManager.Type2AppearType.SUCCESS_OPEN, null);
+        Action key = () => { if (GlobalDataManager.keyBlockGen) TutorialManager.showTutorialPopup(TutorialManager.Type2AppearType.KEYUI_OPEN, onTutorialHighlight); };
+        if (success != null) success.setTutorialEndAction(key); else key();
     }
 
     void sendStageRanking(BottomFriendRank rank)

@@ -46,6 +46,8 @@ public class PopupGacha : MonoBehaviour
 		onClose = _onClose;
 		ResetState();
 		ShowMachine();
+		TutorialManager.type2Tutorials = GameManager.waitingTutorials(TutorialManager.type2Tutorials);
+		TutorialManager.showTutorialPopup(TutorialManager.Type2AppearType.GACHA_OPEN, null);
 	}
 
 	// Reveals a character that came from elsewhere. skipStart shows it at once, without the

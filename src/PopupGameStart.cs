@@ -64,6 +64,23 @@ public class PopupGameStart : MonoBehaviour
 			Singleton<PopupManager>.instance.panelUITop.SetPanelDepth(10001);
 			if (onOpen != null)
 				onOpen();
+			popup.showTutorials(stage % perEpisode, info.goalCount);
+		});
+	}
+
+	// The stage's type-2 tutorials, from its level in the episode map (idx: within the episode);
+	// those shown before the start highlight a booster slot by its item code.
+	void showTutorials(int idx, int goalCount)
+	{
+		ThemeFile map = Singleton<UIManager>.instance.mapData;
+		Level level = (map != null && map.levels != null && idx < map.levels.Count) ? map.levels[idx] : null;
+		TutorialManager.type2Tutorials = GameManager.waitingTutorials(level != null ? level.tutorials : null);
+		TutorialManager.missionCount = goalCount;
+		TutorialManager.showTutorialPopup(TutorialManager.Type2AppearType.BEFORE_START, (code, show) => {
+			List<ItemInfoPopup> items = Singleton<UIManager>.instance.list_Item;
+			for (int i = 0; i < list_Booster.Length && i < items.Count; i++)
+				if (items[i].itemCode == code)
+					list_Booster[i].transform.Find("Highlight").gameObject.SetActive(show && TutorialManager.existHighlightObject(TutorialManager.Type2AppearType.BEFORE_START, code));
 		});
 	}
 

@@ -36,6 +36,8 @@ public class PopupReward : MonoBehaviour
 
 		Singleton<SoundManager>.instance.PlaySound("popup_gift_box");
 		Singleton<PopupManager>.instance.panelUITop.SetTopUI();
+		TutorialManager.type2Tutorials = GameManager.waitingTutorials(TutorialManager.type2Tutorials);
+		TutorialManager.showTutorialPopup(TutorialManager.Type2AppearType.BTBOX_OPEN, null);
 	}
 
 	public void Clicked_Okay()

@@ -171,4 +171,61 @@ public class TutorialTests
 		Assert.Equal(MasterData.instance.getString("TUTORIAL_TYPE2_04").Substring(7), TestGame.Find<UILabel>(Type2 + "/Center/Right/TextBG/text").text);
 		Assert.Empty(EngineHost.Errors);
 	}
+	// Waits for the tutorial, checks its first step's text (typed out fully by a tap), then taps it through.
+	static void TapThrough(string key)
+	{
+		Assert.True(EngineHost.RunUntil(() => TestGame.Find(Type2) != null, 8f), key + string.Join("\n", EngineHost.Errors));
+		EngineHost.Invoke(() => TestGame.Find<TutorType2>(Type2).onClick());
+		string first = MasterData.instance.getString(key).Split('\t')[0];
+		Assert.Equal(first.Substring(first.IndexOf(')') + 1), TestGame.Find<UILabel>(Type2 + "/Center/Right/TextBG/text").text);
+		for (int i = 0; i < 6 && TestGame.Find(Type2) != null; i++) {
+			EngineHost.Invoke(() => TestGame.Find<TutorType2>(Type2).onClick());
+			EngineHost.Run(4f);
+		}
+		Assert.Null(TestGame.Find(Type2));
+		Assert.Equal(0, Popups.disableEscapeKey);
+	}
+
+	[Fact]
+	public void StagePopupClearKeyBoxAndGachaShowTheStagesTutorialsOnce()
+	{
+		Level level = IngameTests.Board(8, 6, IngameTests.Rows(0));
+		level.tutorials = new[] { 6, 7, 8, 9 };
+		IngameTests.SignIn(new List<Level> { level });
+		TutorialManager.showCompleteTutorials.Clear();
+		EngineHost.LoadScene("Episode");
+		EngineHost.Run(3f);
+		Singleton<UIManager>.instance.mapData = new ThemeFile { levels = new List<Level> { level } };
+		GlobalDataManager.keyBlockGen = true;
+
+		// Before the start: the +3 turns slot is highlighted while its tutorial is up.
+		EngineHost.Invoke(() => PopupGameStart.sendStagePopup(0));
+		Assert.True(EngineHost.RunUntil(() => TestGame.Find(Type2) != null, 5f), string.Join("\n", EngineHost.Errors));
+		PopupGameStart popup = Popups.FindOpenPopup<PopupGameStart>();
+		GameObject highlight = popup.list_Booster[0].transform.Find("Highlight").gameObject;
+		Assert.True(highlight.activeSelf);
+		TapThrough("TUTORIAL_TYPE2_06");
+		Assert.False(highlight.activeSelf);
+
+		// The clear screen's key, over the dimmed UI.
+		EngineHost.Invoke(() => popup.Clicked_Start());
+		GameManager gm = IngameTests.WaitForPlay();
+		EngineHost.Invoke(() => gm.tapCell("7,0"));
+		Assert.True(EngineHost.RunUntil(() => gm.gameState == GameState.GS_ENDUI, 5f));
+		EngineHost.Invoke(() => gm.CFScreen.onClick());
+		Assert.True(EngineHost.RunUntil(() => TestGame.Find(Type2) != null, 5f), string.Join("\n", EngineHost.Errors));
+		Assert.Equal(LayerMask.NameToLayer("PopupLayer"), gm.clearUI.objKey.layer);
+		TapThrough("TUTORIAL_TYPE2_07");
+
+		// The mystery box's reward and the draw machine; shown ones are not shown again.
+		EngineHost.Invoke(() => Popups.Open<PopupReward>().setReward(0, new BTBoxReward { resultType = "COIN", resultCount = 5 }, null));
+		TapThrough("TUTORIAL_TYPE2_08");
+		EngineHost.Invoke(() => Popups.Open<PopupGacha>().SetGachaInfo(null));
+		TapThrough("TUTORIAL_TYPE2_09");
+		EngineHost.Invoke(() => Popups.Open<PopupReward>().setReward(0, new BTBoxReward { resultType = "COIN", resultCount = 5 }, null));
+		EngineHost.Run(1f);
+		Assert.Null(TestGame.Find(Type2));
+		TutorialManager.type2Tutorials.Clear();
+		IngameTests.NoErrors();
+	}
 }
