@@ -19,6 +19,7 @@ public class PopupGameStart : MonoBehaviour
 {
 	public BTLabel txt_StageNum;
 	public BTLabel txt_Ranking;
+	public StageFriendRank stageFriendRank;
 	public BTLabel txt_Goal;
 	public BTLabel txt_BestScore;
 	public GameObject[] list_Star;
@@ -104,7 +105,9 @@ public class PopupGameStart : MonoBehaviour
 
 	void setStageInfo(ToC_stagepopup info)
 	{
-		int star = Mathf.Max(info.star, Singleton<UIManager>.instance.GetStageData(stage).star);
+		StageData data = Singleton<UIManager>.instance.GetStageData(stage);
+		int star = Mathf.Max(info.star, data.star);
+		stageFriendRank.Set_StageFriendRank(data.friends);
 		for (int i = 0; i < list_Star.Length; i++)
 			list_Star[i].SetActive(i < star);
 

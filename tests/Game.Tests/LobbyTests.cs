@@ -113,6 +113,13 @@ public class LobbyTests
 		Assert.True(pile.list_Profile[0].gameObject.activeSelf);
 		Assert.False(pile.list_Profile[1].gameObject.activeSelf);
 		Assert.False(TestGame.Find(Map + "/FriendProfiles/FriendProfile_02").activeSelf);
+
+		// the stage popup lists the stage's friends, a slot each
+		PopupGameStart.sendStagePopup(2, null, null);
+		Assert.True(EngineHost.RunUntil(() => Singleton<PopupManager>.instance.FindOpenPopup<PopupGameStart>() != null, 3f));
+		EngineHost.Run(0.5f);
+		StageFriendRank rank = Singleton<PopupManager>.instance.FindOpenPopup<PopupGameStart>().stageFriendRank;
+		Assert.Equal(new[] { true, false, false }, rank.list_StageFriendRank.Select(f => f.activeSelf));
 		Assert.Empty(EngineHost.Errors);
 	}
 
