@@ -85,7 +85,7 @@ public class ChallengeScene : MonoBehaviour
 
 	static int owned(string code)
 	{
-		ItemStateData state = Singleton<UIManager>.instance.list_ItemStateData.Find(i => i.itemCode == code);
+		ItemStateData state = GameManager.itemState(code);
 		return state != null ? state.itemAmount : 0;
 	}
 
@@ -130,13 +130,11 @@ public class ChallengeScene : MonoBehaviour
 		req.boosters = chosen.ConvertAll(code => new ItemInfo { itemCode = code, itemAmount = 1 });
 		Singleton<NetworkManager>.instance.sendPacket(req, (ToC_Base res) => {
 			List<ItemInfo> used = (res as ToC_challengestart).boosters ?? new List<ItemInfo>();
-			GlobalDataManager.plus3 = used.Exists(b => b.itemCode == "BS_ADDTURN");
-			GlobalDataManager.superBomb = used.Exists(b => b.itemCode == "BS_CTBOMB");
-			GlobalDataManager.boosterDoubleBlk = used.Exists(b => b.itemCode == "BS_DBLBLOCK");
-			GlobalDataManager.swap = used.Exists(b => b.itemCode == "BS_SWAP");
+			PopupGameStart.clearBoosterFlags();
 			foreach (ItemInfo booster in used)
 			{
-				ItemStateData state = Singleton<UIManager>.instance.list_ItemStateData.Find(i => i.itemCode == booster.itemCode);
+				PopupGameStart.boosterFlag(booster.itemCode, true);
+				ItemStateData state = GameManager.itemState(booster.itemCode);
 				if (state != null)
 					state.itemAmount -= booster.itemAmount;
 			}

@@ -475,11 +475,6 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    void resetFrontLayers()
-    {
-        restoreLayers(new List<GameObject>(orgLayers.Keys));
-    }
-
     public void playGameBGM()
     {
         Singleton<SoundManager>.instance.PlayBGM(stageType == "finale" ? "bgm_ingame_finale" : "bgm_ingame", true);
@@ -844,7 +839,7 @@ public class GameManager : MonoBehaviour
             shapeManager.insertCurrent(EN_CNST.BOMB_SUPER);
         doubleGoal = GlobalDataManager.boosterDoubleBlk;
         btn_Swap.SetActive(GlobalDataManager.swap);
-        GlobalDataManager.plus3 = GlobalDataManager.superBomb = GlobalDataManager.boosterDoubleBlk = GlobalDataManager.swap = false;
+        PopupGameStart.clearBoosterFlags();
     }
 
     bool canUseInput()
@@ -865,7 +860,7 @@ public class GameManager : MonoBehaviour
         shapeManager.FindRcdPositionAgain();
     }
 
-    static ItemStateData itemState(string code)
+    public static ItemStateData itemState(string code)
     {
         return Singleton<UIManager>.instance.list_ItemStateData.Find(i => i.itemCode == code);
     }

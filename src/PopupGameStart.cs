@@ -55,7 +55,7 @@ public class PopupGameStart : MonoBehaviour
 			uiManager.list_Item = info.items ?? new List<ItemInfoPopup>();
 			uiManager.stageType = string.IsNullOrEmpty(info.stageType) ? "normal" : info.stageType;
 			GlobalDataManager.bestScore = info.bestScore;
-			GlobalDataManager.plus3 = GlobalDataManager.superBomb = GlobalDataManager.boosterDoubleBlk = GlobalDataManager.swap = false;
+			clearBoosterFlags();
 
 			PopupGameStart popup = Singleton<PopupManager>.instance.Open<PopupGameStart>();
 			popup.Init(stage, onClose);
@@ -117,7 +117,7 @@ public class PopupGameStart : MonoBehaviour
 	}
 
 	// The flag of a booster chosen for the stage (set: choose or drop it).
-	static bool boosterFlag(string code, bool? set = null)
+	public static bool boosterFlag(string code, bool? set = null)
 	{
 		switch (code)
 		{
@@ -127,6 +127,12 @@ public class PopupGameStart : MonoBehaviour
 			case "BS_SWAP":     if (set.HasValue) GlobalDataManager.swap = set.Value; return GlobalDataManager.swap;
 		}
 		return false;
+	}
+
+	// No booster chosen.
+	public static void clearBoosterFlags()
+	{
+		GlobalDataManager.plus3 = GlobalDataManager.superBomb = GlobalDataManager.boosterDoubleBlk = GlobalDataManager.swap = false;
 	}
 
 	void refreshBoosters()
