@@ -28,7 +28,13 @@ namespace GameServer
 
 		public List<User> Friends(User user)
 		{
-			return users.Values.Where(u => u != user && u.snsId != null && user.snsFriends.Any(f => f.userType == u.snsType && f.snsId == u.snsId)).ToList();
+			return users.Values.Where(u => u != user && IsFriend(user, u)).ToList();
+		}
+
+		// u is on the user's SNS friend list.
+		static bool IsFriend(User user, User u)
+		{
+			return u.snsId != null && user.snsFriends.Any(f => f.userType == u.snsType && f.snsId == u.snsId);
 		}
 
 		void Reached(User user)

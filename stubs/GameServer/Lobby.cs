@@ -51,7 +51,7 @@ namespace GameServer
 		// The users of the user's SNS friend list (and the user, with self) whose furthest stage is in [first, last].
 		List<StageFriendData> FriendsBetween(User user, int first, int last, bool self)
 		{
-			var friends = users.Values.Where(u => u == user ? self : u.snsId != null && user.snsFriends.Any(f => f.userType == u.snsType && f.snsId == u.snsId));
+			var friends = users.Values.Where(u => u == user ? self : IsFriend(user, u));
 			return friends.Where(f => MaxStage(f) >= first && MaxStage(f) <= last)
 				.Select(f => new StageFriendData { userId = f.userId, userType = f.snsType, snsId = f.snsId, curCharCode = f.curCharCode })
 				.Take(FriendsShown).ToList();

@@ -64,7 +64,7 @@ namespace GameServer
 		List<StageRankData> StageRanking(User user, int stage)
 		{
 			var list = users.Values
-				.Where(u => u == user || u.snsId != null && user.snsFriends.Any(f => f.userType == u.snsType && f.snsId == u.snsId))
+				.Where(u => u == user || IsFriend(user, u))
 				.Where(u => u.stageRecords.ContainsKey(stage) && u.stageRecords[stage].bestScore > 0)
 				.OrderByDescending(u => u.stageRecords[stage].bestScore)
 				.Select(u => new StageRankData { score = u.stageRecords[stage].bestScore, userId = u.userId, userName = u.userName, userType = u.snsType, snsId = u.snsId, charCode = u.curCharCode })
