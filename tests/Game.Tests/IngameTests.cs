@@ -29,12 +29,7 @@ public class IngameTests
 		Singleton<UIManager>.instance.stageType = "normal";
 		foreach (string ep in Directory.GetFiles(TestGame.Server.DataFolder, "*.ep"))      // as the data loader leaves them
 			File.Copy(ep, Path.Combine(Application.persistentDataPath, Path.GetFileName(ep)), true);
-
-		if (!MasterData.instance.isLoaded) {
-			string db = Path.Combine(Path.GetTempPath(), "game-tests", "GameData-" + Guid.NewGuid().ToString("N") + ".db");
-			File.WriteAllBytes(db, TestGame.Server.dataFiles["GameData.db"]);
-			MasterData.instance.loadDataFromSqlite(new Dictionary<string, Sqlite> { { "GameData.db", new Sqlite(db) } });
-		}
+		TestGame.LoadMasterData();
 		return user;
 	}
 

@@ -21,12 +21,7 @@ public class MailTests
 	// A new user past the prologue, in the lobby, with the master data of the server's GameData.db.
 	static User InLobby(Action<User> before = null)
 	{
-		User user = SignIn();
-		user.prologDone = true;
-		TutorialManager.type1Step = TutorialManager.Type1Step.noNeed;
-		UI.b_FirstEnterEpisodeScene = true;
-		UI.lastClearStageIndex = -1;
-		UI.list_Alarm.Clear();
+		User user = TestGame.SignIn();
 		UI.list_GiftData.Clear();
 		UI.list_ItemStateData.Clear();
 		if (before != null)
@@ -34,21 +29,6 @@ public class MailTests
 		LoadScene("Episode");
 		Assert.True(RunUntil(() => EpisodeManager.pushBoard != null && Popups.panelUITop != null && Popups.panelUITop.gameObject.activeSelf, 5f), string.Join("\n", Errors));
 		Run(1f);
-		return user;
-	}
-
-	// A new user signed in (as the title leaves it), the master data read.
-	static User SignIn()
-	{
-		string dir = TestGame.NewPlayer();
-		TestGame.LoadMasterData();
-		foreach (var file in TestGame.Server.dataFiles.Where(f => f.Key.EndsWith(".ep")))
-			File.WriteAllBytes(Path.Combine(dir, file.Key), file.Value);
-		User user = TestGame.Server.CreateUser();
-		GlobalDataManager.ClearUserData();
-		GlobalDataManager.UserData.userID = user.userId;
-		GlobalDataManager.UserData.accessToken = user.accessToken;
-		Singleton<NetworkManager>.instance.hmac = user.hmacKey;
 		return user;
 	}
 
@@ -431,7 +411,7 @@ public class MailTests
 	static User ClearStageOne(EventStageClearData ev)
 	{
 		TestGame.Server.stageEvent.Add(ev);
-		User user = SignIn();
+		User user = TestGame.SignIn();
 		GlobalDataManager.UserData.userCharCode = "C_CH01_001";
 		GlobalDataManager.UserData.playChaData = new CharacterData { charCode = "C_CH01_001", tierNo = 1, level = 1 };
 		GlobalDataManager.keyBlockGen = true;
