@@ -36,7 +36,7 @@ namespace GameServer
 		void CheckChallenge(int eventTplId, int stage)
 		{
 			if (!challenge || ChallengeRemain() <= 0 || eventTplId != ChallengeTplId)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NO_EVENT", "event " + eventTplId);
+				throw new ServerError(RuleRefused, "ERROR_NO_EVENT", "event " + eventTplId);
 			if (stage < 1 || stage > challengeStages.Length)
 				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_INVALID_REQUEST", "stage " + stage);
 		}

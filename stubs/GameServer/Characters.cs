@@ -9,9 +9,7 @@
 // lounge counts the characters got since the last character scene visit.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Microsoft.Data.Sqlite;
 
 namespace GameServer
 {
@@ -39,39 +37,13 @@ namespace GameServer
 		{
 			if (charTiers != null)
 				return;
-			string temp = Path.Combine(Path.GetTempPath(), "GameServer-" + Guid.NewGuid().ToString("N") + ".db");
-			File.WriteAllBytes(temp, dataFiles["GameData.db"]);
-			try {
-				using (var db = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = temp, Pooling = false }.ToString())) {
-					db.Open();
-					charTiers = Rows(db, "SELECT charcode, tier FROM charinfo WHERE active = 1").ToDictionary(r => (string)r[0], r => Convert.ToInt32(r[1]));
-					breakCosts = Rows(db, "SELECT tier, breakcost FROM chargrade").ToDictionary(r => Convert.ToInt32(r[0]), r => ((string)r[1]).Split(','));
-					gradeCaps = Rows(db, "SELECT tier, maxlevel, breaklevel, limitcount FROM chargrade").ToDictionary(r => Convert.ToInt32(r[0]), r => new[] { Convert.ToInt32(r[1]), Convert.ToInt32(r[2]), Convert.ToInt32(r[3]) });
-					startValues = Rows(db, "SELECT startkey, startvalue FROM startdata").ToDictionary(r => (string)r[0], r => (string)r[1]);
-					levelExp = Rows(db, "SELECT tier, level, exp FROM charlevel ORDER BY level").GroupBy(r => Convert.ToInt32(r[0])).ToDictionary(g => g.Key, g => g.Select(r => Convert.ToInt32(r[2])).ToArray());
-				}
-			}
-			finally {
-				File.Delete(temp);
-			}
+			charTiers = Master("SELECT charcode, tier FROM charinfo WHERE active = 1").ToDictionary(r => (string)r[0], r => Convert.ToInt32(r[1]));
+			breakCosts = Master("SELECT tier, breakcost FROM chargrade").ToDictionary(r => Convert.ToInt32(r[0]), r => ((string)r[1]).Split(','));
+			gradeCaps = Master("SELECT tier, maxlevel, breaklevel, limitcount FROM chargrade").ToDictionary(r => Convert.ToInt32(r[0]), r => new[] { Convert.ToInt32(r[1]), Convert.ToInt32(r[2]), Convert.ToInt32(r[3]) });
+			startValues = Master("SELECT startkey, startvalue FROM startdata").ToDictionary(r => (string)r[0], r => (string)r[1]);
+			levelExp = Master("SELECT tier, level, exp FROM charlevel ORDER BY level").GroupBy(r => Convert.ToInt32(r[0])).ToDictionary(g => g.Key, g => g.Select(r => Convert.ToInt32(r[2])).ToArray());
 		}
 		Dictionary<int, int[]> levelExp;                        // tier -> exp of levels 1..n
-
-		static List<object[]> Rows(SqliteConnection db, string sql)
-		{
-			var rows = new List<object[]>();
-			using (var cmd = db.CreateCommand()) {
-				cmd.CommandText = sql;
-				using (var r = cmd.ExecuteReader()) {
-					while (r.Read()) {
-						var row = new object[r.FieldCount];
-						r.GetValues(row);
-						rows.Add(row);
-					}
-				}
-			}
-			return rows;
-		}
 
 		public int StartValue(string key)
 		{
@@ -152,7 +124,7 @@ namespace GameServer
 			string[] costs = breakCosts[c.tierNo];
 			int cost = Convert.ToInt32(costs[Math.Min(c.breakCount + 1, costs.Length) - 1].Trim());
 			if (!user.PayCoins(cost))
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_COIN");
+				throw new ServerError(RuleRefused, "ERROR_NOT_ENOUGH_COIN");
 			c.breakCount++;
 			return new ToC_limitbreakwithcoin { myBuddy = Packet(user, c, null) };
 		}
@@ -164,13 +136,13 @@ namespace GameServer
 				if (user.gachaTicket > 0)
 					user.gachaTicket--;
 				else if (!user.PayRubies(StartValue("gacha_ruby_price")))
-					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_RUBY");
+					throw new ServerError(RuleRefused, "ERROR_NOT_ENOUGH_RUBY");
 			}
 			else if (req.purchaseType == 2) {
 				if (user.coinGachaTicket > 0)
 					user.coinGachaTicket--;
 				else if (!user.PayCoins(StartValue("gacha_coin_price")))
-					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_COIN");
+					throw new ServerError(RuleRefused, "ERROR_NOT_ENOUGH_COIN");
 			}
 			else {
 				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_INVALID_REQUEST", "purchaseType " + req.purchaseType);

@@ -1,7 +1,8 @@
 // Stand-in for the game's data (CDN) server: serves info.json and the files it lists under /cdn/.
 // At start it builds GameData.db from data/GameData.sql and then every data/GameData.*.sql in name
 // order, takes every data/*.ep episode map as it is, and writes info.json from what it serves:
-// each file's name, path, size and git blob SHA-1 (what DataLoader.compareHash checks).
+// each file's name, path, size and git blob SHA-1 (what DataLoader.compareHash checks). The server's
+// own rules read the master data through Master(), one connection to that database opened at start.
 // Settings: env GAME_SERVER_DATA (the data folder; default: the nearest "data" folder holding
 // GameData.sql above the program or the working folder), env GAME_DATA_SERVER_URL (the data server
 // address the gateway hands out; default: this server's /cdn/).
@@ -25,6 +26,7 @@ namespace GameServer
 		public readonly SortedDictionary<string, byte[]> dataFiles = new SortedDictionary<string, byte[]>(StringComparer.Ordinal);
 		public string infoJson;
 		public string dataServerUrl;
+		SqliteConnection master;
 
 		partial void OnStart()
 		{
@@ -35,6 +37,35 @@ namespace GameServer
 			foreach (string ep in Directory.GetFiles(DataFolder, "*.ep"))
 				dataFiles[Path.GetFileName(ep)] = File.ReadAllBytes(ep);
 			infoJson = MakeInfo();
+			OpenMaster(dataFiles["GameData.db"]);
+		}
+
+		// The master database opened from a temporary copy, unlinked once open (the connection keeps it).
+		void OpenMaster(byte[] db)
+		{
+			string temp = Path.Combine(Path.GetTempPath(), "GameServer-" + Guid.NewGuid().ToString("N") + ".db");
+			File.WriteAllBytes(temp, db);
+			master = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = temp, Mode = SqliteOpenMode.ReadOnly, Pooling = false }.ToString());
+			master.Open();
+			File.Delete(temp);
+		}
+
+		// Rows of the master data; $0, $1... are the args.
+		public List<object[]> Master(string sql, params object[] args)
+		{
+			var rows = new List<object[]>();
+			using (var cmd = master.CreateCommand()) {
+				cmd.CommandText = sql;
+				for (int i = 0; i < args.Length; i++)
+					cmd.Parameters.AddWithValue("$" + i, args[i]);
+				using (var r = cmd.ExecuteReader())
+					while (r.Read()) {
+						var row = new object[r.FieldCount];
+						r.GetValues(row);
+						rows.Add(row);
+					}
+			}
+			return rows;
 		}
 
 		partial void ServeDataFile(string path, ref byte[] bytes)

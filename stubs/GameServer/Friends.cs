@@ -82,7 +82,7 @@ namespace GameServer
 		{
 			User f = Friends(user).FirstOrDefault(u => u.userId == id);
 			if (f == null)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_FRIEND", "user " + id);
+				throw new ServerError(RuleRefused, "ERROR_NOT_FRIEND", "user " + id);
 			return f;
 		}
 
@@ -90,7 +90,7 @@ namespace GameServer
 		{
 			User f = Friend(user, req.friendId);
 			if (CoolLeft(user.heartSent, f.userId, HeartSendCool) > 0)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_HEART_COOLTIME", "user " + f.userId);
+				throw new ServerError(RuleRefused, "ERROR_HEART_COOLTIME", "user " + f.userId);
 			SendMail(f, MAIL_TYPE.MT_GIFT_HEART, ATTACH_TYPE.AT_HEART, "", 1, "MAIL_FRIEND_HEART", user.userName, user);
 			user.heartSent[f.userId] = DateTime.UtcNow;
 			return new ToC_sendingheart { friend = RankRow(user, f) };
@@ -100,7 +100,7 @@ namespace GameServer
 		{
 			User f = Friend(user, req.friendId);
 			if (CoolLeft(user.heartAsked, f.userId, HeartAskCool) > 0)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_HEART_COOLTIME", "user " + f.userId);
+				throw new ServerError(RuleRefused, "ERROR_HEART_COOLTIME", "user " + f.userId);
 			MailBoxData mail = SendMail(f, MAIL_TYPE.MT_REQ_HEART, ATTACH_TYPE.AT_HEART, "", 1, "MT_FRIEND_REQUESTHEART", "", user);
 			heartRequests[mail.mailId] = user.userId;
 			user.heartAsked[f.userId] = DateTime.UtcNow;

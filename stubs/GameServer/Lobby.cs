@@ -122,10 +122,10 @@ namespace GameServer
 			int episode = MaxEpisode(user);
 			int last = episode * StagesPerEpisode;
 			if (episode >= EpisodeCount())
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_LAST_EPISODE");
+				throw new ServerError(RuleRefused, "ERROR_LAST_EPISODE");
 			StageRecord rec;
 			if (MaxStage(user) < last || !user.stageRecords.TryGetValue(last, out rec) || rec.star <= 0)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_EPISODE_LOCKED");
+				throw new ServerError(RuleRefused, "ERROR_EPISODE_LOCKED");
 
 			user.openedEpisode = episode + 1;
 			user.stageMaxOpen = Math.Max(user.stageMaxOpen, last + 1);

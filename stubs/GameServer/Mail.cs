@@ -2,7 +2,11 @@
 // Taking a gift puts it in the user's state up to the caps (hearts the shop's HeartMax, items and tickets
 // StockMax); what does not fit stays in the mail. A character gift gives that character (Characters.cs), an episode
 // pass opens the next episode. Setting: env GAME_SERVER_MAIL gives every new user these gifts,
-// comma separated ATTACH_TYPE name:code:count (e.g. AT_RUBY::10,AT_ITEM:BS_SWAP:2). Env
+// comma separated ATTACH_TYPE name:code:count[:MAIL_TYPE name, default MT_SYSTEM] (e.g.
+// AT_RUBY::10,AT_ITEM:BS_SWAP:2,AT_EP_PASS::1:MT_EVENT). Env GAME_SERVER_MASS_MESSAGES gives each
+// user these messages once, on their next lounge, with their rewards: comma separated
+// msgType:message[:rewardType:rewardCode:count] (msgType STR_KEY: the message is a string key; else
+// its text; rewardType COIN, RUBY, HEART, ITEM...). Env
 // GAME_SERVER_NOTICES / GAME_SERVER_BANNERS (comma separated banner ids) put up notices shown one
 // by one, and the notice list (the lobby's sysBanners / banners), from the first lounge on.
 // Env GAME_SERVER_STAGE_EVENT runs a stage-clear event for StageEventDays: comma separated
@@ -13,9 +17,7 @@
 // rouletteReward once.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Microsoft.Data.Sqlite;
 using MultiLanguage;
 
 namespace GameServer
@@ -29,12 +31,12 @@ namespace GameServer
 	public partial class User
 	{
 		public List<Mail> mails;                                 // null until first looked at
-		public Dictionary<string, int> itemStock = new Dictionary<string, int>();
 		public HashSet<int> questsCollected = new HashSet<int>();
 		public DateTime rouletteNext = DateTime.MinValue;         // the next spin allowed
 		public int rouletteSpins;
 		public bool rouletteCollected;
 		public HashSet<int> stageEventDone = new HashSet<int>();   // event stages whose reward was sent
+		public HashSet<string> massMessagesGiven = new HashSet<string>();   // GAME_SERVER_MASS_MESSAGES entries handed over
 	}
 
 	public partial class Server
@@ -50,7 +52,7 @@ namespace GameServer
 				user.mails = new List<Mail>();
 				foreach (string gift in (Environment.GetEnvironmentVariable("GAME_SERVER_MAIL") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)) {
 					string[] p = gift.Split(':');
-					SendMail(user, MAIL_TYPE.MT_SYSTEM, Enum.Parse<ATTACH_TYPE>(p[0]), p.Length > 1 ? p[1] : "", p.Length > 2 ? int.Parse(p[2]) : 1, "MAIL_WELCOME");
+					SendMail(user, p.Length > 3 ? Enum.Parse<MAIL_TYPE>(p[3]) : MAIL_TYPE.MT_SYSTEM, Enum.Parse<ATTACH_TYPE>(p[0]), p.Length > 1 ? p[1] : "", p.Length > 2 ? int.Parse(p[2]) : 1, "MAIL_WELCOME");
 				}
 			}
 			user.mails.RemoveAll(m => m.expires <= DateTime.UtcNow);
@@ -107,6 +109,24 @@ namespace GameServer
 			if (roulette.Count > 0 && rouletteEnd > DateTime.UtcNow)
 				res.loginEvent = new LoginEvent { rmnTime = RouletteLeft(), cooltime = RouletteCool(user), completeFlag = user.rouletteCollected ? 1 : 0 };
 			res.mailCount = Mails(user).Count;
+		}
+
+		// The mass messages of the setting that the user has not had yet, their rewards given.
+		void LoungeMassMessages(User user, ToC_lounge res)
+		{
+			foreach (string row in (Environment.GetEnvironmentVariable("GAME_SERVER_MASS_MESSAGES") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)) {
+				if (!user.massMessagesGiven.Add(row))
+					continue;
+				string[] p = row.Split(':');
+				var message = new MassMessage { msgType = p[0], msgKey = p[1], msgInput = p[1] };
+				if (p.Length > 4) {
+					message.rewardType = p[2];
+					message.rewardCode = p[3];
+					message.rewardCount = int.Parse(p[4]);
+					Give(user, p[2], p[3], message.rewardCount);
+				}
+				res.massMessage.Add(message);
+			}
 		}
 
 		// The stage-clear event: its stages, each one's reward sent to the mailbox once it has a star.
@@ -188,34 +208,11 @@ namespace GameServer
 			return 0;
 		}
 
-		// Rows of the master data (the served GameData.db).
-		List<object[]> Master(string sql, params object[] args)
-		{
-			string temp = Path.Combine(Path.GetTempPath(), "GameServer-" + Port + ".db");
-			File.WriteAllBytes(temp, dataFiles["GameData.db"]);
-			var rows = new List<object[]>();
-			using (var db = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = temp, Pooling = false }.ToString())) {
-				db.Open();
-				using (var cmd = db.CreateCommand()) {
-					cmd.CommandText = sql;
-					for (int i = 0; i < args.Length; i++)
-						cmd.Parameters.AddWithValue("$" + i, args[i]);
-					using (var r = cmd.ExecuteReader())
-						while (r.Read()) {
-							var row = new object[r.FieldCount];
-							r.GetValues(row);
-							rows.Add(row);
-						}
-				}
-			}
-			return rows;
-		}
-
 		ToC_gettingmailitem gettingmailitem(User user, ToS_gettingmailitem req)
 		{
 			Mail mail = Mails(user).FirstOrDefault(m => m.data.mailId == req.mailId);
 			if (mail == null)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NO_MAIL", req.mailId.ToString());
+				throw new ServerError(RuleRefused, "ERROR_NO_MAIL", req.mailId.ToString());
 			if (AnswerHeartRequest(user, mail.data)) {
 				user.mails.Remove(mail);
 				return new ToC_gettingmailitem();
@@ -296,7 +293,7 @@ namespace GameServer
 			int episode = (Convert.ToInt32(row[0][0]) - 1) / StagesPerEpisode + 1;
 			QuestData quest = Quests(user, episode).Single(q => q.questId == req.questId);
 			if (quest.completeFlag != QuestAchieved)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_QUEST_NOT_ACHIEVED", "quest " + req.questId);
+				throw new ServerError(RuleRefused, "ERROR_QUEST_NOT_ACHIEVED", "quest " + req.questId);
 
 			if (quest.rewardType == "COIN")
 				user.freeCoin += quest.rewardCount;
@@ -329,16 +326,17 @@ namespace GameServer
 		void RouletteOn()
 		{
 			if (roulette.Count == 0 || rouletteEnd <= DateTime.UtcNow)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NO_EVENT");
+				throw new ServerError(RuleRefused, "ERROR_NO_EVENT");
 		}
 
-		// What does not fit (hearts, tickets over their caps) goes to the mailbox.
-		void Give(User user, string code, int count)
+		// Gives a reward (type COIN, RUBY, HEART, ITEM, TICKET_RG...); what does not fit (hearts, items,
+		// tickets over their caps) goes to the mailbox.
+		void Give(User user, string rewardType, string code, int count)
 		{
-			ATTACH_TYPE type = Enum.Parse<ATTACH_TYPE>("AT_" + code);
-			int rmn = Take(user, new MailBoxData { attachType = (int)type, attachCode = "", attachCount = count }, null);
+			ATTACH_TYPE type = Enum.Parse<ATTACH_TYPE>("AT_" + rewardType);
+			int rmn = Take(user, new MailBoxData { attachType = (int)type, attachCode = code ?? "", attachCount = count }, null);
 			if (rmn > 0)
-				SendMail(user, MAIL_TYPE.MT_EVENT, type, "", rmn, "MAIL_EVENT_REWARD");
+				SendMail(user, MAIL_TYPE.MT_EVENT, type, code, rmn, "MAIL_EVENT_REWARD");
 		}
 
 		ToC_logineventscene logineventscene(User user, ToS_logineventscene req)
@@ -351,9 +349,9 @@ namespace GameServer
 		{
 			RouletteOn();
 			if (RouletteCool(user) > 0)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_ROULETTE_COOLTIME");
+				throw new ServerError(RuleRefused, "ERROR_ROULETTE_COOLTIME");
 			int result = Random.Shared.Next(roulette.Count);
-			Give(user, roulette[result].resultCode, roulette[result].resultCount);
+			Give(user, roulette[result].resultCode, "", roulette[result].resultCount);
 			user.rouletteSpins++;
 			user.rouletteNext = DateTime.UtcNow.AddSeconds(RouletteCoolTime);
 			return new ToC_logineventproc { cooltime = RouletteCool(user), rmnTime = RouletteLeft(), resultOfRoulette = result, eventProc = RouletteProc(user) };
@@ -363,8 +361,8 @@ namespace GameServer
 		{
 			RouletteOn();
 			if (user.rouletteCollected || user.rouletteSpins < RouletteMax)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_ROULETTE_NOT_COMPLETE");
-			Give(user, rouletteReward.resultCode, rouletteReward.resultCount);
+				throw new ServerError(RuleRefused, "ERROR_ROULETTE_NOT_COMPLETE");
+			Give(user, rouletteReward.resultCode, "", rouletteReward.resultCount);
 			user.rouletteCollected = true;
 			return new ToC_logineventreward { cooltime = RouletteCool(user), rmnTime = RouletteLeft(), eventProc = RouletteProc(user) };
 		}

@@ -6,7 +6,6 @@
 // stay. Setting: env GAME_SERVER_MYSTERY_BOX=1 (or Server.mysteryBox) turns it on.
 using System;
 using System.Linq;
-using MultiLanguage;
 
 namespace GameServer
 {
@@ -44,20 +43,17 @@ namespace GameServer
 		ToC_btboxreward btboxreward(User user, ToS_btboxreward req)
 		{
 			if (!mysteryBox)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NO_EVENT");
+				throw new ServerError(RuleRefused, "ERROR_NO_EVENT");
 			MysteryBoxEvent box = Box(user);
 			if (box.boxGrade >= BoxGrades)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "TODAYS_BT_COMPLETE");
+				throw new ServerError(RuleRefused, "TODAYS_BT_COMPLETE");
 			string gacha = "G_BTBOX_0" + (box.boxGrade + 1);
 			int need = Convert.ToInt32(Master("SELECT sellcount FROM gachaprice WHERE gachacode = $0", gacha).Single()[0]);
 			if (box.key < need)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_KEY", box.key + "/" + need);
+				throw new ServerError(RuleRefused, "ERROR_NOT_ENOUGH_KEY", box.key + "/" + need);
 
 			var reward = BoxRewards[box.boxGrade];
-			ATTACH_TYPE type = reward.type == "ITEM" ? ATTACH_TYPE.AT_ITEM : Enum.Parse<ATTACH_TYPE>("AT_" + reward.type);
-			int rmn = Take(user, new MailBoxData { attachType = (int)type, attachCode = reward.code, attachCount = reward.count }, null);
-			if (rmn > 0)
-				SendMail(user, MAIL_TYPE.MT_EVENT, type, reward.code, rmn, "MAIL_EVENT_REWARD");
+			Give(user, reward.type, reward.code, reward.count);
 			user.boxKeysUsed += need;
 			user.boxGrade++;
 			return new ToC_btboxreward { box = Box(user),

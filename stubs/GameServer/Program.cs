@@ -1,5 +1,7 @@
-// Stand-in for the game's server: a console program on 127.0.0.1 (port: env GAME_SERVER_PORT, default 8021).
+// Stand-in for the game's server: a console program on 127.0.0.1 (port: env GAME_SERVER_PORT, default 8021),
+// its users kept in the file of env GAME_SERVER_USERS (default run/users.json).
 using System;
+using System.IO;
 using System.Threading;
 
 namespace GameServer
@@ -10,6 +12,7 @@ namespace GameServer
 		{
 			int port = int.Parse(Environment.GetEnvironmentVariable("GAME_SERVER_PORT") ?? "8021");
 			var server = new Server();
+			server.LoadUsers(Environment.GetEnvironmentVariable("GAME_SERVER_USERS") ?? Path.Combine("run", "users.json"));
 			server.Start(port);
 			Console.WriteLine("game server stand-in on " + server.BaseUrl);
 			var stop = new ManualResetEvent(false);

@@ -3,7 +3,10 @@
 // failures as ToC_Error. Handlers are methods of this partial class named after the code:
 //   ToC_xxx xxx(ToS_xxx req)             for requests made before a session (ToS_Base)
 //   ToC_xxx xxx(User user, ToS_xxx req)  for a signed-in user's requests (ToS_UBase; token and HMAC checked)
-// A handler refuses with `throw new ServerError(code, stringKey)`.
+// A handler refuses with `throw new ServerError(code, stringKey)`: a refusal of the game's rules that a
+// player can meet (too few coins, a cool-down, a locked episode...) with RuleRefused, a code outside
+// ServerResultCode, so that the game shows the message and the player stays where they are; a
+// malformed request with ServerResultCode.INVALID_REQUEST_VALUES, after which the game signs in anew.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,6 +35,7 @@ namespace GameServer
 
 	public partial class Server
 	{
+		public const int RuleRefused = 100;
 		private HttpListener listener;
 		private Thread thread;
 		private readonly object gate = new object();
@@ -93,8 +97,10 @@ namespace GameServer
 					body = ms.ToArray();
 				}
 				string reply;
-				lock (gate)
+				lock (gate) {
 					reply = Dispatch(body, context.Request.Headers["X-Access-Token"], context.Request.Headers["X-Hmac"]);
+					SaveUsers();
+				}
 				Write(context, 200, "application/json", Encoding.UTF8.GetBytes(reply));
 				return;
 			}
@@ -137,6 +143,7 @@ namespace GameServer
 				object[] args;
 				if (handler.GetParameters().Length == 2) {
 					User user = Authorize((ToS_UBase)data, accessToken, hmac, body);
+					RefillHearts(user);
 					args = new object[] { user, data };
 				}
 				else {

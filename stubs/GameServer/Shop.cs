@@ -9,9 +9,7 @@
 // package gives its rubies (chargecount2, paid) and its character (producttype1).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Microsoft.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -22,66 +20,34 @@ namespace GameServer
 		public HashSet<string> usedTransactions = new HashSet<string>();
 		public Dictionary<string, DateTime> sellCoolEnd = new Dictionary<string, DateTime>();
 		public DateTime loungeTime = DateTime.UtcNow;               // when the last lounge reply left
-		public Dictionary<string, int> shopItems = new Dictionary<string, int>();     // boosters bought (item code -> count)
 		public HashSet<string> boughtPackages = new HashSet<string>();
 		public DateTime packageSaleEnd = DateTime.UtcNow.AddDays(7);    // a new user's packages are on sale for a week
 	}
 
 	public partial class Server
 	{
-		public const int HeartMax = 5;
+		public int HeartMax => StartValue("heart_max");
 		// Seconds between two purchases of a product.
 		public static readonly Dictionary<string, int> SellCooltime = new Dictionary<string, int> { { "HEART_COIN", 3600 } };
 
-		byte[] shopDbBytes;
 		Dictionary<string, SellData> sellRows;
 		List<PackageData> packageRows;
 
-		// The master data's selldata and packagedata rows, read from the served GameData.db.
+		// The master data's selldata and packagedata rows.
 		public Dictionary<string, SellData> SellRows()
 		{
-			ReadShopMaster();
+			if (sellRows == null)
+				sellRows = Master("SELECT productcode, producttype, pricetype, price, chargecount, freecount FROM selldata").ToDictionary(r => (string)r[0], r => new SellData {
+					productcode = (string)r[0], producttype = (string)r[1], pricetype = (string)r[2], price = Convert.ToInt32(r[3]), chargecount = Convert.ToInt32(r[4]), freecount = Convert.ToInt32(r[5]) });
 			return sellRows;
 		}
 
 		public List<PackageData> PackageRows()
 		{
-			ReadShopMaster();
+			if (packageRows == null)
+				packageRows = Master("SELECT pg_code, pg_group, sortorder, ui, producttype1, chargecount2 FROM packagedata ORDER BY sortorder").ConvertAll(r => new PackageData {
+					pg_code = (string)r[0], pg_group = r[1] as string ?? "", sortorder = Convert.ToInt32(r[2]), ui = (string)r[3], producttype1 = r[4] as string, chargecount2 = Convert.ToInt32(r[5]) });
 			return packageRows;
-		}
-
-		void ReadShopMaster()
-		{
-			byte[] db;
-			dataFiles.TryGetValue("GameData.db", out db);
-			if (sellRows != null && db == shopDbBytes)
-				return;
-			sellRows = new Dictionary<string, SellData>();
-			packageRows = new List<PackageData>();
-			string temp = Path.Combine(Path.GetTempPath(), "GameShop-" + Guid.NewGuid().ToString("N") + ".db");
-			try {
-				File.WriteAllBytes(temp, db);
-				using (var conn = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = temp, Pooling = false }.ToString())) {
-					conn.Open();
-					var cmd = conn.CreateCommand();
-					cmd.CommandText = "SELECT productcode, producttype, pricetype, price, chargecount, freecount FROM selldata";
-					using (var r = cmd.ExecuteReader()) {
-						while (r.Read())
-							sellRows[r.GetString(0)] = new SellData { productcode = r.GetString(0), producttype = r.GetString(1), pricetype = r.GetString(2),
-								price = r.GetInt32(3), chargecount = r.GetInt32(4), freecount = r.GetInt32(5) };
-					}
-					cmd.CommandText = "SELECT pg_code, pg_group, sortorder, ui, producttype1, chargecount2 FROM packagedata ORDER BY sortorder";
-					using (var r = cmd.ExecuteReader()) {
-						while (r.Read())
-							packageRows.Add(new PackageData { pg_code = r.GetString(0), pg_group = r.IsDBNull(1) ? "" : r.GetString(1), sortorder = r.GetInt32(2),
-								ui = r.GetString(3), producttype1 = r.IsDBNull(4) ? null : r.GetString(4), chargecount2 = r.GetInt32(5) });
-					}
-				}
-			}
-			finally {
-				File.Delete(temp);
-			}
-			shopDbBytes = db;
 		}
 
 		SellData Product(string code)
@@ -130,9 +96,9 @@ namespace GameServer
 			SellData p = Product(req.productCode);
 			DateTime coolEnd;
 			if (user.sellCoolEnd.TryGetValue(p.productcode, out coolEnd) && coolEnd > DateTime.UtcNow)
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "POP_BUYHEART_COIN_NO");
+				throw new ServerError(RuleRefused, "POP_BUYHEART_COIN_NO");
 			if (p.producttype == "HEART" && (user.heart + p.chargecount > HeartMax || user.infHeartEnd > DateTime.UtcNow))
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "POP_BUYHEART_FAIL");
+				throw new ServerError(RuleRefused, "POP_BUYHEART_FAIL");
 
 			bool paid = false;
 			switch (p.pricetype) {
@@ -143,11 +109,11 @@ namespace GameServer
 			case "ruby":
 				paid = user.freeRuby < p.price;
 				if (!user.PayRubies(p.price))
-					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_RUBY");
+					throw new ServerError(RuleRefused, "ERROR_NOT_ENOUGH_RUBY");
 				break;
 			case "coin":
 				if (!user.PayCoins(p.price))
-					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_COIN");
+					throw new ServerError(RuleRefused, "ERROR_NOT_ENOUGH_COIN");
 				break;
 			default:
 				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_INVALID_REQUEST", "price type " + p.pricetype);
@@ -169,8 +135,8 @@ namespace GameServer
 			default:
 				// An item (booster): the reply's count is how many the user has now.
 				int have;
-				user.shopItems.TryGetValue(p.producttype, out have);
-				user.shopItems[p.producttype] = have + p.chargecount + p.freecount;
+				user.itemStock.TryGetValue(p.producttype, out have);
+				user.itemStock[p.producttype] = have + p.chargecount + p.freecount;
 				break;
 			}
 
@@ -182,7 +148,7 @@ namespace GameServer
 				limit = cool + (int)(DateTime.UtcNow - user.loungeTime).TotalSeconds;
 			}
 			int count;
-			if (!user.shopItems.TryGetValue(p.producttype, out count))
+			if (!user.itemStock.TryGetValue(p.producttype, out count))
 				count = p.chargecount + p.freecount;
 			return new ToC_buyinggoods { product = new BT21Product { productCode = p.productcode, productType = p.producttype, count = count, limitCooltime = limit } };
 		}

@@ -1,7 +1,9 @@
 // Stand-in for the game's server: normal stages (popup, start, end, paid continue, friend ranking) and the user's stage progress.
 // Rules: a start spends a heart (none while unlimited hearts run). A clear keeps the best score and
 // stars, opens the next stage, gives 10 coins a star, the key boxes burst and 30 exp to the
-// character played. A continue costs 5 rubies, free ones first. Stages are 1-based over all episodes.
+// character played (its CharacterData, as the Character scene shows it). A continue costs 5 rubies, free ones first. Stages are 1-based over all episodes.
+// Below heart_max, a heart comes back each heart_cooltime seconds (start data), counted from when the
+// count fell below the maximum or unlimited hearts ran out.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +25,6 @@ namespace GameServer
 	{
 		public Dictionary<int, StageRecord> stageRecords = new Dictionary<int, StageRecord>();
 		public int stageMaxOpen = 1;                            // highest open stage
-		public Dictionary<string, int> stageCharExp = new Dictionary<string, int>();
 		public int stageKeys;
 		public int stagePlaying;                                // stage started and not ended, 0: none
 		public string stagePlayChar;
@@ -39,8 +40,24 @@ namespace GameServer
 
 	public partial class Server
 	{
-		public const int StagesPerEpisode = 17;
+		public int StagesPerEpisode => StartValue("episode_maxstage");
 		public const int ContinueRuby = 5;
+
+		// Adds the hearts come back since the user's last request.
+		void RefillHearts(User user)
+		{
+			int cool = StartValue("heart_cooltime");
+			DateTime now = DateTime.UtcNow, from = user.heartTime > user.infHeartEnd ? user.heartTime : user.infHeartEnd;
+			if (user.heart >= HeartMax || cool <= 0) {
+				user.heartTime = now;
+				return;
+			}
+			if (from >= now)
+				return;
+			int back = (int)((now - from).TotalSeconds / cool);
+			user.heart = Math.Min(HeartMax, user.heart + back);
+			user.heartTime = user.heart >= HeartMax ? now : from.AddSeconds((double)back * cool);
+		}
 
 		// The stage's level in its episode's map file, or null.
 		JObject StageLevel(int stage)
@@ -97,7 +114,7 @@ namespace GameServer
 			SpendBoosters(user, req.boosters, false);
 			if (user.infHeartEnd <= DateTime.UtcNow) {
 				if (user.heart <= 0)
-					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_HEART");
+					throw new ServerError(RuleRefused, "ERROR_NOT_ENOUGH_HEART");
 				user.heart--;
 			}
 			List<ItemInfo> boosters = SpendBoosters(user, req.boosters, true);
@@ -111,10 +128,10 @@ namespace GameServer
 		{
 			CheckStage(user, req.stage);
 			StageRecord rec = user.StageRecord(req.stage);
-			string charCode = user.stagePlayChar ?? user.curCharCode;
-			int prevExp;
-			user.stageCharExp.TryGetValue(charCode, out prevExp);
-			var res = new ToC_stageend { stage = req.stage, score = req.score, star = req.star, flag = req.flag, prevExp = prevExp, curExp = prevExp };
+			CharacterData buddy;
+			if (user.stagePlayChar == null || !user.characters.TryGetValue(user.stagePlayChar, out buddy))
+				buddy = user.characters[user.curCharCode];
+			var res = new ToC_stageend { stage = req.stage, score = req.score, star = req.star, flag = req.flag, prevExp = buddy.exp, curExp = buddy.exp };
 			user.stagePlaying = 0;
 
 			if (req.flag == 2) {
@@ -123,10 +140,9 @@ namespace GameServer
 				rec.bestScore = Math.Max(rec.bestScore, req.score);
 				res.coin = 10 * star;
 				res.key = Math.Max(0, req.key);
-				res.curExp = prevExp + 30;
+				res.curExp = buddy.exp += 30;
 				user.freeCoin += res.coin;
 				user.stageKeys += res.key;
-				user.stageCharExp[charCode] = res.curExp;
 				res.stageClearEvent = StageEventReward(user, req.stage);
 				if (req.stage == user.stageMaxOpen) {
 					user.stageMaxOpen++;
@@ -141,7 +157,7 @@ namespace GameServer
 
 			res.maxStage = MaxStage(user);
 			res.maxEpisode = MaxEpisode(user);
-			res.myBuddy = new CharacterData { charCode = charCode, exp = res.curExp };
+			res.myBuddy = Packet(user, buddy, null);
 			return res;
 		}
 
@@ -149,7 +165,7 @@ namespace GameServer
 		{
 			CheckStage(user, req.stage);
 			if (!user.PayRubies(ContinueRuby))
-				throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_NOT_ENOUGH_RUBY");
+				throw new ServerError(RuleRefused, "ERROR_NOT_ENOUGH_RUBY");
 			user.StageRecord(req.stage).continues++;
 			return new ToC_stagecontinue();
 		}

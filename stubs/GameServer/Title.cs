@@ -1,8 +1,8 @@
 // Stand-in for the game's server: the gateway (bt21endpoint), guest and SNS login, the SNS friend
 // list and the heartbeat. Settings: env GAME_SERVER_STATE=maintenance answers the gateway with
 // serverState 0, env GAME_SERVER_UPDATE=1 with versionUpdate 1.
-// A guest is known by its device key (mid), an SNS user by type and id. The state is in memory
-// only: a key or SNS id the server does not know (e.g. after a restart) starts a new account.
+// A guest is known by its device key (mid), an SNS user by type and id; a key or SNS id the server
+// does not know starts a new account.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -20,6 +20,7 @@ namespace GameServer
 		public int chargedCoin;
 		public int freeCoin = 1000;
 		public int heart = 5;
+		public DateTime heartTime = DateTime.UtcNow;            // where the refill of the next heart counts from
 		public DateTime infHeartEnd = DateTime.MinValue;
 		public int gachaTicket;
 		public int coinGachaTicket;

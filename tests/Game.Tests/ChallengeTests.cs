@@ -74,7 +74,7 @@ public class ChallengeTests
 			rival.userName = "Rival";
 			rival.challengeBest[2] = 1200;
 			User user = SignIn();
-			user.shopItems["BS_CTBOMB"] = 1;
+			user.itemStock["BS_CTBOMB"] = 1;
 			server.challengeStages[0].timeLimit = 3;
 
 			EngineHost.LoadScene("Episode");
@@ -97,7 +97,7 @@ public class ChallengeTests
 			Assert.True(TestGame.Find(Panel + "/Boosters/BS_CTBOMB/Check").activeSelf);
 			Tap(Panel + "/Stages/Stage1", go => Scene().Clicked_Stage());
 			GameManager gm = Play();
-			Assert.Equal(0, user.shopItems["BS_CTBOMB"]);
+			Assert.Equal(0, user.itemStock["BS_CTBOMB"]);
 			Assert.Equal(1, user.challengePlaying);
 			Assert.Equal("TIMELIMIT", Singleton<UIManager>.instance.stageType);
 			Assert.Equal("00:03", gm.timeUI.txt_Time.text);
@@ -132,7 +132,7 @@ public class ChallengeTests
 		Server server = Event();
 		try {
 			User user = SignIn();
-			user.shopItems["IT_MGCBRUSH"] = 2;
+			user.itemStock["IT_MGCBRUSH"] = 2;
 			EngineHost.LoadScene("Challenge");
 			WaitFor("Challenge");
 			Tap(Panel + "/Stages/Stage2", go => Scene().Clicked_Stage());
@@ -141,7 +141,7 @@ public class ChallengeTests
 
 			EngineHost.Invoke(() => gm.tapItem("IT_MGCBRUSH"));
 			EngineHost.Run(0.5f);
-			Assert.Equal(1, user.shopItems["IT_MGCBRUSH"]);
+			Assert.Equal(1, user.itemStock["IT_MGCBRUSH"]);
 			Assert.Equal(GameState.GS_CHANGE_BLOCK, gm.gameState);
 			EngineHost.Invoke(() => gm.closeItemTip());
 			EngineHost.Run(2f);
@@ -220,10 +220,10 @@ public class ChallengeTests
 			Refused("ERROR_INVALID_REQUEST", a, new ToS_challengeend { eventTplId = 1, stage = 1, score = 900 });
 			Refused("ERROR_NO_EVENT", a, new ToS_challengestart { eventTplId = 2, stage = 1 });
 			Refused("ERROR_INVALID_REQUEST", a, new ToS_challengestart { eventTplId = 1, stage = 4 });
-			a.shopItems["BS_SWAP"] = 1;
+			a.itemStock["BS_SWAP"] = 1;
 			Refused("ERROR_NOT_ENOUGH_ITEM", a, new ToS_challengestart { eventTplId = 1, stage = 1,
 				boosters = new() { new ItemInfo { itemCode = "BS_SWAP" }, new ItemInfo { itemCode = "BS_CTBOMB" } } });
-			Assert.Equal(1, a.shopItems["BS_SWAP"]);
+			Assert.Equal(1, a.itemStock["BS_SWAP"]);
 
 			void play(User u, int stage, int score) {
 				Call(u, new ToS_challengestart { eventTplId = 1, stage = stage });

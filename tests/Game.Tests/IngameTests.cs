@@ -169,7 +169,7 @@ public class IngameTests
 		Assert.Equal(2, user.StageRecord(1).star);
 		Assert.Equal(2, user.stageMaxOpen);
 		Assert.Equal(1000 + 20, user.freeCoin);
-		Assert.Equal(30, user.stageCharExp["C_CH01_001"]);
+		Assert.Equal(30, user.characters["C_CH01_001"].exp);
 		Assert.True(gm.CFScreen.clearScreen.activeSelf);
 		Assert.Equal(0, Singleton<UIManager>.instance.lastClearStageIndex);
 		Assert.Equal(1, Singleton<UIManager>.instance.nextStageOpenFlag);

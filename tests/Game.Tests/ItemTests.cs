@@ -35,7 +35,7 @@ public class ItemTests
 	{
 		Level level = Board(20, 5, blocks, shapes);
 		GameServer.User user = SignIn(new List<Level> { level });
-		user.shopItems["IT_MGCBRUSH"] = owned;
+		user.itemStock["IT_MGCBRUSH"] = owned;
 		user.stagePlaying = 1;
 		Singleton<UIManager>.instance.list_ItemStateData = new List<ItemStateData> { new ItemStateData { itemCode = "IT_MGCBRUSH", itemAmount = owned } };
 		EngineHost.LoadScene("Ingame");
@@ -47,7 +47,7 @@ public class ItemTests
 	{
 		var levels = JsonReader.Deserialize<ThemeFile>(File.ReadAllText(Path.Combine(TestGame.Server.DataFolder, "Episode1.ep"))).levels;
 		GameServer.User user = SignIn(levels);
-		user.shopItems["BS_DBLBLOCK"] = 2;
+		user.itemStock["BS_DBLBLOCK"] = 2;
 		user.freeRuby = 10;
 		GlobalDataManager.UserData.userRuby = 10;
 		GlobalDataManager.swap = true;                      // left from an earlier popup: dropped
@@ -82,8 +82,8 @@ public class ItemTests
 
 		popup.Clicked_Start();
 		GameManager gm = WaitForPlay();
-		Assert.Equal(0, user.shopItems["BS_ADDTURN"]);
-		Assert.Equal(1, user.shopItems["BS_DBLBLOCK"]);
+		Assert.Equal(0, user.itemStock["BS_ADDTURN"]);
+		Assert.Equal(1, user.itemStock["BS_DBLBLOCK"]);
 		Assert.Equal(1, Singleton<UIManager>.instance.list_ItemStateData.Single(i => i.itemCode == "BS_DBLBLOCK").itemAmount);
 		Assert.Equal("23", gm.txt_Turn.text);
 		NoErrors();
@@ -94,7 +94,7 @@ public class ItemTests
 	{
 		var levels = JsonReader.Deserialize<ThemeFile>(File.ReadAllText(Path.Combine(TestGame.Server.DataFolder, "Episode1.ep"))).levels;
 		GameServer.User user = SignIn(levels);
-		user.shopItems["BS_ADDTURN"] = 1;
+		user.itemStock["BS_ADDTURN"] = 1;
 		EngineHost.LoadScene("Episode");
 		EngineHost.Run(3f);
 		PopupGameStart.sendStagePopup(0);
@@ -104,7 +104,7 @@ public class ItemTests
 		Popup<PopupGameStart>().Clicked_Start();
 		EngineHost.Run(1f);
 		Assert.Equal(MasterData.instance.getString("ERROR_NOT_ENOUGH_ITEM"), Popup<PopupSystem>().txt_Desc.text);
-		Assert.Equal(1, user.shopItems["BS_ADDTURN"]);
+		Assert.Equal(1, user.itemStock["BS_ADDTURN"]);
 		Assert.Equal(5, user.heart);
 		Assert.Equal(0, user.StageRecord(1).plays);
 		Assert.Equal("Episode", SceneManager.GetActiveScene().name);
@@ -140,7 +140,7 @@ public class ItemTests
 		GameManager gm = StageWithItem(Rows(0), 1, LevelShapeType.I2, LevelShapeType.O4, LevelShapeType.V3, LevelShapeType.HorizontalBomb);
 		EngineHost.Invoke(() => gm.tapItem("IT_MGCBRUSH"));
 		EngineHost.Run(0.5f);
-		Assert.Equal(0, Me().shopItems["IT_MGCBRUSH"]);
+		Assert.Equal(0, Me().itemStock["IT_MGCBRUSH"]);
 		Assert.Equal("+", TestGame.Find<UILabel>("UI Root/Ingame/Items/IT_MGCBRUSH/Count").text);
 		Assert.Equal(GameState.GS_CHANGE_BLOCK, gm.gameState);
 		Assert.True(gm.blockUI.obj_ItemUse.activeSelf);
@@ -172,7 +172,7 @@ public class ItemTests
 		Assert.False(gm.bottomItemTipUI.gameObject.activeSelf);
 		Assert.Equal(GameState.GS_PLAY, gm.gameState);
 		Assert.Equal(IN_STAT.READY, gm.shapeManager.inputStatus);
-		Assert.Equal(1, Me().shopItems["IT_MGCBRUSH"]);
+		Assert.Equal(1, Me().itemStock["IT_MGCBRUSH"]);
 		NoErrors();
 	}
 
@@ -193,7 +193,7 @@ public class ItemTests
 		Popup<PopupSystem>().OnClickOk();
 		EngineHost.Run(1f);
 		Assert.Equal(300, user.freeCoin);
-		Assert.Equal(0, user.shopItems["IT_MGCBRUSH"]);     // bought one, used it
+		Assert.Equal(0, user.itemStock["IT_MGCBRUSH"]);     // bought one, used it
 		Assert.Equal(GameState.GS_CHANGE_BLOCK, gm.gameState);
 		gm.closeItemTip();
 		Assert.Equal(GameState.GS_PLAY, gm.gameState);

@@ -229,7 +229,7 @@ public class SettingsTests
 		PopupSetting popup = OpenSetting(out user);
 		user.StageRecord(2).star = 1;
 		user.StageRecord(1).star = 3;
-		int count = TestGame.Server.EpisodeCount() * GameServer.Server.StagesPerEpisode;
+		int count = TestGame.Server.EpisodeCount() * TestGame.Server.StagesPerEpisode;
 		Assert.True(count > 1);
 
 		int errors = EngineHost.Errors.Count;

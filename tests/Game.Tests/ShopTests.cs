@@ -324,7 +324,7 @@ public class ShopTests
 		Assert.Equal("Purchase complete.", SystemText);
 		Ok();
 		Assert.Equal(2, user.freeRuby);
-		Assert.Equal(3, user.shopItems["BS_ADDTURN"]);
+		Assert.Equal(3, user.itemStock["BS_ADDTURN"]);
 		Assert.True(GlobalDataManager.plus3);
 		Assert.True(closed);
 		Assert.False(TestGame.Find(Buy).activeSelf);
