@@ -6,3 +6,7 @@ INSERT OR IGNORE INTO stringtable (strkey, KR, EN, JP, TW) VALUES
 ('WORLDMAP_COMMING_SOON', '새로운 에피소드가 곧 열려요!', 'New episodes are coming soon!', '新しいエピソードがまもなく登場！', '新的章節即將開放！');
 -- The lobby's alarm for the first SNS login fills in its reward.
 UPDATE stringtable SET EN = 'Thanks for logging in with Facebook!\nYou received {0}.' WHERE strkey = 'POP_FBFIRST_LOGIN';
+-- The server's refusals of opening the next episode, shown where the player is.
+INSERT OR REPLACE INTO stringtable (strkey, EN) VALUES
+('ERROR_EPISODE_LOCKED', 'Clear the last stage of this episode first.'),
+('ERROR_LAST_EPISODE', 'This is the last episode for now.');

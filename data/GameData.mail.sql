@@ -62,3 +62,9 @@ INSERT OR REPLACE INTO stringtable (strkey, EN) VALUES
 ('EVENT_SC_ALERT01', 'Stage {0} cleared during the event!'),
 ('ERROR_NOT_ENOUGH_KEY', 'Not enough keys.'),
 ('ERROR_NO_EVENT', 'The event is over.');
+
+-- The server's refusals in the mailbox, the quests and the roulette.
+INSERT OR REPLACE INTO stringtable (strkey, EN) VALUES
+('ERROR_NO_MAIL', 'This gift is no longer in the mailbox.'),
+('ERROR_QUEST_NOT_ACHIEVED', 'This quest is not complete yet.'),
+('ERROR_ROULETTE_COOLTIME', 'You can spin again later.');

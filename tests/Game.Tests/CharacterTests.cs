@@ -35,7 +35,7 @@ public class CharacterTests
 	}
 
 	// The lobby, then its bottom panel's character button.
-	static PanelCharacterList EnterCharacterScene()
+	internal static PanelCharacterList EnterCharacterScene()
 	{
 		EngineHost.LoadScene("Episode");
 		Assert.True(EngineHost.RunUntil(() => EpisodeManager.pushBoard != null && Popups.panelUITop != null && Popups.panelUITop.gameObject.activeSelf, 5f), string.Join("\n", EngineHost.Errors));
@@ -47,7 +47,7 @@ public class CharacterTests
 		return CharacterSceneManager.characterList;
 	}
 
-	static string Text(string path)
+	internal static string Text(string path)
 	{
 		return TestGame.Find<UILabel>(Panel + "/" + path).text;
 	}

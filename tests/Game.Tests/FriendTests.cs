@@ -141,7 +141,15 @@ public class FriendTests
 		Assert.InRange(left, TestGame.Server.HeartSendCool - 5, TestGame.Server.HeartSendCool);
 		Run(3f);
 		Assert.InRange(row.coolTime, left - 4, left - 2);                    // counts down each second
-		Assert.Contains("ERROR_HEART_COOLTIME", Post(me, "sendingheart", friend.userId));
+
+		Confirm(() => Row("Friend").Clicked_SendHeart());                  // again: refused, and the player stays
+		PopupSystem refusal = Popups.FindOpenPopup<PopupSystem>();
+		Assert.Equal(MasterData.instance.getString("ERROR_HEART_COOLTIME"), refusal.txt_Desc.text);
+		Invoke(() => refusal.OnClickOk());
+		Run(1f);
+		Assert.NotNull(Popups.FindOpenPopup<PopupFriendRank>());
+		Assert.Equal(me.userId, GlobalDataManager.UserData.userID);
+		Assert.Equal("Episode", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Single(TestGame.Server.Mails(friend));
 
 		Assert.Empty(Errors);

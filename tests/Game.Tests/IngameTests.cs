@@ -124,8 +124,11 @@ public class IngameTests
 		Assert.Equal(5, user.heart);
 
 		GlobalDataManager.UserData.userHeart = 5;
+		user.heartTime = DateTime.UtcNow.AddHours(-1);           // full since long ago: the refill counts from the start
 		Singleton<PopupManager>.instance.FindOpenPopup<PopupGameStart>().Clicked_Start();
 		GameManager gm = WaitForPlay();
+		EngineHost.Invoke(() => EngineHost.SendApplicationPause(false));     // a heartbeat
+		EngineHost.Run(0.5f);
 		Assert.Equal(4, user.heart);
 		Assert.Equal(4, GlobalDataManager.UserData.userHeart);
 		Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
@@ -188,6 +191,10 @@ public class IngameTests
 		EngineHost.Run(0.5f);
 		Assert.Equal(1, Singleton<UIManager>.instance.lastOpenStageIndex);
 		Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "Episode", 5f));
+
+		PlayerPrefs.SetInt("t3char", 1);                     // the clear's exp, as the Character scene shows it
+		CharacterTests.EnterCharacterScene();
+		Assert.Equal(string.Format("{0:P0}", 0.3f), CharacterTests.Text("obj_MyChaInfo/txt_Exp"));
 	}
 
 	[Fact]

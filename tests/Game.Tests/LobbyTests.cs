@@ -42,7 +42,8 @@ public class LobbyTests
 		user.freeRuby = 12;
 		user.chargedRuby = 3;
 		user.freeCoin = 2500;
-		user.heart = 4;
+		user.heart = 3;
+		user.heartTime = DateTime.UtcNow.AddSeconds(-1800 - 60);     // a heart_cooltime and a minute ago: one came back
 		Clear(user, 5);
 
 		PanelEpisode episode = EnterLobby();
@@ -58,6 +59,7 @@ public class LobbyTests
 		Assert.Equal("15", top.txt_Ruby.text);
 		Assert.Equal("2,500", top.txt_Coin.text);
 		Assert.Equal("4", top.txt_Heart.text);
+		Assert.Equal(4, user.heart);
 		Assert.False(EpisodeManager.uiBottom.obj_MailBoxNew.gameObject.activeSelf);
 		Assert.Empty(EngineHost.Errors);
 	}
@@ -249,7 +251,7 @@ public class LobbyTests
 		GameServer.User user = TestGame.SignIn();
 		Clear(user, 18);
 		user.openedEpisode = 2;
-		user.massMessages.Add(new MassMessage { msgType = "STR_KEY", msgKey = "PUSH_HEART_FULL", rewardType = "COIN", rewardCount = 100 });
+		Environment.SetEnvironmentVariable("GAME_SERVER_MASS_MESSAGES", "STR_KEY:PUSH_HEART_FULL:COIN::100");
 		TestGame.Server.sysBanners.Add(3);
 		TestGame.Server.banners.AddRange(new[] { 1, 2 });
 		Singleton<UIManager>.instance.list_Alarm.Add(new SnsRegReward { rewardType = "RUBY", rewardCount = 10 });
@@ -257,6 +259,7 @@ public class LobbyTests
 			EnterLobby();
 			PopupSystem message = OpenPopup<PopupSystem>();
 			Assert.Equal("Your hearts are full!", message.txt_Desc.text);
+			Assert.Equal(1100, user.freeCoin);
 			message.OnClickOk();
 			EngineHost.Run(0.5f);
 
@@ -282,10 +285,12 @@ public class LobbyTests
 			EngineHost.Run(0.5f);
 			Assert.Empty(Singleton<PopupManager>.instance.openPopups);
 			Assert.Equal(1, PlayerPrefs.GetInt("Review18", 0));
-			Assert.Empty(user.massMessages);
 			Assert.Empty(EngineHost.Errors);
+			EnterLobby();                                       // a message comes once
+			Assert.Null(OpenPopup<PopupSystem>());
 		}
 		finally {
+			Environment.SetEnvironmentVariable("GAME_SERVER_MASS_MESSAGES", null);
 			TestGame.Server.sysBanners.Clear();
 			TestGame.Server.banners.Clear();
 		}

@@ -120,8 +120,9 @@ public class MailTests
 	public void AcceptingAGiftPutsItInTheUserStateAndDropsTheRow()
 	{
 		User user = InLobby(u => {
-			Mail(u, AT_EP_PASS, 1, "", true);
+			Environment.SetEnvironmentVariable("GAME_SERVER_MAIL", "AT_EP_PASS::1:MT_EVENT");     // the server's gift setting
 			Mail(u, AT_CHARACTER, 1, "C_CH04_001", true);
+			Environment.SetEnvironmentVariable("GAME_SERVER_MAIL", null);
 			Mail(u, AT_TICKET_RG, 2);
 			Mail(u, AT_HEART, 3);
 			Mail(u, AT_ITEM, 2, "BS_SWAP", true);
@@ -161,6 +162,10 @@ public class MailTests
 		Assert.Empty(UI.list_GiftData);
 		Run(0.5f);
 		Assert.Null(Popups.FindOpenPopup<PopupMailBoxList>());
+
+		PopupGameStart.sendStagePopup(0);                   // the gifted boosters are offered before a stage
+		Run(0.5f);
+		Assert.Equal("2", TestGame.Find<UILabel>("PopupManager/PopupGameStart(Clone)/Boosters/Booster3/Count").text);
 		Assert.Empty(Errors);
 	}
 

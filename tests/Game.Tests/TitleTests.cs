@@ -230,6 +230,44 @@ public class TitleTests
 		Assert.Equal(user.accessToken, GlobalDataManager.UserData.accessToken);
 	}
 
+	// The server started again on its users file: the next start logs the guest in to the same account.
+	[Fact]
+	public void TheGuestKeepsTheirProgressWhenTheServerStartsAgain()
+	{
+		string file = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N") + ".json");
+		var first = new Server();
+		first.LoadUsers(file);
+		first.Start(0);
+		TestGame.NewPlayer();
+		BTBuildHelper.serverUrl = first.GatewayUrl;
+		StartTitle();
+		Assert.True(EngineHost.RunUntil(LoginButtonsUp, 15f));
+		Tap(() => Title.Clicked_GuestLogin());
+		Tap(() => WaitPopup<PopupSystem>().OnClickOk());
+		AgreeTerms();
+		Assert.True(EngineHost.RunUntil(IntroUp, 10f));
+		User user = first.users[GlobalDataManager.UserData.userID];
+		user.freeCoin = 1234;
+		EngineHost.Invoke(() => EngineHost.SendApplicationPause(false));     // a heartbeat: the file is written
+		EngineHost.Run(1f);
+		first.Stop();
+
+		var second = new Server();
+		second.LoadUsers(file);
+		second.Start(0);
+		try {
+			TestGame.Restart();
+			BTBuildHelper.serverUrl = second.GatewayUrl;
+			StartTitle();
+			SkipIntoEpisode();
+			Assert.True(EngineHost.RunUntil(() => Popups.panelUITop.txt_Coin.text == "1,234", 5f));
+			Assert.Equal(user.userId, GlobalDataManager.UserData.userID);
+		}
+		finally {
+			second.Stop();
+		}
+	}
+
 	[Fact]
 	public void FacebookLoginSendsTheFriendsAndLogsInByItselfNextTime()
 	{
