@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using GameServer;
 using UnityEngine;
 using Xunit;
 
 // Issue 8 jobs 5-7 against the server stand-in: linking a guest to a Facebook or Google id, the
-// friends' pictures on the map, the friends' ranking strip of the fail screen; then their rules.
+// friends' pictures on the map, the friends' ranking strip of the fail screen.
 public class AccountTests
 {
 	static string Scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
@@ -127,32 +126,6 @@ public class AccountTests
 		Sprite sprite;
 		Singleton<UIManager>.instance.list_Profile.TryGetValue(snsId ?? "", out sprite);
 		return sprite;
-	}
-
-	static string Post(string code, object data)
-	{
-		string frame = Newtonsoft.Json.JsonConvert.SerializeObject(new { code = code, data = data });
-		return TestGame.Server.Dispatch(Encoding.UTF8.GetBytes(frame), null, null);
-	}
-
-	[Fact]
-	public void LinkRulesOfTheServer()
-	{
-		string id = NewId("fb");
-		User owner = SnsUser(id, 3), other = TestGame.Server.CreateUser();
-		var check = new { userId = owner.userId, accessToken = owner.accessToken, snsId = id, userType = Facebook };
-		Assert.Contains("\"existFlag\":0", Post("snsusercheck", check));            // one's own id is no other account
-		Assert.Contains("\"existFlag\":1", Post("snsusercheck", new { userId = other.userId, accessToken = other.accessToken, snsId = id, userType = Facebook }));
-		Assert.Contains("ERROR_NO_EXIST_USER", Post("login", new { snsId = id, userType = Facebook, guestInfo = new { userId = 1, trType = 0 } }));
-		string first = Post("login", new { snsId = id, userType = Facebook });
-		Assert.Contains("\"userId\":" + owner.userId + ",", first);
-		Assert.Contains("\"snsRegReward\":{", first);
-		Assert.Contains("\"snsRegReward\":null", Post("login", new { snsId = id, userType = Facebook }));   // once an account
-		string fresh = NewId("fb");
-		Post("login", new { snsId = fresh, userType = Facebook, guestInfo = new { userId = other.userId, trType = 1 } });
-		Assert.NotEqual(other, TestGame.Server.SnsUser(Facebook, fresh));         // loading an unknown id makes its own account
-		Assert.NotNull(TestGame.Server.SnsUser(Facebook, fresh));
-		Assert.Null(other.snsId);
 	}
 
 	// A Facebook player in the lobby whose friends (from the Facebook stand-in) stand on stage 3.

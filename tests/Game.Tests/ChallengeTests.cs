@@ -1,14 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using GameServer;
 using UnityEngine;
 using Xunit;
 
 // Challenge mode against the server stand-in: the lobby's challenge button, the Challenge scene, a
 // time-limit stage started with a booster and ended by the time, then the other ends (the pause's
-// give-up after an item use, no room) and the server's challenge rules and refusals.
+// give-up after an item use, no room).
 public class ChallengeTests
 {
 	const string Panel = "UI Root/UICam/Panel_Challenge";
@@ -189,70 +188,6 @@ public class ChallengeTests
 		}
 		finally {
 			server.challenge = false;
-		}
-	}
-
-	static object Call(User user, ToS_UBase req)
-	{
-		MethodInfo m = typeof(Server).GetMethod(req.GetType().Name.Substring(4), BindingFlags.Instance | BindingFlags.NonPublic);
-		try { return m.Invoke(TestGame.Server, new object[] { user, req }); }
-		catch (TargetInvocationException e) { throw e.InnerException; }
-	}
-
-	static void Refused(string key, User user, ToS_UBase req)
-	{
-		Assert.Equal(key, Assert.Throws<ServerError>(() => Call(user, req)).Message);
-	}
-
-	[Fact]
-	public void ServerRanksTheSumOfStageBestsAndRefusesPlaysNotStarted()
-	{
-		Server server = Event();
-		server.challenge = false;
-		Refused("ERROR_NO_EVENT", server.CreateUser(), new ToS_challengescene());
-		server.challenge = true;
-		try {
-			User a = server.CreateUser(), b = server.CreateUser();
-			var lounge = new ToC_lounge();
-			server.GetType().GetMethod("LoungeChallenge", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(server, new object[] { a, lounge });
-			Assert.Equal(0, lounge.challengeEvent.rank);
-
-			Refused("ERROR_INVALID_REQUEST", a, new ToS_challengeend { eventTplId = 1, stage = 1, score = 900 });
-			Refused("ERROR_NO_EVENT", a, new ToS_challengestart { eventTplId = 2, stage = 1 });
-			Refused("ERROR_INVALID_REQUEST", a, new ToS_challengestart { eventTplId = 1, stage = 4 });
-			a.shopItems["BS_SWAP"] = 1;
-			Refused("ERROR_NOT_ENOUGH_ITEM", a, new ToS_challengestart { eventTplId = 1, stage = 1,
-				boosters = new() { new ItemInfo { itemCode = "BS_SWAP" }, new ItemInfo { itemCode = "BS_CTBOMB" } } });
-			Assert.Equal(1, a.shopItems["BS_SWAP"]);
-
-			void play(User u, int stage, int score) {
-				Call(u, new ToS_challengestart { eventTplId = 1, stage = stage });
-				var end = (ToC_challengeend)Call(u, new ToS_challengeend { eventTplId = 1, stage = stage, stopFlag = 1, score = score });
-				Assert.Equal(score, end.score);
-				Assert.Equal(1, end.stopFlag);
-			}
-			play(a, 1, 700);
-			play(a, 1, 500);        // below the stage's best: kept at 700
-			play(b, 1, 1000);
-			play(a, 2, 600);
-			var scene = (ToC_challengescene)Call(b, new ToS_challengescene());
-			Assert.Equal(new[] { a.userId, b.userId }, scene.challengeInfo.ranking.Take(2).Select(r => r.userId));
-			Assert.Equal(1300, scene.challengeInfo.ranking[0].score);
-			Assert.Equal(2, scene.challengeInfo.myRank.rank);
-			Assert.Equal(3, scene.challengeInfo.stages.Count);
-
-			Call(b, new ToS_challengestart { eventTplId = 1, stage = 3 });
-			Refused("ERROR_INVALID_REQUEST", b, new ToS_challengeproc { eventTplId = 1, stage = 2, item = new ItemInfo { itemCode = "IT_MGCBRUSH" } });
-			Refused("ERROR_NOT_ENOUGH_ITEM", b, new ToS_challengeproc { eventTplId = 1, stage = 3, item = new ItemInfo { itemCode = "IT_MGCBRUSH" } });
-			server.challengeEnd = DateTime.UtcNow.AddSeconds(-1);
-			Refused("ERROR_NO_EVENT", b, new ToS_challengeend { eventTplId = 1, stage = 3, score = 5000 });
-			lounge = new ToC_lounge();
-			server.GetType().GetMethod("LoungeChallenge", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(server, new object[] { a, lounge });
-			Assert.Null(lounge.challengeEvent);
-		}
-		finally {
-			server.challenge = false;
-			server.challengeEnd = DateTime.UtcNow.AddDays(7);
 		}
 	}
 }

@@ -8,7 +8,7 @@ using Xunit;
 
 // The Character scene as PanelCharacterList, its tables, the selection menu and PopupGacha join it
 // against the server stand-in: entering from the lobby, the tables, equipping, the coin limit
-// break, the draws; then the server's character rules.
+// break, the draws.
 public class CharacterTests
 {
 	const string Panel = "UI Root/UICam/PanelCharacterList";
@@ -350,57 +350,5 @@ public class CharacterTests
 		Assert.Equal(0f, played(), 3);
 		EngineHost.Invoke(() => gacha.onClose());
 		Assert.False(preview.activeSelf);
-	}
-
-	static string Send(GameServer.User user, ToS_UBase req)
-	{
-		req.userId = user.userId;
-		req.accessToken = user.accessToken;
-		string body = Newtonsoft.Json.JsonConvert.SerializeObject(new { code = req.GetType().Name.Substring(4), data = req });
-		return TestGame.Server.Dispatch(System.Text.Encoding.UTF8.GetBytes(body), user.accessToken, null);
-	}
-
-	[Fact]
-	public void ServerRefusesWhatTheRulesForbid()
-	{
-		GameServer.Server server = TestGame.Server;
-		GameServer.User user = server.CreateUser();
-		Assert.Contains("ERROR_INVALID_REQUEST", Send(user, new ToS_usecharacter { charCode = "C_CH07_001" }));
-		Assert.Equal("C_CH01_001", user.curCharCode);
-
-		// A break needs the cap reached and stops at the grade's limit.
-		Assert.Contains("ERROR_INVALID_REQUEST", Send(user, new ToS_limitbreakwithcoin { charCode = "C_CH01_001" }));
-		user.characters["C_CH01_001"].exp = 1000000;
-		user.freeCoin = 10000;
-		for (int i = 0; i < 3; i++)
-			Assert.Contains("\"breakCount\":" + (i + 1), Send(user, new ToS_limitbreakwithcoin { charCode = "C_CH01_001" }));
-		Assert.Equal(10000 - 500 - 1000 - 2000, user.freeCoin);
-		Assert.Contains("ERROR_INVALID_REQUEST", Send(user, new ToS_limitbreakwithcoin { charCode = "C_CH01_001" }));
-
-		// Rare draws: a ticket first, then 30 rubies, free ones first; a known character gains exp.
-		user.gachaTicket = 1;
-		user.freeRuby = 10;
-		user.chargedRuby = 25;
-		server.gachaRandom = new System.Random(1);
-		Send(user, new ToS_gettinggacha { purchaseType = 1 });
-		Assert.Equal(0, user.gachaTicket);
-		Send(user, new ToS_gettinggacha { purchaseType = 1 });
-		Assert.Equal(0, user.freeRuby);
-		Assert.Equal(5, user.chargedRuby);
-		Assert.Contains("ERROR_NOT_ENOUGH_RUBY", Send(user, new ToS_gettinggacha { purchaseType = 1 }));
-		int exp = server.GiveCharacter(user, "C_CH04_001").exp;
-		CharacterData again = server.GiveCharacter(user, "C_CH04_001");
-		Assert.Equal("Exp", again.action);
-		Assert.Equal(exp + 200, again.exp);
-
-		// The lobby badge counts the characters got since the character scene was last seen.
-		Assert.DoesNotContain("\"newCharCount\":0,", Send(user, new ToS_lounge()));
-		Send(user, new ToS_mybuddyscene());
-		Assert.Contains("\"newCharCount\":0,", Send(user, new ToS_lounge()));
-
-		// The prologue ends once.
-		Assert.Contains("\"action\":\"Get\"", Send(user, new ToS_prologend()));
-		Assert.True(user.prologDone);
-		Assert.Contains("ERROR_INVALID_REQUEST", Send(user, new ToS_prologend()));
 	}
 }

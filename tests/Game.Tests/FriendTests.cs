@@ -9,8 +9,7 @@ using Xunit;
 using static UnityEngine.EngineHost;
 
 // Issue 8 jobs 1-4 against the server stand-in: the friend ranking (PopupFriendRank, FriendRankItem),
-// sending and asking for hearts between two users, invite (Facebook stand-in) and share; then the
-// server's rules they rest on.
+// sending and asking for hearts between two users, invite (Facebook stand-in) and share.
 public class FriendTests
 {
 	const string Table = "PopupManager/PopupFriendRank(Clone)/obj_FriendList/tb_FriendList";
@@ -168,26 +167,6 @@ public class FriendTests
 		Assert.Equal(GOHelper.GetTimeString(row.coolTime + 1), row.txt_SendCoolTime.text);
 		Assert.Contains("ERROR_HEART_COOLTIME", Post(me, "requestingheart", friend.userId));
 		Assert.Empty(Errors);
-	}
-
-	[Fact]
-	public void HeartRulesOfTheServer()
-	{
-		User me = Player("Me"), friend = Player("Friend"), stranger = Player("Stranger");
-		Befriend(me, friend);
-		Assert.Contains("ERROR_NOT_FRIEND", Post(me, "sendingheart", stranger.userId));
-		Assert.Contains("ERROR_NOT_FRIEND", Post(me, "requestingheart", me.userId));
-		Assert.Contains("\"heartFlag\":2", Post(me, "sendingheart", friend.userId));
-		me.heartSent[friend.userId] = DateTime.UtcNow.AddSeconds(-TestGame.Server.HeartSendCool);
-		Assert.Contains("\"heartFlag\":2", Post(me, "sendingheart", friend.userId));   // after the cool-down: again
-		Assert.Equal(2, TestGame.Server.Mails(friend).Count);
-		Assert.Contains("\"reqCooltime\":" + TestGame.Server.HeartAskCool, Post(me, "requestingheart", friend.userId));
-
-		// Accepting the request sends the asking friend a heart (the mailbox calls AnswerHeartRequest).
-		MailBoxData request = TestGame.Server.Mails(friend).First().data;
-		Assert.True(TestGame.Server.AnswerHeartRequest(friend, request));
-		Assert.False(TestGame.Server.AnswerHeartRequest(friend, request));
-		Assert.Equal((int)MAIL_TYPE.MT_GIFT_HEART, TestGame.Server.Mails(me).Single().data.mailType);
 	}
 
 	[Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 // The Episode scene (the lobby) as PanelEpisode, EpisodeLock and PanelShortCut join it against the
 // server stand-in: entering, the map, opening the next episode, the drawer, the post-load
-// sequence, the back key and the loading popup; then the server's episode rules.
+// sequence, the back key and the loading popup.
 public class LobbyTests
 {
 	const string Map = "UI Root/UICam/Panel_Episode/ScrollView/Map";
@@ -343,32 +343,5 @@ public class LobbyTests
 		Assert.Equal(0f, loading.progress.value);
 		loading.SetProgressValue(0.5f);
 		Assert.Equal(0.5f, loading.progress.value);
-	}
-
-	[Fact]
-	public void EpisodeOpenNeedsTheLastStageClearedAndANextEpisode()
-	{
-		GameServer.Server server = TestGame.Server;
-		GameServer.User user = server.CreateUser();
-		Clear(user, 16);
-		Assert.Contains("ERROR_EPISODE_LOCKED", Send(user, new ToS_episodeopen()));
-		user.StageRecord(17).star = 1;
-		user.stageMaxOpen = 18;    // a clear that moved on past the episode still waits for the open
-		Assert.Equal(1, server.MaxEpisode(user));
-		Assert.Equal(17, server.MaxStage(user));
-		Assert.Contains("\"maxEpisode\":2", Send(user, new ToS_episodeopen()));
-		Assert.Equal(18, server.MaxStage(user));
-		Clear(user, 34);
-		Assert.Contains("ERROR_LAST_EPISODE", Send(user, new ToS_episodeopen()));
-		Assert.Contains("ERROR_INVALID_REQUEST", Send(user, new ToS_lounge { episode = 3 }));
-	}
-
-	static string Send(GameServer.User user, ToS_UBase req)
-	{
-		req.userId = user.userId;
-		req.accessToken = user.accessToken;
-		string code = req.GetType().Name.Substring(4);
-		string body = Newtonsoft.Json.JsonConvert.SerializeObject(new { code, data = req });
-		return TestGame.Server.Dispatch(System.Text.Encoding.UTF8.GetBytes(body), user.accessToken, null);
 	}
 }

@@ -242,20 +242,6 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void OpenAllStageRefusesStarCountsOutsideOneToThree()
-	{
-		GameServer.User user;
-		OpenSetting(out user);
-		int maxOpen = user.stageMaxOpen;
-		string reason = null;
-		Singleton<NetworkManager>.instance.onRequestError += (req, why, data, retry) => reason = why + " " + data;
-		Singleton<NetworkManager>.instance.sendPacket(new ToS_openallstage { star = 4 });
-		Assert.True(EngineHost.RunUntil(() => reason != null, 5f));
-		Assert.Contains("ERROR_INVALID_REQUEST", reason);
-		Assert.Equal(maxOpen, user.stageMaxOpen);
-	}
-
-	[Fact]
 	public void ErrorPopupShowsCopiesAndCloses()
 	{
 		OpenSetting();

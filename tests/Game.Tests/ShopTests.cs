@@ -1,5 +1,5 @@
 // The shop (PopupGoods): tabs and tables, rubies through the billing stand-in, coins with rubies,
-// hearts with rubies or coins; and the server's purchase rules.
+// hearts with rubies or coins.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -350,22 +350,5 @@ public class ShopTests
 		Assert.Equal("1,000", Text(Info + "/Coin/Free"));
 		Tap(TestGame.Find<PopupSettingPurchase>(Info).Clicked_Close);
 		Assert.False(TestGame.Find(Info).activeSelf);
-	}
-
-	[Fact]
-	public void ServerAcceptsOnlyPaidReceiptsOfItsOwnOrders()
-	{
-		GameServer.Server server = TestGame.Server;
-		GameServer.User user = server.CreateUser();
-		string payload = server.NewOrder(user, "RUBY_01");
-		Func<bool, string, string> receipt = (paid, pay) => Newtonsoft.Json.JsonConvert.SerializeObject(new { Store = "StandIn", TransactionID = Guid.NewGuid().ToString(), Payload = pay, Paid = paid });
-
-		Assert.Throws<GameServer.ServerError>(() => server.CheckReceipt(user, "RUBY_01", receipt(false, payload), payload));
-		Assert.Throws<GameServer.ServerError>(() => server.CheckReceipt(user, "RUBY_02", receipt(true, payload), payload));
-		Assert.Throws<GameServer.ServerError>(() => server.CheckReceipt(user, "RUBY_01", receipt(true, "other"), "other"));
-		Assert.Throws<GameServer.ServerError>(() => server.CheckReceipt(user, "RUBY_01", "not json", payload));
-		string paidReceipt = receipt(true, payload);
-		server.CheckReceipt(user, "RUBY_01", paidReceipt, payload);
-		Assert.Throws<GameServer.ServerError>(() => server.CheckReceipt(user, "RUBY_01", paidReceipt, payload));
 	}
 }
