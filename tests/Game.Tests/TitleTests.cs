@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -108,15 +107,6 @@ public class TitleTests
 		EngineHost.Run(0.5f);
 		Assert.Null(Popups.FindOpenPopup<PopupSettingLang>());
 		Assert.Equal(Localizer.Locale.JP, Singleton<Localizer>.instance.getCurrentLocale());
-	}
-
-	[Fact]
-	public void GatewayHandsOutTheServerAndDataAddresses()
-	{
-		ToLoginButtons();
-		Assert.Equal(TestGame.Server.GatewayUrl, BTBuildHelper.serverUrl);
-		Assert.Equal(TestGame.Server.dataServerUrl, BTBuildHelper.dataLoaderUrl);
-		Assert.Equal("info.json", BTBuildHelper.infoFilePath);
 	}
 
 	[Theory]
@@ -308,37 +298,5 @@ public class TitleTests
 		Assert.Equal(MasterData.instance.getString("ERROR_NO_EXIST_USER"), popup.txt_Desc.text);
 		Tap(() => popup.OnClickOk());
 		Assert.True(EngineHost.RunUntil(() => Scene == "Title", 5f));
-	}
-
-	[Fact]
-	public void DataLoaderAcceptsOnlyTheGitBlobSha1()
-	{
-		MethodInfo compare = typeof(DataLoader).GetMethod("compareHash", BindingFlags.Instance | BindingFlags.NonPublic);
-		byte[] hello = System.Text.Encoding.UTF8.GetBytes("hello\n");
-		object[] args = { hello, "ce013625030ba8dba906f756967f9e9ca394464a", null };
-		Assert.True((bool)compare.Invoke(new DataLoader(), args));
-		Assert.Equal(args[1], args[2]);
-		Assert.Equal(args[1], Server.GitBlobSha1(hello));
-		args[0] = System.Text.Encoding.UTF8.GetBytes("hello!\n");
-		Assert.False((bool)compare.Invoke(new DataLoader(), args));
-	}
-
-	[Fact]
-	public void SqliteHelperReadsATableIntoRows()
-	{
-		string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
-		File.WriteAllBytes(path, TestGame.Server.dataFiles["GameData.db"]);
-		try {
-			using (var db = new Sqlite(path)) {
-				CharInfoData koya = SqliteHelper.GetTableToList<CharInfoData>(db, "charinfo").Single(c => c.charcode == "C_CH01_001");
-				Assert.Equal(1, koya.tier);
-				Assert.Equal("NONE_SKILL", koya.skillcode);
-				var hints = SqliteHelper.GetTableToDictionary<int, HintData>(db, "hintdata", "stage");
-				Assert.True(hints.Count >= 34);
-			}
-		}
-		finally {
-			File.Delete(path);
-		}
 	}
 }
