@@ -1,4 +1,4 @@
-// Stand-in for DOTween (DG.Tweening): tweens run in memory, driven each frame by a hidden DontDestroyOnLoad object.
+// Stand-in for DOTween (DG.Tweening): tweens run in memory, driven each frame by the plugin stand-ins' hidden object (StandInDriver).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -115,27 +115,19 @@ namespace DG.Tweening
 		}
 	}
 
-	// The hidden object whose Update drives every tween.
-	class DOTweenComponent : MonoBehaviour
+	// The tweens running; StandInDriver's hidden object advances them each frame.
+	static class TweenManager
 	{
-		static DOTweenComponent instance;
 		internal static readonly List<Tween> tweens = new List<Tween>();
 
 		internal static void Add(Tween t)
 		{
-			if (instance == null)
-			{
-				tweens.Clear();
-				GameObject go = new GameObject("[DOTween]");
-				DontDestroyOnLoad(go);
-				instance = go.AddComponent<DOTweenComponent>();
-			}
+			StandInDriver.Live();
 			tweens.Add(t);
 		}
 
-		void Update()
+		internal static void Advance(float dt)
 		{
-			float dt = Time.deltaTime;
 			foreach (Tween t in tweens.ToArray())
 			{
 				if (t.killed) continue;
@@ -156,15 +148,6 @@ namespace DG.Tweening
 				}
 			}
 			tweens.RemoveAll(t => t.killed);
-		}
-
-		void OnDestroy()
-		{
-			if (instance == this)
-			{
-				tweens.Clear();
-				instance = null;
-			}
 		}
 	}
 
@@ -190,7 +173,7 @@ namespace DG.Tweening
 		public static int Kill(object target, bool complete = false)
 		{
 			int n = 0;
-			foreach (Tween t in DOTweenComponent.tweens.ToArray())
+			foreach (Tween t in TweenManager.tweens.ToArray())
 			{
 				if (t.killed || !Equals(t.target, target)) continue;
 				t.Kill(complete);
@@ -202,7 +185,7 @@ namespace DG.Tweening
 		public static int KillAll(bool complete = false)
 		{
 			int n = 0;
-			foreach (Tween t in DOTweenComponent.tweens.ToArray())
+			foreach (Tween t in TweenManager.tweens.ToArray())
 			{
 				if (t.killed) continue;
 				t.Kill(complete);
@@ -214,7 +197,7 @@ namespace DG.Tweening
 		internal static Tweener Create(object target, float duration, Func<Action<float>> startup)
 		{
 			Tweener t = new Tweener(target, duration, startup);
-			DOTweenComponent.Add(t);
+			TweenManager.Add(t);
 			return t;
 		}
 
@@ -283,7 +266,7 @@ namespace DG.Tweening
 		public static int DOComplete(this Component target, bool withCallbacks = false)
 		{
 			int n = 0;
-			foreach (Tween t in DOTweenComponent.tweens.ToArray())
+			foreach (Tween t in TweenManager.tweens.ToArray())
 			{
 				if (t.killed || t.loops < 0 || !Equals(t.target, target)) continue;
 				t.Finish(withCallbacks);
