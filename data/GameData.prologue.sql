@@ -1,7 +1,7 @@
 -- The prologue's speech bubbles (PrologueUI.setText: TUTORIAL_TYPE1_<step + 1>_<bubble>, step = TutorialManager.Type1Step).
 -- The draw steps (03, 06, 09) have one bubble: the placement moves on.
 INSERT OR IGNORE INTO stringtable (strkey, EN) VALUES
-('TUTORIAL_TYPE1_01_00', 'Welcome to BT21 Puzzle Star!'),
+('TUTORIAL_TYPE1_01_00', 'Welcome to the game!'),
 ('TUTORIAL_TYPE1_01_01', 'Let''s play your first stage.'),
 ('TUTORIAL_TYPE1_02_00', 'This is the block you place next.'),
 ('TUTORIAL_TYPE1_02_01', 'Look at its shape.'),

@@ -1,7 +1,7 @@
 using System;
 
 // Build settings. The game asks the gateway at serverUrl first (env GAME_GATEWAY_URL); its
-// bt21endpoint reply then sets the game server, the data server and the file list path.
+// endpoint reply then sets the game server, the data server and the file list path.
 public class BTBuildHelper
 {
 	public static string serverUrl = Environment.GetEnvironmentVariable("GAME_GATEWAY_URL") ?? "http://127.0.0.1:8021/gateway";

@@ -157,7 +157,7 @@ public static class GOHelper
 			sprite.atlas = atlas;
 	}
 
-	// The key bonus shows one BT21 character per day of the week.
+	// The key bonus shows one character per day of the week.
 	public static string GetTodaysBTSpriteName()
 	{
 		return "icon_keybonus_" + todaysBT[(int)DateTime.Now.DayOfWeek];

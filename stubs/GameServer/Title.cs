@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the gateway (bt21endpoint), guest and SNS login, the SNS friend
+// Stand-in for the game's server: the gateway (endpoint), guest and SNS login, the SNS friend
 // list and the heartbeat. Settings: env GAME_SERVER_STATE=maintenance answers the gateway with
 // serverState 0, env GAME_SERVER_UPDATE=1 with versionUpdate 1.
 // A guest is known by its device key (mid), an SNS user by type and id. The state is in memory
