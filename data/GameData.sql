@@ -204,6 +204,3 @@ INSERT INTO stringtable (strkey, EN) VALUES
 ('ITEM_RESULT_HAM_DESC', 'Break one block.'),
 ('RESULT_CLEAR_NEXT', 'Next stage'),
 ('RESULT_CLEAR_NEXTEP', 'Next episode');
-
--- The maintenance popup's own text (PopupSystem, SERVER_MAINTAINANCE).
-INSERT OR IGNORE INTO stringtable (strkey, EN) VALUES ('POP_SERVER_MAINTENANCE', 'The server is under maintenance.\nOK: quit / Close: see the notice.');

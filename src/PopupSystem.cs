@@ -18,6 +18,8 @@ public class PopupSystem : MonoBehaviour
 	public BTLabel txt_Desc;
 	public GameObject btn_Ok;
 	public GameObject btn_Close;
+	public BTLabel txt_Ok;
+	public BTLabel txt_Close;
 	public GameObject obj_Warning;
 	public GameObject obj_Reward;
 	public UISprite img_Reward;
@@ -49,9 +51,13 @@ public class PopupSystem : MonoBehaviour
 		obj_Warning.SetActive(false);
 		obj_Reward.SetActive(false);
 		txt_Title.applyText(string.Empty);
-		// The maintenance popup carries its own text; its callers set none.
-		if (_type == SYSTEMPOPUP_TYPE.SERVER_MAINTAINANCE)
-			SetSystemText("POP_SERVER_MAINTENANCE");
+		// The maintenance popup carries its own texts, in the player's language, as the gateway
+		// answers before the string table is loaded: OK quits, Close opens the notice.
+		bool maintenance = _type == SYSTEMPOPUP_TYPE.SERVER_MAINTAINANCE;
+		if (maintenance)
+			IgnoreSetSystemText(StringHelper.GetStringMaintainance());
+		txt_Ok.applyText(maintenance ? StringHelper.GetStringMaintainanceClose() : string.Empty);
+		txt_Close.applyText(maintenance ? StringHelper.GetStringMaintainanceGoNotice() : string.Empty);
 
 		closeDelay = question ? delay : 0f;
 		StartCoroutine(Cor_Show(serial, question ? 0f : delay));

@@ -131,8 +131,8 @@ public class TitleTests
 			StartTitle();
 			PopupSystem popup = WaitPopup<PopupSystem>();
 			Assert.Equal(maintenance ? SYSTEMPOPUP_TYPE.SERVER_MAINTAINANCE : SYSTEMPOPUP_TYPE.SYSTEM_OK, popup.type);
-			if (!maintenance)
-				Assert.Equal(StringHelper.GetStringNeedAppUpdate(), popup.txt_Desc.text);
+			Assert.Equal(maintenance ? StringHelper.GetStringMaintainance() : StringHelper.GetStringNeedAppUpdate(), popup.txt_Desc.text);
+			Assert.Equal(maintenance ? StringHelper.GetStringMaintainanceGoNotice() : "", popup.txt_Close.text);
 			EngineHost.Run(3f);
 			Assert.False(TestGame.Find("UI Root/Title/LoadingBar").activeInHierarchy);
 			Tap(() => popup.OnClickOk());
