@@ -1,4 +1,5 @@
-// Stand-in for NGUI's Localization and UILocalize: string tables in memory, filled by the game; Get looks keys up in the selected language.
+// Stand-in for NGUI's Localization and UILocalize: string tables in memory, filled by the game and
+// from NGUI's own file in Resources; Get looks keys up in the selected language.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -19,9 +20,10 @@ public static class Localization
 	// NGUI's multi-language form: key -> one string per language, the "KEY" row naming the languages.
 	public static Dictionary<string, string[]> dictionary
 	{
-		get { return mDictionary; }
+		get { ReadFile(); return mDictionary; }
 		set
 		{
+			mFileRead = true;
 			mDictionary = value ?? new Dictionary<string, string[]>();
 			string[] langs;
 			mLanguages = mDictionary.TryGetValue("KEY", out langs) ? langs : new string[0];
@@ -77,8 +79,29 @@ public static class Localization
 		return TryGet(key, out val);
 	}
 
+	// NGUI's own file, Resources/Localization, read when first asked (as NGUI does): a "KEY" row
+	// naming the languages, then a key and its texts a row, comma separated (plainest form: a text
+	// holds no comma; \n stands for a new line). The game ships the rows shown before its data loads.
+	static bool mFileRead;
+
+	static void ReadFile()
+	{
+		if (mFileRead) return;
+		mFileRead = true;
+		TextAsset asset = Resources.Load<TextAsset>("Localization");
+		var rows = new Dictionary<string, string[]>();
+		foreach (string line in (asset != null ? asset.text : "").Split('\n'))
+		{
+			string[] cells = line.TrimEnd('\r').Split(',');
+			if (cells.Length > 1) rows[cells[0]] = System.Array.ConvertAll(cells[1..], c => c.Replace("\\n", "\n"));
+		}
+		string[] langs;
+		if (rows.TryGetValue("KEY", out langs)) { mDictionary = rows; mLanguages = langs; }
+	}
+
 	static bool TryGet(string key, out string val)
 	{
+		ReadFile();
 		val = null;
 		if (string.IsNullOrEmpty(key) || mLanguage == null) return false;
 		Dictionary<string, string> table;

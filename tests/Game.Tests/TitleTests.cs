@@ -91,6 +91,8 @@ public class TitleTests
 	public void BootShowsTheVersionThenAsksTheLanguageOnce()
 	{
 		TestGame.NewPlayer();
+		foreach (string locale in Enum.GetNames(typeof(Localizer.Locale)))     // no string table yet
+			Localization.LoadDictionary(locale, null);
 		StartTitle(languageChosen: false);
 		EngineHost.Run(0.5f);
 
@@ -98,6 +100,8 @@ public class TitleTests
 		Assert.Equal(1f, Time.timeScale);                       // the permission check passed
 		PopupSettingLang lang = Popups.FindOpenPopup<PopupSettingLang>();
 		Assert.NotNull(lang);
+		Assert.NotEqual("POP_LANGUAGE_TITLE", lang.title0.text);  // from NGUI's own file
+		Assert.NotEqual("POP_LANGUAGE_DESC", lang.title1.text);
 		Tap(() => lang.Clicked_Japan());
 		Tap(() => lang.Clicked_OK());
 		Assert.Equal(Localizer.Locale.JP, Singleton<Localizer>.instance.getCurrentLocale());
