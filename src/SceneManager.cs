@@ -1,8 +1,8 @@
 /*
  * The game's scene changes: ChangeScene shows the loading popup, lets PopupManager clean up, then
- * loads the engine scene. The new scene closes the loading popup (closeLoadingPopup) when it is
- * ready; actions registered with setLoadingPopupClose run once at that moment. b_SceneLoading is
- * true from the change until then.
+ * loads the engine scene, the popup's bar following the load. The new scene closes the loading
+ * popup (closeLoadingPopup) when it is ready; actions registered with setLoadingPopupClose run once
+ * at that moment. b_SceneLoading is true from the change until then.
  */
 using System;
 using System.Collections;
@@ -42,8 +42,13 @@ public class SceneManager : Singleton<SceneManager>
 		yield return popupManager.beforeChangeScene();
 
 		InterSceneData.setDatas(sceneData);
-		UnityEngine.SceneManagement.SceneManager.LoadScene(sceneName);
-		yield return null;
+		AsyncOperation load = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneName);
+		do
+		{
+			yield return null;
+			if (popupManager.loading != null)
+				popupManager.loading.SetProgressValue(load.progress);
+		} while (!load.isDone);
 
 		popupManager.afterChangeScene();
 		changing = false;

@@ -334,15 +334,16 @@ public class LobbyTests
 	{
 		TestGame.SignIn();
 		EnterLobby();
-		PopupLoading loading = Singleton<PopupManager>.instance.Open("PopupLoading").GetComponent<PopupLoading>();
+		Singleton<SceneManager>.instance.ChangeScene("Episode");
+		PopupLoading loading = Singleton<PopupManager>.instance.loading;
 		Transform tip = loading.tipParent.GetChild(0);
 		Assert.Contains(tip.name, new[] { "TIP_01(Clone)", "TIP_02(Clone)" });
 		string text = tip.Find("Sub_Label").GetComponent<BTLabel>().text;
 		Assert.Contains(text, new[] { "Clear a line to burst its blocks.", "Bursting several lines at once scores more." });
 		Assert.StartsWith("C_Move_", loading.charObj.name);
 		Assert.Equal(0f, loading.progress.value);
-		loading.SetProgressValue(0.5f);
-		Assert.Equal(0.5f, loading.progress.value);
+		Assert.True(EngineHost.RunUntil(() => loading.progress.value == 1f, 2f));       // the bar follows the scene load
+		Assert.True(Singleton<PopupManager>.instance.loading == loading);
 	}
 
 	[Fact]
