@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's AudioSource: keeps what it was told to play and for how long it plays
-// (by the unscaled game clock, as audio ignores the time scale); no sound is made.
+// (by the unscaled game clock, as audio ignores the time scale); no sound is made, an engine log
+// line tells when it starts or stops playing a clip.
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
@@ -33,6 +34,7 @@ namespace UnityEngine
             playing = true;
             paused = false;
             startTime = Time.unscaledTime + delay;
+            Report("Play", clip);
         }
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
@@ -41,6 +43,7 @@ namespace UnityEngine
         {
             if (clip == null || !isActiveAndEnabled) return;
             oneShotEnd = Mathf.Max(oneShotEnd, Time.unscaledTime + clip.length);
+            Report("PlayOneShot", clip);
         }
 
         public void Pause()
@@ -59,8 +62,14 @@ namespace UnityEngine
 
         public void Stop()
         {
+            if (isPlaying) Report("Stop", clip);
             playing = paused = false;
             oneShotEnd = float.NegativeInfinity;
+        }
+
+        static void Report(string what, AudioClip played)
+        {
+            if (played != null) EngineHost.Log.WriteLine("AudioSource." + what + " " + played.name);
         }
     }
 }
