@@ -1,12 +1,14 @@
 using System;
 
 // Build settings. The game asks the gateway at serverUrl first (env GAME_GATEWAY_URL); its
-// bt21endpoint reply then sets the game server, the data server and the file list path.
+// bt21endpoint reply then sets the game server, the data server, the file list path and the
+// store page.
 public class BTBuildHelper
 {
 	public static string serverUrl = Environment.GetEnvironmentVariable("GAME_GATEWAY_URL") ?? "http://127.0.0.1:8021/gateway";
 	public static string dataLoaderUrl = string.Empty;
 	public static string infoFilePath = "info.json";
+	public static string marketUrl = string.Empty;
 
 	// Build kind sent to the gateway.
 	public static string buildType = "live";

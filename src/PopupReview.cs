@@ -1,7 +1,8 @@
 /*
- * Asks the player to rate the game (shown by the lobby at stages 18 and 37). Rate marks the
- * request done for good (PlayerPrefs ReviewComplete); Later only closes. However it closes, the
- * callback set by SetCallBack runs, so the lobby goes on with its next step.
+ * Asks the player to rate the game (shown by the lobby at stages 18 and 37). Rate opens the store
+ * page the gateway handed out and marks the request done for good (PlayerPrefs ReviewComplete);
+ * Later only closes. However it closes, the callback set by SetCallBack runs, so the lobby goes on
+ * with its next step.
  */
 using System;
 using UnityEngine;
@@ -18,6 +19,7 @@ public class PopupReview : MonoBehaviour
 
 	public void Clicked_Review()
 	{
+		Application.OpenURL(BTBuildHelper.marketUrl);
 		PlayerPrefs.SetInt("ReviewComplete", 1);
 		PlayerPrefs.Save();
 		Clicked_Later();

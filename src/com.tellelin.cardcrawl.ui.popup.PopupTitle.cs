@@ -569,6 +569,7 @@ public class PopupTitle : MonoBehaviour
             BTBuildHelper.serverUrl = resBT21EndPoint.serverUrl;
             BTBuildHelper.dataLoaderUrl = resBT21EndPoint.dataLoaderUrl;
             BTBuildHelper.infoFilePath = resBT21EndPoint.infoFilePath;
+            BTBuildHelper.marketUrl = resBT21EndPoint.marketUrl;
             
             setTitleState( TitleState.DataLoading );
         });

@@ -278,7 +278,18 @@ public class LobbyTests
 			Assert.Equal(18, GlobalDataManager.UserData.userMaxStage);
 			PopupReview review = OpenPopup<PopupReview>();
 			Assert.NotNull(review);
-			review.Clicked_Later();
+			BTBuildHelper.marketUrl = "https://store.example/app";      // as the gateway hands it out
+			var log = new StringWriter();
+			TextWriter before = EngineHost.Log;
+			EngineHost.Log = log;
+			try {
+				review.Clicked_Review();
+			}
+			finally {
+				EngineHost.Log = before;
+			}
+			Assert.Contains("OpenURL https://store.example/app", log.ToString());
+			Assert.Equal(1, PlayerPrefs.GetInt("ReviewComplete", 0));
 			EngineHost.Run(0.5f);
 			Assert.Empty(Singleton<PopupManager>.instance.openPopups);
 			Assert.Equal(1, PlayerPrefs.GetInt("Review18", 0));

@@ -121,6 +121,7 @@ public class TitleTests
 		Assert.Equal(TestGame.Server.GatewayUrl, BTBuildHelper.serverUrl);
 		Assert.Equal(TestGame.Server.dataServerUrl, BTBuildHelper.dataLoaderUrl);
 		Assert.Equal("info.json", BTBuildHelper.infoFilePath);
+		Assert.Equal(TestGame.Server.BaseUrl + "market", BTBuildHelper.marketUrl);
 	}
 
 	[Theory]
