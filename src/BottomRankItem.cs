@@ -14,14 +14,6 @@ public class BottomRankItem : MonoBehaviour {
 	public int				index;
 
 	Coroutine				corProfile = null;
-	string					pendingSnsId;
-
-	void OnEnable()
-	{
-		if(pendingSnsId != null)
-			corProfile	= StartCoroutine(CorProfile(pendingSnsId));
-		pendingSnsId	= null;
-	}
 	
 	public void Set_Index(int _index)
 	{
@@ -44,7 +36,6 @@ public class BottomRankItem : MonoBehaviour {
 
 	private void Set_Profile(StageRankData _data)
 	{
-		pendingSnsId		= null;
 		txt_Name.text		= _data.userName;
 
 		if(_data.userId == GlobalDataManager.UserData.userID)
@@ -81,10 +72,7 @@ public class BottomRankItem : MonoBehaviour {
 					StopCoroutine(corProfile);
 				} 
 
-				// The strip fills its rows before its panel shows: wait for the picture once shown.
-				pendingSnsId	= _data.snsId;
-				if(gameObject.activeInHierarchy)
-					OnEnable();
+				corProfile	= StartCoroutine(CorProfile(_data.snsId));
 			}
 		}
 		else

@@ -243,7 +243,8 @@ public class AccountTests
 		EngineHost.LoadScene("Ingame");
 		Assert.True(EngineHost.RunUntil(() => GameManager.instance != null && GameManager.instance.gameState == GameState.GS_PLAY, 5f));
 		FailUI fail = GameManager.instance.failUI;
-		EngineHost.Invoke(fail.ShowTryAgainPopup);
+		EngineHost.Invoke(() => fail.ShowContinuePopup(EndReason.TurnEnd));
+		EngineHost.Invoke(fail.Clicked_ContinuePopupClose);
 		EngineHost.Run(1f);
 
 		BottomFriendRank strip = fail.BottomFriendRank;
