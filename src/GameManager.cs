@@ -273,6 +273,10 @@ public class GameManager : MonoBehaviour
         if (string.IsNullOrEmpty(code))
             return;
 
+        // the balloon TouchCharacter shows: the buddy's skill, with its value
+        CharacterData playCha = GlobalDataManager.UserData.playChaData;
+        MasterData.instance.setSkillData(skillDescBalloon.GetComponentInChildren<BTLabel>(true), code, playCha != null ? playCha.breakCount : 0);
+
         SkeletonAnimation sa = GOHelper.InstantiateCharacter(code, characterPos, Vector3.zero, new Vector3(0.5f, 0.5f, 1f), 16);
         if (sa == null)
             return;

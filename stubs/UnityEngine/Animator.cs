@@ -1,6 +1,9 @@
 // Stand-in for UnityEngine's Animator, AnimatorStateInfo, AnimationClip and RuntimeAnimatorController:
-// the animator keeps its current state and how far it has played; nothing is animated.
+// the animator keeps its current state and how far it has played, starting it over whenever its object
+// turns active (as the engine does); nothing is animated. A layout marks a clip that keys its object's
+// active flag off at its end (a balloon that shows, then hides) with Animator(hideAtEnd=true).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -34,6 +37,9 @@ namespace UnityEngine
         float speedValue = 1f;
         // normalized time of the state = startNormalized + (Time.time - startTime) * speed / length
         float startNormalized, startTime;
+        internal bool hideAtEnd;
+        bool wasActive;
+        static readonly List<Animator> hiding = new List<Animator>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get => controller; set => controller = value; }
 
@@ -57,6 +63,23 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo { name = state, normalizedTime = CurrentNormalizedTime(), length = StateLength() };
+
+        // From the object's activation changes.
+        internal void Sync()
+        {
+            bool active = isActiveAndEnabled;
+            if (active && !wasActive) Rebase(0f);
+            wasActive = active;
+            if (hideAtEnd && !hiding.Contains(this)) hiding.Add(this);
+        }
+
+        // Each frame: a clip that hides its object does so once it has played through.
+        internal static void Tick()
+        {
+            hiding.RemoveAll(a => a.destroyed);
+            foreach (Animator a in hiding.ToArray())
+                if (a.isActiveAndEnabled && a.CurrentNormalizedTime() >= 1f) a.gameObject.SetActive(false);
+        }
 
         void Rebase(float normalizedTime)
         {

@@ -113,6 +113,7 @@ namespace UnityEngine
                     if (mb.Message("Start") is IEnumerator routine) mb.StartCoroutine(routine);
                 }
             Run("Update");
+            Animator.Tick();
             foreach (Invocation i in invokes.ToArray())
             {
                 if (i.done || Time.frames <= i.frame || Time.now + 1e-6 < i.at) continue;

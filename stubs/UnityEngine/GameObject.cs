@@ -69,10 +69,11 @@ namespace UnityEngine
             SyncTree();
         }
 
-        // Brings every behaviour below up to date with its object's state (Awake, OnEnable, OnDisable).
+        // Brings every behaviour (and animator) below up to date with its object's state (Awake, OnEnable, OnDisable).
         internal void SyncTree()
         {
-            foreach (Component c in comps.ToArray()) (c as MonoBehaviour)?.Sync();
+            foreach (Component c in comps.ToArray())
+                if (c is MonoBehaviour mb) mb.Sync(); else (c as Animator)?.Sync();
             foreach (Transform child in tr.children.ToArray()) child.go.SyncTree();
         }
 

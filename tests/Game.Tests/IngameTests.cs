@@ -322,6 +322,9 @@ public class IngameTests
 		Assert.False(gm.skillDescBalloon.activeSelf);
 		gm.touchCharacter.Clicked_Character();
 		Assert.True(gm.skillDescBalloon.activeSelf);
+		Assert.Equal("+10% score for each line cleared", gm.skillDescBalloon.GetComponentInChildren<BTLabel>().text);
+		EngineHost.Run(2f);
+		Assert.False(gm.skillDescBalloon.activeSelf);       // it hides again after it has shown
 		NoErrors();
 
 		gm = StartStage(Board(20, 5, Rows(0)));             // NONE_SKILL: no balloon
