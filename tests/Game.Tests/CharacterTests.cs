@@ -213,7 +213,7 @@ public class CharacterTests
 			Assert.False(gacha.obj_Result.activeSelf);
 			EngineHost.Run(2f);
 			Assert.True(gacha.obj_Result.activeSelf);
-			Assert.True(user.characters.ContainsKey(gacha.txt_CharName.text));
+			Assert.Contains(gacha.txt_CharName.text, user.characters.Keys.Select(MasterData.instance.getString));
 			EngineHost.Invoke(() => gacha.Clicked_Ok());
 			Assert.True(gacha.obj_Machine.activeSelf);
 		}
@@ -278,7 +278,7 @@ public class CharacterTests
 		PopupGacha gacha = Popups.FindOpenPopup<PopupGacha>();
 		EngineHost.Run(2.5f);
 		Assert.True(user.prologDone);
-		Assert.Equal("C_CH01_001", gacha.txt_CharName.text);
+		Assert.Equal(MasterData.instance.getString("C_CH01_001"), gacha.txt_CharName.text);
 		Assert.True(gacha.obj_New.activeSelf);
 		EngineHost.Invoke(() => gacha.Clicked_Ok());
 		EngineHost.Run(1f);

@@ -316,7 +316,7 @@ public class LobbyTests
 		board.addPush(new PushBoard.PushData { pushType = PushBoard.PushType.misteryBox, mysteryBoxGrade = 1 });
 		EngineHost.Step();
 		Assert.True(board.obj_Board.activeSelf);
-		Assert.Equal("Quest complete!", board.txt_Push.text);
+		Assert.Equal("Episode 1: 2 quests complete!", board.txt_Push.text);
 		EngineHost.Run(board.showTime + 0.1f);
 		Assert.Equal("icon_push_roulette", board.img_Icon.spriteName);
 		EngineHost.Run(board.showTime + 0.1f);
