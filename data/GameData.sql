@@ -107,7 +107,7 @@ INSERT INTO stringtable (strkey, EN) VALUES
 ('TICKET_CG', 'Coin box ticket'),
 ('TICKET_RG', 'Ruby box ticket'),
 ('CONFIRM_GAME_END', 'Quit the game?'),
--- characters (C_CHnn: name of every variant)
+-- characters (C_CHnn: the character's own name; a variant's code and code_NM rows: GameData.texts.sql)
 ('C_CH01', 'KOYA'), ('C_CH02', 'RJ'), ('C_CH03', 'SHOOKY'), ('C_CH04', 'MANG'),
 ('C_CH05', 'CHIMMY'), ('C_CH06', 'TATA'), ('C_CH07', 'COOKY'),
 ('COM_KOYA', 'KOYA'), ('COM_RJ', 'RJ'), ('COM_SHOOKY', 'SHOOKY'), ('COM_MANG', 'MANG'),
