@@ -107,7 +107,7 @@ INSERT INTO stringtable (strkey, EN) VALUES
 ('TICKET_CG', 'Coin box ticket'),
 ('TICKET_RG', 'Ruby box ticket'),
 ('CONFIRM_GAME_END', 'Quit the game?'),
--- characters (C_CHnn: name of every variant)
+-- characters (C_CHnn: the character's own name; a variant's code and code_NM rows: GameData.texts.sql)
 ('C_CH01', 'KOYA'), ('C_CH02', 'RJ'), ('C_CH03', 'SHOOKY'), ('C_CH04', 'MANG'),
 ('C_CH05', 'CHIMMY'), ('C_CH06', 'TATA'), ('C_CH07', 'COOKY'),
 ('COM_KOYA', 'KOYA'), ('COM_RJ', 'RJ'), ('COM_SHOOKY', 'SHOOKY'), ('COM_MANG', 'MANG'),
@@ -120,7 +120,7 @@ INSERT INTO stringtable (strkey, EN) VALUES
 ('BUDDY_LEVEL_MAX2', 'MAX'),
 ('BUDDY_SORT_GRADE', 'Grade'),
 ('CHAR_MAX_TIP', 'This buddy is at the highest level.'),
-('POP_CHAR_BREAK_DESC', 'Raise the level cap of this buddy?'),
+('POP_CHAR_BREAK_DESC', 'Raise the level cap from {1} to {2} for {0} coins?'),
 -- stage hints
 ('HINT_01', 'Fill a whole row or column to clear it.'),
 ('HINT_02', 'Keep room on the board for the big shapes.'),
@@ -149,7 +149,7 @@ INSERT INTO stringtable (strkey, EN) VALUES
 ('POP_PURCHASE_CANCEL', 'The purchase was cancelled.'),
 ('POP_PURCHASE_STR_01', 'The purchase failed.'),
 ('POP_PACKAGE_BUYCOMPLETE', 'Package bought.'),
-('POP_CHAR_PACKAGE_DESC', 'A buddy and rubies in one package.'),
+('POP_CHAR_PACKAGE_DESC', '{0} and rubies in one package.'),
 ('POP_ITEM_UNABLE_DESC', 'This item cannot be used now.'),
 ('POP_LACK_', 'Not enough.'),
 ('SHOP_HOT', 'HOT'), ('SHOP_NEW', 'NEW'), ('SHOP_EVENT', 'EVENT'), ('SHOP_LIMIT', 'LIMITED'),
@@ -158,7 +158,7 @@ INSERT INTO stringtable (strkey, EN) VALUES
 ('HEART_INFIN_M', '{0}m'),
 ('TITLE_MYSTERY_BOX', 'Mystery Box'),
 ('TODAYS_BT_DESC_4', 'Collect keys to open today''s box.'),
-('TODAYS_BT_KEYNOTI', 'You got a key.'),
+('TODAYS_BT_KEYNOTI', 'Keys you got: {0}'),
 ('TODAYS_BT_COMPLETE', 'Today''s box is complete.'),
 ('QUEST_EP_BTN_TAP', 'Tap to see the quests.'),
 ('EVENT_LG_BTN_GO', 'Go'),
@@ -168,7 +168,7 @@ INSERT INTO stringtable (strkey, EN) VALUES
 ('EV_STAGE_CLEAR', 'Stage clear event'),
 ('PUSH_COLLECTION_COMPLETE', 'Collection complete!'),
 ('PUSH_MYSTERYBOX_OPEN', 'The mystery box is open!'),
-('PUSH_QUEST_COMPLETE', 'Quest complete!'),
+('PUSH_QUEST_COMPLETE', 'Episode {0}: {1} quests complete!'),
 ('PUSH_ROULETTE_OPEN', 'The roulette is open!'),
 ('PUSH_HEART_FULL', 'Your hearts are full!'),
 ('SCE_FRRANK_STR_01', 'Friend ranking'),
@@ -196,7 +196,7 @@ INSERT INTO stringtable (strkey, EN) VALUES
 ('POP_PAUSE_MISSION_04', 'Goal'),
 ('POP_PAUSE_MISSION_05', 'Hint'),
 ('POP_PAUSE_USEHEART', 'Quitting now uses a heart.'),
-('INGAME_CLEAR_PT_BONUS', 'Score bonus'),
+('INGAME_CLEAR_PT_BONUS', 'Score bonus +{0}%'),
 ('INGAME_CLEAR_SK_BONUS', 'Skill bonus'),
 ('ITEM_RESULT_5_TITLE', '+5 turns'),
 ('ITEM_RESULT_5_DESC', 'Keep playing with 5 more turns.'),
@@ -204,6 +204,3 @@ INSERT INTO stringtable (strkey, EN) VALUES
 ('ITEM_RESULT_HAM_DESC', 'Break one block.'),
 ('RESULT_CLEAR_NEXT', 'Next stage'),
 ('RESULT_CLEAR_NEXTEP', 'Next episode');
-
--- The maintenance popup's own text (PopupSystem, SERVER_MAINTAINANCE).
-INSERT OR IGNORE INTO stringtable (strkey, EN) VALUES ('POP_SERVER_MAINTENANCE', 'The server is under maintenance.\nOK: quit / Close: see the notice.');

@@ -281,7 +281,18 @@ public class LobbyTests
 			Assert.Equal(18, GlobalDataManager.UserData.userMaxStage);
 			PopupReview review = OpenPopup<PopupReview>();
 			Assert.NotNull(review);
-			review.Clicked_Later();
+			BTBuildHelper.marketUrl = "https://store.example/app";      // as the gateway hands it out
+			var log = new StringWriter();
+			TextWriter before = EngineHost.Log;
+			EngineHost.Log = log;
+			try {
+				review.Clicked_Review();
+			}
+			finally {
+				EngineHost.Log = before;
+			}
+			Assert.Contains("OpenURL https://store.example/app", log.ToString());
+			Assert.Equal(1, PlayerPrefs.GetInt("ReviewComplete", 0));
 			EngineHost.Run(0.5f);
 			Assert.Empty(Singleton<PopupManager>.instance.openPopups);
 			Assert.Equal(1, PlayerPrefs.GetInt("Review18", 0));
@@ -310,7 +321,7 @@ public class LobbyTests
 		board.addPush(new PushBoard.PushData { pushType = PushBoard.PushType.misteryBox, mysteryBoxGrade = 1 });
 		EngineHost.Step();
 		Assert.True(board.obj_Board.activeSelf);
-		Assert.Equal("Quest complete!", board.txt_Push.text);
+		Assert.Equal("Episode 1: 2 quests complete!", board.txt_Push.text);
 		EngineHost.Run(board.showTime + 0.1f);
 		Assert.Equal("icon_push_roulette", board.img_Icon.spriteName);
 		EngineHost.Run(board.showTime + 0.1f);
@@ -339,14 +350,15 @@ public class LobbyTests
 	{
 		TestGame.SignIn();
 		EnterLobby();
-		PopupLoading loading = Singleton<PopupManager>.instance.Open("PopupLoading").GetComponent<PopupLoading>();
+		Singleton<SceneManager>.instance.ChangeScene("Episode");
+		PopupLoading loading = Singleton<PopupManager>.instance.loading;
 		Transform tip = loading.tipParent.GetChild(0);
 		Assert.Contains(tip.name, new[] { "TIP_01(Clone)", "TIP_02(Clone)" });
 		string text = tip.Find("Sub_Label").GetComponent<BTLabel>().text;
 		Assert.Contains(text, new[] { "Clear a line to burst its blocks.", "Bursting several lines at once scores more." });
 		Assert.StartsWith("C_Move_", loading.charObj.name);
 		Assert.Equal(0f, loading.progress.value);
-		loading.SetProgressValue(0.5f);
-		Assert.Equal(0.5f, loading.progress.value);
+		Assert.True(EngineHost.RunUntil(() => loading.progress.value == 1f, 2f));       // the bar follows the scene load
+		Assert.True(Singleton<PopupManager>.instance.loading == loading);
 	}
 }

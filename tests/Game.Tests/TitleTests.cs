@@ -90,6 +90,8 @@ public class TitleTests
 	public void BootShowsTheVersionThenAsksTheLanguageOnce()
 	{
 		TestGame.NewPlayer();
+		foreach (string locale in Enum.GetNames(typeof(Localizer.Locale)))     // no string table yet
+			Localization.LoadDictionary(locale, null);
 		StartTitle(languageChosen: false);
 		EngineHost.Run(0.5f);
 
@@ -97,6 +99,8 @@ public class TitleTests
 		Assert.Equal(1f, Time.timeScale);                       // the permission check passed
 		PopupSettingLang lang = Popups.FindOpenPopup<PopupSettingLang>();
 		Assert.NotNull(lang);
+		Assert.NotEqual("POP_LANGUAGE_TITLE", lang.title0.text);  // from NGUI's own file
+		Assert.NotEqual("POP_LANGUAGE_DESC", lang.title1.text);
 		Tap(() => lang.Clicked_Japan());
 		Tap(() => lang.Clicked_OK());
 		Assert.Equal(Localizer.Locale.JP, Singleton<Localizer>.instance.getCurrentLocale());
@@ -121,8 +125,8 @@ public class TitleTests
 			StartTitle();
 			PopupSystem popup = WaitPopup<PopupSystem>();
 			Assert.Equal(maintenance ? SYSTEMPOPUP_TYPE.SERVER_MAINTAINANCE : SYSTEMPOPUP_TYPE.SYSTEM_OK, popup.type);
-			if (!maintenance)
-				Assert.Equal(StringHelper.GetStringNeedAppUpdate(), popup.txt_Desc.text);
+			Assert.Equal(maintenance ? StringHelper.GetStringMaintainance() : StringHelper.GetStringNeedAppUpdate(), popup.txt_Desc.text);
+			Assert.Equal(maintenance ? StringHelper.GetStringMaintainanceGoNotice() : "", popup.txt_Close.text);
 			EngineHost.Run(3f);
 			Assert.False(TestGame.Find("UI Root/Title/LoadingBar").activeInHierarchy);
 			Tap(() => popup.OnClickOk());
@@ -143,6 +147,7 @@ public class TitleTests
 		Assert.True(EngineHost.RunUntil(() => LoadingText == "Download Data... (1/" + files + ")", 10f));
 		Assert.True(EngineHost.RunUntil(() => LoadingText == "Read Data... (5/5)", 10f));
 		Assert.True(EngineHost.RunUntil(LoginButtonsUp, 5f));
+		Assert.Equal(TestGame.Server.BaseUrl + "market", BTBuildHelper.marketUrl);     // the store page, as the gateway handed it out
 
 		string db = Path.Combine(Application.persistentDataPath, "GameData.db");
 		Assert.Equal(Server.GitBlobSha1(TestGame.Server.dataFiles["GameData.db"]), PlayerPrefs.GetString("MDB_GameData.db"));
