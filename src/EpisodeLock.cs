@@ -74,7 +74,7 @@ public class EpisodeLock : MonoBehaviour {
 			b_ing = true;
 			RequestEpisodeOpen();
 		}
-		else
+		else if(EpisodeManager.episode.focusEpisode < GlobalDataManager.UserData.userMaxEpisode)
 		{
 			// 다음 에피소드를 열어준다.
 			b_ing = true;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using JsonFx.Json;
 using Spine.Unity;
@@ -771,7 +772,7 @@ public class PanelEpisode : MonoBehaviour {
         DateTime now = DateTime.Now;
         string[] todayDate = now.ToShortDateString().Split('/');
 
-        if (!today[0].Equals(todayDate[0]) || !today[1].Equals(todayDate[1]) || !today[2].Equals(todayDate[2]))
+        if (!today.SequenceEqual(todayDate))
         {
             if (Singleton<UIManager>.instance.list_BannerDetail.Count > 0)
             {
@@ -811,7 +812,7 @@ public class PanelEpisode : MonoBehaviour {
         DateTime now = DateTime.Now;
         string[] todayDate = now.ToShortDateString().Split('/');
 
-        if (!today[0].Equals(todayDate[0]) || !today[1].Equals(todayDate[1]) || !today[2].Equals(todayDate[2]))
+        if (!today.SequenceEqual(todayDate))
         {
             if (Singleton<UIManager>.instance.list_Banner.Count > 0)
             {

@@ -157,8 +157,6 @@ public class PanelShortCut : MonoBehaviour
 
     private void RequestEpisodeMap()
     {
-        b_Moving = false;
-
         var req = new ToS_episodemap();
 
         Singleton<NetworkManager>.instance.sendPacket(req, (ToC_Base res) =>

@@ -110,7 +110,7 @@ public class PopupEventStageClearList : MonoBehaviour {
 		StageClearEventItem cell = obj.GetComponent<StageClearEventItem>();
 		EventStageClearData row = Singleton<UIManager>.instance.list_EventStageClearData[index];
 
-		if(b_CurStage == false && row.clearFlag == 0){
+		if(row.clearFlag == 0 && Singleton<UIManager>.instance.list_EventStageClearData.FindIndex(d => d.clearFlag == 0) == index){
 			b_CurStage = true;
 			cell.SetData( row, true);
 		}else{

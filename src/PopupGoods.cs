@@ -455,12 +455,13 @@ public class PopupGoods : MonoBehaviour
 					if(buyCallBack != null)
 						buyCallBack();
 
-					// After a coin heart purchase, the server's new cooldown limit is written into
-					// the existing "HEART_COIN" entry and the heart offers are redrawn.
+					// After a coin heart purchase, the server's new cooldown limit, counted from now,
+					// is written into the existing "HEART_COIN" entry and the heart offers are redrawn.
 					if(uRes.product.productCode.Equals("HEART_COIN"))
 					{
 						SellInfoCoolTime coolTimeData = Singleton<UIManager>.instance.list_SellCoolTime["HEART_COIN"];
 						coolTimeData.limitCooltime = uRes.product.limitCooltime;
+						coolTimeData.packetTime = GOHelper.GetUnixTimeAtNow();
 						Set_HeartInfo();
 					}
 				});

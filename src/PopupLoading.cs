@@ -1,7 +1,7 @@
 /*
  * Loading screen that resets its progress bar and shows a random tip for the player's next episode
  * next to a random animated character. The character is rebuilt only when a different one is
- * drawn, while a new tip prefab is instantiated on every Init. SetProgressValue is how callers
+ * drawn, while a new tip prefab replaces the old one on every Init. SetProgressValue is how callers
  * advance the bar.
  */
 using System.Collections.Generic;
@@ -54,7 +54,9 @@ public class PopupLoading : MonoBehaviour
         }
         #region 팁 만들어줌
         // The tip prefab is loaded by its tipcode from ForLoadingPopup and parented under
-        // tipParent.
+        // tipParent, in place of the tip an earlier Init made.
+        foreach (Transform oldTip in tipParent)
+            Destroy(oldTip.gameObject);
         GameObject tip = Resources.Load<GameObject>(string.Format("ForLoadingPopup/{0}", tipData.tipcode));
         GameObject popup = GameObject.Instantiate(tip, tipParent);
         popup.SetActive(true);

@@ -46,7 +46,7 @@ public class PopupMailBoxList : MonoBehaviour
         Set_AllAcceptBtn();
 
         Set_TableView(true);
-        StartCoroutine(Cor_RemainTimer());
+        StartCoroutine("Cor_RemainTimer");
 
         if( MasterData.instance.startTable.ContainsKey("giftbox_gift_max") == true )
         {
@@ -150,7 +150,7 @@ public class PopupMailBoxList : MonoBehaviour
     IEnumerator UpdatingTable ()
     {
         yield return new WaitForEndOfFrame();
-        StartCoroutine(Cor_RemainTimer());
+        StartCoroutine("Cor_RemainTimer");
     }
 
     // 모두 수령 체크
@@ -265,7 +265,7 @@ public class PopupMailBoxList : MonoBehaviour
             Singleton<UIManager>.instance.newGiftCount = Singleton<UIManager>.instance.list_GiftData.Count;
 			EpisodeManager.SetMailBoxBadge();
 			
-            StartCoroutine(Cor_RemainTimer());
+            StartCoroutine("Cor_RemainTimer");
         });        
     }
 

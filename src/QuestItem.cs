@@ -181,7 +181,7 @@ public class QuestItem : MonoBehaviour
 		{
 			child.gameObject.SetActive(false);
 		}
-		if (_completeFlag == (int)COMPLETE_TYPE.COMPLETE_NONE)
+		if (_completeFlag == (int)COMPLETE_TYPE.CANT_CLEAR)
 		{
 			_coin = receiveDisable.transform.Find("IMG_RewardCoin").gameObject;
 			_ruby = receiveDisable.transform.Find("IMG_RewardRuby").gameObject;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
@@ -216,6 +217,46 @@ public class LobbyTests
 		Assert.True(Icon(17).obj_Star2.activeSelf);
 		Assert.True(EpisodeManager.episode.obj_EpisodeLock.obj_WormHoleOn.activeSelf);
 		Assert.False(drawer.obj_Ta.gameObject.activeSelf);
+
+		EpisodeManager.episode.obj_EpisodeLock.Clicked_EpisodeLock();      // an earlier episode's wormhole leads on
+		EngineHost.Run(3f);
+		Assert.Equal(1, GlobalDataManager.UserData.userCurEpisode);
+		Assert.Equal("18", Icon(1).txt_StageNum.text);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void TheLockOfTheUsersLastEpisodeStaysShutUntilItsLastStageIsCleared()
+	{
+		GameServer.User user = TestGame.SignIn();
+		Clear(user, 16);
+		PanelEpisode episode = EnterLobby();
+
+		episode.obj_EpisodeLock.Clicked_EpisodeLock();
+		EngineHost.Run(3f);
+		Assert.Equal(0, GlobalDataManager.UserData.userCurEpisode);
+		Assert.Equal("1", Icon(1).txt_StageNum.text);
+		Assert.True(episode.obj_EpisodeLock.obj_WormHoleOff.activeSelf);
+		Assert.Equal(1, user.openedEpisode);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void ATapWhileTheDrawersRequestIsOutOpensItOnce()
+	{
+		TestGame.SignIn();
+		EnterLobby();
+		PanelShortCut drawer = EpisodeManager.shortcut;
+		drawer.Clicked_ShortCut();
+		drawer.Clicked_ShortCut();
+		EngineHost.Run(1f);
+		Assert.True(drawer.obj_Ta.gameObject.activeSelf);
+		Assert.False(TestGame.Find<BoxCollider>("PopupManager/FrontPanel/BGCollider").enabled);
+
+		drawer.Clicked_ShortCut();
+		EngineHost.Run(1f);
+		Assert.False(drawer.obj_Ta.gameObject.activeSelf);
+		Assert.False(TestGame.Find<BoxCollider>("PopupManager/FrontPanel/BGCollider").enabled);
 		Assert.Empty(EngineHost.Errors);
 	}
 
@@ -329,6 +370,38 @@ public class LobbyTests
 		EngineHost.Run(board.showTime + 0.1f);
 		Assert.False(board.obj_Board.activeSelf);
 		Assert.Empty(EngineHost.Errors);
+	}
+
+	// Where the short date has no slashes (2024-05-31), a notice closed for today stays closed that day.
+	[Fact]
+	public void NoticesClosedForTodayStayClosedWhereDatesHaveNoSlashes()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+		TestGame.Server.sysBanners.Add(3);
+		TestGame.Server.banners.Add(1);
+		try {
+			TestGame.SignIn();
+			Singleton<UIManager>.instance.b_FirstNoticePopup = true;
+			EnterLobby();
+			OpenPopup<PopupNotice>().Clicked_TodayClose();
+			EngineHost.Run(0.5f);
+			PopupNotice list = OpenPopup<PopupNotice>();
+			Assert.Equal("banner_1", list.img_Banner.spriteName);
+			list.Clicked_TodayClose();
+			EngineHost.Run(0.5f);
+			Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), PlayerPrefs.GetString("TodayNoticeDetail"));
+
+			Singleton<UIManager>.instance.b_FirstNoticePopup = true;        // the game started again that day
+			EnterLobby();
+			Assert.Null(OpenPopup<PopupNotice>());
+			Assert.Empty(EngineHost.Errors);
+		}
+		finally {
+			CultureInfo.CurrentCulture = culture;
+			TestGame.Server.sysBanners.Clear();
+			TestGame.Server.banners.Clear();
+		}
 	}
 
 	[Fact]

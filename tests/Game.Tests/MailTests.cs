@@ -216,6 +216,10 @@ public class MailTests
 		Assert.Equal((int)AT_CHARACTER, Rows().Single().mailData.attachType);
 		Assert.Equal(1, UI.newGiftCount);
 		Assert.True(box.btn_AllAccept.activeSelf);
+		GiftBoxItem left = Rows().Single();
+		int remain = left.remainTime;
+		Run(5f); // one countdown, a second a second
+		Assert.InRange(remain - left.remainTime, 4, 6);
 
 		Invoke(() => box.Clicked_AllAccept()); // a character only: nothing sent
 		Assert.Equal("There is nothing to receive.", SystemText());
@@ -308,7 +312,9 @@ public class MailTests
 		Assert.True(rows[0].receiveAvailable.activeSelf);
 		Assert.Equal("500", rows[0].receiveAvailable.transform.Find("TXT_RewardAmount").GetComponent<BTLabel>().text);
 		Assert.True(rows[0].receiveAvailable.transform.Find("IMG_RewardCoin").gameObject.activeSelf);
-		Assert.True(rows[2].receiveDisable.activeSelf); // stage 17: not yet
+		Assert.True(rows[2].receiveDisable.activeSelf); // stage 17: not yet, its reward shown
+		Assert.Equal("1H", rows[2].receiveDisable.transform.Find("TXT_RewardAmount").GetComponent<BTLabel>().text);
+		Assert.True(rows[2].receiveDisable.transform.Find("IMG_RewardHeartfree").gameObject.activeSelf);
 		Assert.Equal("0/1", rows[2].inCompleteProgressBar.transform.Find("TXT_count").GetComponent<BTLabel>().text);
 
 		Invoke(() => { UIButton.current = rows[0].receiveBtn; list.Clicked_Receive(); });
@@ -354,6 +360,9 @@ public class MailTests
 			Assert.Equal("5", rows[1].txt_stageOnNum.text);
 			Assert.True(rows[2].obj_Disable.activeSelf);
 			Assert.True(rows[2].img_RewardChar.gameObject.activeSelf);
+			list.obj_TableView.UpdateCellItemAtRange(1, 3); // a scroll redraws rows: the next stage keeps its mark
+			Assert.True(rows[1].obj_Go.activeSelf);
+			Assert.True(rows[2].obj_Disable.activeSelf);
 
 			Invoke(() => rows[1].Clicked_Go()); // stage 5 is not open: go to the furthest one
 			PopupSystem confirm = Wait<PopupSystem>();

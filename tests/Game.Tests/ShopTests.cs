@@ -187,6 +187,7 @@ public class ShopTests
 		Assert.Equal(3, GlobalDataManager.UserData.userHeart);
 
 		shop = Reopen();
+		Singleton<UIManager>.instance.list_SellCoolTime["HEART_COIN"].packetTime -= 7200;      // the lobby's reply came two hours ago
 		Tap(shop.Clicked_BuyCoinHeart);
 		Ok();
 		EngineHost.Run(3f);
