@@ -70,6 +70,7 @@ public class EpisodeManager
     episode = null;
     shortcut = null;
     uiBottom = null;
+    uiRight = null;
     uiLeft = null;
     cut = null;
     Guard = null;

@@ -161,6 +161,6 @@ public class FlyingIcon : MonoBehaviour
 
   void PlaySound(string _type)
   {
-    Singleton<SoundManager>.instance.PlaySound(_type.ToLower() + "_buy", false, 0f, true);
+    Singleton<SoundManager>.instance.PlaySound(_type.ToLowerInvariant() + "_buy", false, 0f, true);
   }
 }

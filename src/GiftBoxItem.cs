@@ -428,7 +428,7 @@ public class GiftBoxItem : MonoBehaviour
                 {
                     if (itemStateData.itemCode == mailData.attachCode)
                     {
-                        itemStateData.itemAmount += mailData.attachCount;
+                        itemStateData.itemAmount += mailData.attachCount - toC_gettingmailitem.rmnCount;
                     }
                 }
 

@@ -365,6 +365,8 @@ public class PanelCharacterList : MonoBehaviour
             Sort_CharacterList();
             //3. 선택된 캐릭터 리셋
             obj_BuddySelectItem.gameObject.SetActive(false);
+            if(obj_BuddySelectedItem != null)
+                obj_BuddySelectedItem.obj_BadgeEvent.Set_Depth(10);
             obj_BuddySelectedItem = null;
         }
         else
@@ -610,7 +612,7 @@ public class PanelCharacterList : MonoBehaviour
                         if(a.charcode.CompareTo(b.charcode) > 0)
                             return -1;
                         else
-                            return 1;
+                            return a.charcode.CompareTo(b.charcode) < 0 ? 1 : 0;
                     }
                 }
             }
@@ -952,6 +954,8 @@ public class PanelCharacterList : MonoBehaviour
 
             // Row indexes change after the rebuild, so the open selection menu is closed.
             obj_BuddySelectItem.gameObject.SetActive(false);
+            if(obj_BuddySelectedItem != null)
+                obj_BuddySelectedItem.obj_BadgeEvent.Set_Depth(10);
             obj_BuddySelectedItem = null;
         }
         else
@@ -978,6 +982,8 @@ public class PanelCharacterList : MonoBehaviour
             Sort_CharacterList();
             
             obj_BuddySelectItem.gameObject.SetActive(false);
+            if(obj_BuddySelectedItem != null)
+                obj_BuddySelectedItem.obj_BadgeEvent.Set_Depth(10);
             obj_BuddySelectedItem = null;
         }
         else

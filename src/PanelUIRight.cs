@@ -231,7 +231,10 @@ public class PanelUIRight : MonoBehaviour
 
         BTLabel timeLabel = challengeBtn.Find("Time/txt").GetComponent<BTLabel>();
         
-        
+        if (challengeTime != null)
+        {
+            StopCoroutine(challengeTime);
+        }
         challengeTime = StartCoroutine(timeCheck(GOHelper.GetUnixTimeAtNow(), remainTime, timeLabel, () =>
         {
             // 타임 오버시

@@ -89,9 +89,10 @@ public class PopupCharPackage : MonoBehaviour {
             makeSelect(currentSelect, true);
         }
 
-        // Each call starts a countdown coroutine. On expiry, the package entry is removed from the
-        // left UI when both it and dataSet exist, then the close-button path runs, which does
+        // Each call replaces the countdown coroutine. On expiry, the package entry is removed from
+        // the left UI when both it and dataSet exist, then the close-button path runs, which does
         // nothing while a purchase is in progress.
+        StopAllCoroutines();
         StartCoroutine(PanelUIRight.timeCheck(GOHelper.GetUnixTimeAtNow(), _sceneInfoes[0].rmnTime, remainTimeLabel, () => {
             if (EpisodeManager.uiLeft != null && dataSet != null) {
                 EpisodeManager.uiLeft.destroyPackage(dataSet);

@@ -28,6 +28,8 @@ public class PopupGoods : MonoBehaviour
 
 	public GameObject obj_HeartIcon;
 
+	public GameObject obj_HeartCoinContent;
+
 	public BadgeEvent obj_HeartCoinChance;
 
 	public BTLabel txt_HeartCoinCnt;
@@ -211,11 +213,11 @@ public class PopupGoods : MonoBehaviour
 
 		if(heartCoinData == null)
 		{
-			obj_HeartContent.SetActive(false);
+			obj_HeartCoinContent.SetActive(false);
 		}
 		else
 		{
-			obj_HeartContent.SetActive(true);
+			obj_HeartCoinContent.SetActive(true);
 			txt_HeartCoinCnt.text = "x" + heartCoinData.chargecount.ToString();
 			txt_HeartCoinPrice.text = StringHelper.toMonetaryString(heartCoinData.price);
 			txt_HeartCoinDisablePrice.text = StringHelper.toMonetaryString(heartCoinData.price);
@@ -232,7 +234,7 @@ public class PopupGoods : MonoBehaviour
 				if(remainTime <= 0)
 					b_Activated = true;
 				else
-					StartCoroutine(Cor_CoinHeartCooltime());
+					StartCoroutine("Cor_CoinHeartCooltime");
 			}
 
 			btn_HeartCoin.SetActive(b_Activated);

@@ -254,7 +254,8 @@ public class PopupManager : Singleton<PopupManager>
 	public void Close<T>(float _delay = 0.0f, Action callback = null, bool ignoreCloseMsg = false){
 
 		if (typeof(T) == typeof(PopupWait)) {
-			Close (wait.gameObject, _delay, callback, ignoreCloseMsg);
+			if (wait != null)
+				Close (wait.gameObject, _delay, callback, ignoreCloseMsg);
 			return;
 		}
 
@@ -292,7 +293,7 @@ public class PopupManager : Singleton<PopupManager>
 	}
 
 	private void doClose(GameObject _go, Action callback, bool ignoreCloseMsg = false) {
-		openPopups.Remove (_go);
+		bool wasOpen = openPopups.Remove (_go);
 
 		if (ignoreCloseMsg == false) {
 			_go.SendMessage ("onPopupClose", SendMessageOptions.DontRequireReceiver);	
@@ -318,7 +319,7 @@ public class PopupManager : Singleton<PopupManager>
 			isGuardCount = true;
         }
 
-		if (isGuardCount == false) {
+		if (isGuardCount == false && wasOpen) {
 			enableGuard (false);
 		}
 
@@ -405,9 +406,11 @@ public class PopupManager : Singleton<PopupManager>
             {
                 msg = "ERROR_UNKNOWN";
             }
-            if (msg != "ERROR_UNKNOWN")
+            if (tocError == null)
+                msg = "ERROR_UNKNOWN";
+            else
             {
-                msg = tocError.errMsg;
+                msg = tocError.errMsg ?? "ERROR_UNKNOWN";
                 switch ((ServerResultCode)tocError.errCode)
                 {
                     case ServerResultCode.AUTHORIZE_FAILED:
