@@ -28,6 +28,8 @@ public class PopupGoods : MonoBehaviour
 
 	public GameObject obj_HeartIcon;
 
+	public GameObject obj_HeartCoinContent;
+
 	public BadgeEvent obj_HeartCoinChance;
 
 	public BTLabel txt_HeartCoinCnt;
@@ -211,11 +213,11 @@ public class PopupGoods : MonoBehaviour
 
 		if(heartCoinData == null)
 		{
-			obj_HeartContent.SetActive(false);
+			obj_HeartCoinContent.SetActive(false);
 		}
 		else
 		{
-			obj_HeartContent.SetActive(true);
+			obj_HeartCoinContent.SetActive(true);
 			txt_HeartCoinCnt.text = "x" + heartCoinData.chargecount.ToString();
 			txt_HeartCoinPrice.text = StringHelper.toMonetaryString(heartCoinData.price);
 			txt_HeartCoinDisablePrice.text = StringHelper.toMonetaryString(heartCoinData.price);
@@ -232,7 +234,7 @@ public class PopupGoods : MonoBehaviour
 				if(remainTime <= 0)
 					b_Activated = true;
 				else
-					StartCoroutine(Cor_CoinHeartCooltime());
+					StartCoroutine("Cor_CoinHeartCooltime");
 			}
 
 			btn_HeartCoin.SetActive(b_Activated);
@@ -455,12 +457,13 @@ public class PopupGoods : MonoBehaviour
 					if(buyCallBack != null)
 						buyCallBack();
 
-					// After a coin heart purchase, the server's new cooldown limit is written into
-					// the existing "HEART_COIN" entry and the heart offers are redrawn.
+					// After a coin heart purchase, the server's new cooldown limit, counted from now,
+					// is written into the existing "HEART_COIN" entry and the heart offers are redrawn.
 					if(uRes.product.productCode.Equals("HEART_COIN"))
 					{
 						SellInfoCoolTime coolTimeData = Singleton<UIManager>.instance.list_SellCoolTime["HEART_COIN"];
 						coolTimeData.limitCooltime = uRes.product.limitCooltime;
+						coolTimeData.packetTime = GOHelper.GetUnixTimeAtNow();
 						Set_HeartInfo();
 					}
 				});
