@@ -102,9 +102,13 @@ public class AssetBundleData
 	{
 		yield return abcr;
 
-		if (!abcr.isDone && onLoadError != null)
+		if (!abcr.isDone || abcr.assetBundle == null)
 		{
-			onLoadError();
+			if (onLoadError != null)
+			{
+				onLoadError();
+			}
+			yield break;
 		}
 
 		dic_AssetBundle[bundleName] = abcr.assetBundle;
@@ -120,7 +124,7 @@ public class AssetBundleData
 		// AB 로딩 완료대기
 		yield return abcr;
 
-		if (!abcr.isDone || abcr.assetBundle == null)
+		if (abcr == null || !abcr.isDone || abcr.assetBundle == null)
 		{
 			if (onLoadError != null)
 			{
@@ -143,9 +147,13 @@ public class AssetBundleData
 			{
 				onLoadError();
 			}
+			yield break;
 		}
 
-		onLoadComplete(abr.asset);
+		if (onLoadComplete != null)
+		{
+			onLoadComplete(abr.asset);
+		}
 	}
 
 	private System.Collections.IEnumerator waitAssetLoad(UnityEngine.AssetBundleRequest abr, System.Action<UnityEngine.Object> onLoadComplete, System.Action onLoadError)
@@ -270,7 +278,7 @@ public class AssetBundleData
 			}
 			
 		} catch( System.Exception e) {
-			destroyAssetBundle();
+			Singleton<PopupManager>.instance.StartCoroutine(destroyAssetBundle());
 			UnityEngine.Debug.LogError("master data loading error");
 			throw e;
 		}
@@ -318,7 +326,7 @@ public class AssetBundleData
 
 	public void unloadAssetBundle(string bundleName)
 	{
-		if (dic_AssetBundle.ContainsKey (bundleName)) {
+		if (dic_AssetBundle.ContainsKey (bundleName) && dic_AssetBundle[bundleName] != null) {
 			dic_AssetBundle[bundleName].Unload(true);
 			System.GC.Collect();
 			UnityEngine.Resources.UnloadUnusedAssets();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 
@@ -70,7 +71,7 @@ public class SqliteHelper
             }
             catch (Exception e)
             {
-                if (e is ArgumentException)
+                if (e is ArgumentException || (e is InvalidCastException && !(value is DBNull)))
                 {
                     Debug.LogError(string.Format("invalid type. {0}.{1} is {2}. excel data is {3}", type.Name, mb.Name, mb.FieldType, value.GetType().Name));
                     throw e;
@@ -370,7 +371,7 @@ public class SqliteHelper
             }
             else
             {
-                continue;
+                query += "BLOB";
             }
             isFirst = false;
         }
@@ -403,7 +404,7 @@ public class SqliteHelper
             }
             else
             {
-                query += value.ToString();
+                query += Convert.ToString(value, CultureInfo.InvariantCulture);
             }
             isFirst = false;
         }
@@ -436,7 +437,7 @@ public class SqliteHelper
             }
             else
             {
-                query += value.ToString();
+                query += Convert.ToString(value, CultureInfo.InvariantCulture);
             }
             isFirst = false;
         }
@@ -468,13 +469,19 @@ public class SqliteHelper
     {
         List<T> result = new List<T>();
         QueryResult qr = sqlite.ExecuteQuery(String.Format("select * from {0}", typeof(T).Name));
-        foreach (IDataReader reader in qr)
+        try
         {
-            T target = default(T);
-            target = BindRowToClass<T>(reader);
-            result.Add(target);
+            foreach (IDataReader reader in qr)
+            {
+                T target = default(T);
+                target = BindRowToClass<T>(reader);
+                result.Add(target);
+            }
         }
-        qr.Dispose();
+        finally
+        {
+            qr.Dispose();
+        }
         return result;
     }
 

@@ -2,6 +2,7 @@
 // the logo's animation events, UIRotator and the string/vector helpers.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Unity.IO.Compression;
@@ -16,6 +17,13 @@ public class LibraryTests
 		public string name;
 		public long big;
 		public double ratio;
+	}
+
+	public class FlagRow
+	{
+		public bool shown;
+		public int id;
+		public double rate;
 	}
 
 	static Sqlite NewDb() => new Sqlite(Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N") + ".db"));
@@ -96,6 +104,32 @@ public class LibraryTests
 			SqliteHelper.InsertOrReplace(db, Row(1, "b"));
 			Assert.Equal("b", Assert.Single(SqliteHelper.GetTableToList<LibRow>(db, "LibRow")).name);
 			Assert.ThrowsAny<Exception>(() => SqliteHelper.InsertRow(db, Row(1, "c")));
+		}
+	}
+
+	// SaveData on a comma-decimal device with a bool first: every field gets its column, the number
+	// its point. A NULL keeps the field's default; a value of another type is not dropped unseen.
+	[Fact]
+	public void SqliteHelperSavesBoolsAndNumbersAndRefusesWrongTypes()
+	{
+		Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "game-tests"));
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		using (Sqlite db = NewDb()) {
+			try {
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				SqliteHelper.SaveData(db, new List<FlagRow> { new FlagRow { shown = true, id = 1, rate = 1.5 } });
+			} finally {
+				CultureInfo.CurrentCulture = culture;
+			}
+			FlagRow row = Assert.Single(SqliteHelper.LoadData<FlagRow>(db));
+			Assert.True(row.shown);
+			Assert.Equal(1, row.id);
+			Assert.Equal(1.5, row.rate);
+
+			db.ExecuteNonQuery("insert into FlagRow values (0, NULL, 2.5)");
+			Assert.Equal(new[] { 1, 0 }, SqliteHelper.LoadData<FlagRow>(db).Select(r => r.id));
+			db.ExecuteNonQuery("insert into FlagRow values (0, 'three', 3.5)");
+			Assert.Throws<InvalidCastException>(() => SqliteHelper.LoadData<FlagRow>(db));
 		}
 	}
 
@@ -237,6 +271,7 @@ public class LibraryTests
 			Assert.NotSame(Resources.Load<Texture>("episodebg/ep1"), tex);
 			Assert.Equal(new[] { "ep1" }, Bundle("episodebg.ab").GetAllAssetNames().Select(Path.GetFileNameWithoutExtension));
 			Assert.True(Bundle("atlas.cab") == null);
+			AssetBundleData.instance.unloadAssetBundle("atlas.cab");     // registered, never loaded
 
 			GameObject common = Singleton<ResourceManager>.instance.Load<GameObject>("Atlas", "common");
 			Assert.Equal("common", common.name);
@@ -295,6 +330,9 @@ public class LibraryTests
 			AssetBundleData.instance.loadAssetBundleAsync("unknown.cab", null, () => failed = true);
 			EngineHost.Run(0.2f);
 			Assert.True(failed);
+			failed = false;
+			AssetBundleData.instance.loadAssetAsync("unknown.cab", "x", o => asset = o, () => failed = true);
+			Assert.True(EngineHost.RunUntil(() => failed, 1f));
 			failed = false;
 			AssetBundleData.instance.loadAssetAsync("gone.cab", "x", o => asset = o, () => failed = true);
 			Assert.True(EngineHost.RunUntil(() => failed, 1f));
