@@ -105,7 +105,7 @@ public class DataLoader
 	{
 		this.loadingStatus = LoadingStatus.startDownloadFileList;
 		yield return this.DownloadFileListFromLocal ();
-		if( this.loadingStatus == LoadingStatus.failDownloadFileList )
+		if( this.loadingStatus != LoadingStatus.completeDownloadFileList )
 		{
 			yield break;
 		}
@@ -167,7 +167,7 @@ public class DataLoader
 			{
 				yield break;
 			}
-			if (this.loadingStatus == LoadingStatus.failDownloadFile)
+			if (this.loadingStatus != LoadingStatus.completeDownload)
 			{
 				yield break;
 			}
@@ -560,8 +560,14 @@ public class DataLoader
 				else
 				{
 					serverFileList = JsonReader.Deserialize<ServerFileList>(resultText);
+					loadingStatus = LoadingStatus.completeDownloadFileList;
 				}
 			});
+
+		if (this.loadingStatus != LoadingStatus.completeDownloadFileList)
+		{
+			yield break;
+		}
 
 		DirectoryInfo di = new DirectoryInfo(Application.persistentDataPath);
 
@@ -599,7 +605,7 @@ public class DataLoader
 		{
 			yield return null;
 
-			DeleteNotExist(childDi);
+			yield return DeleteNotExist(childDi);
 		}
 	}
 	#endregion

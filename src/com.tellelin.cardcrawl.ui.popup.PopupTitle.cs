@@ -845,6 +845,7 @@ public class PopupTitle : MonoBehaviour
     {
         PlayerPrefs.DeleteKey("UserKey");
         PlayerPrefs.DeleteKey("UserSnsID");
+        PlayerPrefs.DeleteKey("GoogleSnsID");
     }
 
     public void onIntroSkip()

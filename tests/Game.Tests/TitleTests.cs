@@ -201,6 +201,36 @@ public class TitleTests
 		}
 	}
 
+	// The data from the app's own files (ResourceManager.b_UsingLocalDownload), a file of an earlier start
+	// in the data folder: no info.json there, or a listed file that cannot be written (a folder stands in
+	// its place), ends at the download-failed popup.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void LocalDataThatCannotBeReadOrWrittenShowsTheDownloadFailedPopup(bool listed)
+	{
+		string assets = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(assets);
+		Environment.SetEnvironmentVariable("GAME_STREAMING_ASSETS", assets);
+		try {
+			string dir = TestGame.NewPlayer();
+			File.WriteAllBytes(Path.Combine(dir, "Episode0.ep"), TestGame.Server.dataFiles["Episode0.ep"]);
+			if (listed) {
+				File.WriteAllText(Path.Combine(assets, "info.json"), "{\"files\":[{\"basename\":\"Episode1.ep\"}]}");
+				File.WriteAllBytes(Path.Combine(assets, "Episode1.ep"), TestGame.Server.dataFiles["Episode1.ep"]);
+				Directory.CreateDirectory(Path.Combine(dir, "Episode1.ep"));
+			}
+			Singleton<ResourceManager>.instance.b_UsingLocalDownload = true;
+			StartTitle();
+			PopupSystem popup = WaitPopup<PopupSystem>(10f);
+			Assert.Equal("Download failed. \nRetrying...", popup?.txt_Desc.text);
+			Assert.False(LoginButtonsUp());
+		}
+		finally {
+			Environment.SetEnvironmentVariable("GAME_STREAMING_ASSETS", null);
+		}
+	}
+
 	[Fact]
 	public void GuestLoginConfirmsAgreesOnceAndLogsInByItselfNextTime()
 	{
@@ -310,6 +340,16 @@ public class TitleTests
 			TestGame.Restart();
 			StartTitle();
 			Assert.True(EngineHost.RunUntil(IntroUp, 20f));
+			Assert.Equal(user.userId, GlobalDataManager.UserData.userID);
+
+			// The next start's sign-in fails: the login buttons come back, and Google signs in again.
+			Environment.SetEnvironmentVariable("GOOGLE_USER", "none");
+			TestGame.Restart();
+			StartTitle();
+			Assert.True(EngineHost.RunUntil(LoginButtonsUp, 20f));
+			Environment.SetEnvironmentVariable("GOOGLE_USER", id);
+			Tap(() => Title.Clicked_GoogleLogin());
+			Assert.True(EngineHost.RunUntil(IntroUp, 10f));
 			Assert.Equal(user.userId, GlobalDataManager.UserData.userID);
 		}
 		finally {
