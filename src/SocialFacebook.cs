@@ -143,7 +143,7 @@ public class SocialFacebook : Singleton<SocialFacebook>
 
     private void AuthCallBack(IResult result)
     {
-        b_Logined = true;
+        b_Logined = result.Error == null && !result.Cancelled && FB.IsLoggedIn;
 
         if (result.Error != null)
         {
@@ -183,7 +183,8 @@ public class SocialFacebook : Singleton<SocialFacebook>
         //로그인이 되었고 리스트가 있을때
         if (FB.IsLoggedIn && UIManager.instance.list_SNSFriendInfo.Count > 0)
         {
-            successCallBack();
+            if (successCallBack != null)
+                successCallBack();
         }
     }
 
@@ -238,7 +239,8 @@ public class SocialFacebook : Singleton<SocialFacebook>
 
         friendData = null;
 
-        successCallBack();
+        if (successCallBack != null)
+            successCallBack();
     }
 
     private void SetUserInvitableFriends(IResult result)

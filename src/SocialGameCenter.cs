@@ -170,5 +170,6 @@ public class SocialGameCenter : MonoBehaviour
     public void Logout()
     {
         GoogleSignIn.DefaultInstance.SignOut();
+        user = null;
     }
 }

@@ -120,6 +120,40 @@ public class AccountTests
 		Assert.Equal(0, guest.freeRuby);                        // the reward is Facebook's
 	}
 
+	// Closing the choice signs the guest out of Google: the next link signs in anew, here as another id.
+	[Fact]
+	public void AfterClosingTheChoiceTheNextGoogleLinkSignsInAnew()
+	{
+		string taken = NewId("g"), other = NewId("g");
+		User owner = SnsUser(taken);
+		owner.snsType = (int)LOGINTYPE.GPGS;
+		User guest = TitleTests.GuestInEpisode();
+		string token = guest.accessToken;
+		WithEnv("GOOGLE_USER", taken, () => {
+			EngineHost.Invoke(() => PopupFriendRank.sendGoogleLogin());
+			Assert.True(EngineHost.RunUntil(() => Popups.FindOpenPopup<PopupUserAccount>() != null, 5f));
+			EngineHost.Invoke(() => Popups.FindOpenPopup<PopupUserAccount>().Clicked_Close());
+			Assert.True(EngineHost.RunUntil(() => GlobalDataManager.UserData.accessToken != token, 5f));
+		});
+		WithEnv("GOOGLE_USER", other, () => Assert.True(LinkAndRelogin(() => PopupFriendRank.sendGoogleLogin())));
+		Assert.Equal(other, guest.snsId);
+		Assert.Equal(taken, owner.snsId);
+	}
+
+	// Signing in to Facebook again with InitFaceBook's default (no) callbacks, the friends listed: none is called.
+	[Fact]
+	public void FacebookSignInAgainWithoutCallbacks()
+	{
+		TestGame.NewPlayer();
+		bool signedIn = false;
+		EngineHost.Invoke(() => Singleton<SocialFacebook>.instance.InitFaceBook(() => signedIn = true));
+		Assert.True(EngineHost.RunUntil(() => signedIn, 5f));
+		Assert.NotEmpty(Singleton<UIManager>.instance.list_SNSFriendInfo);
+		EngineHost.Invoke(() => Singleton<SocialFacebook>.instance.InitFaceBook());
+		EngineHost.Run(1f);
+		Assert.True(EngineHost.Errors.Count == 0, string.Join("\n", EngineHost.Errors));
+	}
+
 	// The downloaded picture of an SNS user, null while there is none.
 	static Sprite Picture(string snsId)
 	{
