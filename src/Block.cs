@@ -730,10 +730,11 @@ public class Block : MonoBehaviour
         if (passingCoroutine != null)
         {
             transform.DOComplete(true);
-            StopCoroutine(passingCoroutine);
+            GameManager.instance.StopCoroutine(passingCoroutine);
             transform.position = currPos;
             gameObject.SetActive(true);
             passingCoroutine = null;
+            isBlockMoving = false;
         }
     }
 

@@ -128,7 +128,7 @@ public class BlockChangeUI : MonoBehaviour
 		if ( count == 7 ){
 			posArr[ 0 ] = new Vector3(-240f,  65f, 0f);
             posArr[ 1 ] = new Vector3(-160f,  65f, 0f);
-			posArr[ 2 ] = new Vector3( -80f,  30f, 0f);
+			posArr[ 2 ] = new Vector3( -80f,  65f, 0f);
             posArr[ 3 ] = new Vector3(   0f,  65f, 0f);
             posArr[ 4 ] = new Vector3(  80f,  65f, 0f);
             posArr[ 5 ] = new Vector3( 160f,  65f, 0f);

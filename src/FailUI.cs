@@ -177,8 +177,6 @@ public class FailUI : MonoBehaviour
 
 	public void ShowTryAgainPopup()
 	{
-        b_ButtonClicked = false; 
-
         ToS_stageranking packet = new ToS_stageranking();
         // Stage and episode are sent 1-based, so userCurStage 0 is requested as stage 1.
         packet.stage = GlobalDataManager.UserData.userCurStage + 1;
@@ -214,6 +212,7 @@ public class FailUI : MonoBehaviour
             Singleton<PopupManager>.instance.panelUITop.gameObject.SetActive(false);
             continuePopup.gameObject.SetActive (false);
             tryagainPopup.gameObject.SetActive(true);
+            b_ButtonClicked = false;
 
             Singleton<SoundManager>.instance.PlaySound("game_mission_fail", true);
             Singleton<SoundManager>.instance.PlaySound("vc_ui_try_again");

@@ -92,11 +92,12 @@ public class HammerUI : MonoBehaviour
 
         // n counts valid columns, and each line is gap times n plus 60 wide. The particle offset
         // is 0.2 per column short of xSize, never below 0.2, so a board 3 columns narrower gives
-        // 0.6.
+        // 0.6; it is taken off the particle boxes once, while the marker is still hidden.
         int n = gm.board.validRight - gm.board.validLeft + 1;
         line.width = (int)IngameDefines.gap * n + 60;
         isLine.width = (int)IngameDefines.gap * n + 60;
 
+        if (select.activeSelf == false)
         {
             ParticleSystem particle;
             float offset = (IngameDefines.xSize - n) * 0.2f;

@@ -1,9 +1,9 @@
 /*
  * Shows the in-game mission counter and animates its changes. setMissionCount compares the new
- * value with prevCount, replays the pickup particle and starts AnimationMissionCount. That
- * coroutine enlarges the counter, steps the text toward the target and records it as prevCount
- * when done. The goal label is refreshed on every call, and the static lookups map goal types to
- * sprite names and localization keys for other screens.
+ * value with prevCount, replays the pickup particle, starts AnimationMissionCount and records the
+ * value as prevCount. That coroutine enlarges the counter, steps the text toward the target and
+ * restores the counter's scale when done. The goal label is refreshed on every call, and the
+ * static lookups map goal types to sprite names and localization keys for other screens.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -24,13 +24,18 @@ public class MissionUI : MonoBehaviour
     public GameObject neon_02;
 
     /// <summary>
-    /// Value the last animation finished on; starts at 0, matching the "0" that Awake writes.
+    /// Value the last animation was started toward; starts at 0, matching the "0" that Awake writes.
     /// </summary>
     int prevCount;
+    /// <summary>
+    /// The counter's own scale, read in Awake: every animation enlarges it from this and restores it.
+    /// </summary>
+    float originScale;
 
     void Awake()
     {
         txt_Current.text = "0";
+        originScale = parentCurrent.transform.localScale.x;
     }
 
     /// <summary>
@@ -72,6 +77,7 @@ public class MissionUI : MonoBehaviour
             missionGetParticle.SetActive(true);
 
             StartCoroutine(AnimationMissionCount(prevCount, _target, 0.4f));
+            prevCount = _target;
         }
 
         setGoal(_goal);
@@ -136,7 +142,6 @@ public class MissionUI : MonoBehaviour
 
     public IEnumerator AnimationMissionCount(int _count, int _target, float _duration)
     {
-        float originScale = parentCurrent.transform.localScale.x;
         float largeScale = originScale * 1.3f;
         parentCurrent.transform.localScale = new Vector3(largeScale, largeScale, 1);
 
@@ -166,6 +171,5 @@ public class MissionUI : MonoBehaviour
 
         txt_Current.text = _target.ToString();
         parentCurrent.transform.localScale = new Vector3(originScale, originScale, 1);
-        prevCount = _target;
     }
 }

@@ -351,6 +351,7 @@ public class TutorType2 : MonoBehaviour
 			currentStrIdx = 0;
 
 			setupTutorialData();
+			return;
 		}
 
 		setPopupType( currentDatas[currentStrIdx] );

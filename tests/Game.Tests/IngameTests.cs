@@ -287,6 +287,47 @@ public class IngameTests
 		Assert.NotNull(Singleton<PopupManager>.instance.FindOpenPopup<PopupGameStart>());
 	}
 
+	// A continue tapped after the decline, while the ranking is still on its way, is ignored:
+	// the ranking's reply shows the retry panel and no continue is bought.
+	[Fact]
+	public void ContinueTappedWhileTheRankingLoadsIsIgnored()
+	{
+		GameManager gm = StartStage(Board(20, 1, Rows(0)));
+		GameServer.User user = Me();
+		user.freeRuby = 5;
+		GlobalDataManager.UserData.userRuby = 5;
+		Tap(gm, 0, 5);
+		gm.CFScreen.onClick();
+		EngineHost.Run(0.5f);
+		gm.failUI.Clicked_ContinuePopupClose();
+		Assert.True(EngineHost.RunUntil(() => TestGame.Find("PopupManager/FrontPanel/PopupWait(Clone)")?.activeSelf == true, 1f));
+		gm.failUI.Clicked_Continue();
+		EngineHost.Run(2f);
+		NoErrors();
+		Assert.True(gm.failUI.tryagainPopup.activeInHierarchy);
+		Assert.Equal(0, user.StageRecord(1).continues);
+		Assert.Equal(5, user.freeRuby);
+	}
+
+	// Rows chosen again for the king hammer keep its marker's particle boxes as the first showing made them.
+	[Fact]
+	public void HammerRowsChosenAgainKeepTheMarkersParticleWidth()
+	{
+		GameManager gm = StartStage(Board(100, 9, AlmostFull(), LevelShapeType.D1, LevelShapeType.O4));
+		Me().freeRuby = 5;
+		GlobalDataManager.UserData.userRuby = 5;
+		Tap(gm, 6, 0);
+		gm.CFScreen.onClick();
+		EngineHost.Run(0.5f);
+		gm.failUI.Clicked_Continue();
+		EngineHost.Run(1f);
+		ParticleSystem violet = TestGame.Find<ParticleSystem>("UI Root/Ingame/HammerUI/Item_hamer_square/Particle_violet");
+		Assert.Equal(0.8f, violet.shape.box.x, 3);          // the full board: 0.2 off
+		Tap(gm, 2, 6);
+		Tap(gm, 3, 4);
+		Assert.Equal(0.8f, violet.shape.box.x, 3);
+	}
+
 	[Fact]
 	public void PauseTogglesSoundResumesAndGivesUp()
 	{
@@ -337,6 +378,54 @@ public class IngameTests
 		gm = StartStage(Board(20, 5, Rows(0)));             // NONE_SKILL: no balloon
 		gm.touchCharacter.Clicked_Character();
 		Assert.False(gm.skillDescBalloon.activeSelf);
+	}
+
+	// The mission counter changed again while its last change still plays: it goes on from the
+	// last value and ends at its own scale.
+	[Fact]
+	public void MissionCountChangedTwiceInARowEndsAtItsScale()
+	{
+		GameManager gm = StartStage(Board(20, 5, Rows(0)));
+		Transform counter = gm.missionUI.parentCurrent.transform;
+		Vector3 scale = counter.localScale;
+		gm.missionUI.setMissionCount(3, 20);
+		EngineHost.Run(0.1f);
+		gm.missionUI.setMissionCount(5, 20);
+		Assert.Equal("3", gm.missionUI.txt_Current.text);
+		EngineHost.Run(1f);
+		Assert.Equal("5", gm.missionUI.txt_Current.text);
+		Assert.Equal(scale, counter.localScale);
+	}
+
+	// Seven basic shapes: the block change item lays all seven out on one row.
+	[Fact]
+	public void BlockChangeLaysSevenShapesOnOneRow()
+	{
+		GameServer.User user = SignIn(new List<Level> { Board(20, 5, Rows(0), LevelShapeType.I2, LevelShapeType.I3, LevelShapeType.V3,
+			LevelShapeType.O4, LevelShapeType.S4, LevelShapeType.Z4, LevelShapeType.J4) });
+		user.itemStock["IT_MGCBRUSH"] = 1;
+		user.stagePlaying = 1;
+		Singleton<UIManager>.instance.list_ItemStateData = new List<ItemStateData> { new ItemStateData { itemCode = "IT_MGCBRUSH", itemAmount = 1 } };
+		EngineHost.LoadScene("Ingame");
+		GameManager gm = WaitForPlay();
+		EngineHost.Invoke(() => gm.tapItem("IT_MGCBRUSH"));
+		EngineHost.Run(0.5f);
+		Assert.Equal(Enumerable.Repeat(65f, 7), Enumerable.Range(0, 7)
+			.Select(i => TestGame.Find("UI Root/Ingame/BottomItemTipUI/BlockChangeUI/Block" + i).transform.localPosition.y));
+		NoErrors();
+	}
+
+	// A block's passing animation, which runs on GameManager, stops when the block stops it.
+	[Fact]
+	public void StoppingAPassingBlockStopsItsAnimation()
+	{
+		GameManager gm = StartStage(Board(100, 9, Rows(5)));
+		Block block = gm.board.getCellInfo(0, 5).block;
+		block.doPassingAnimation(global::Board.idxToPosition(0, 2));
+		block.stopPassingAnimation();
+		EngineHost.Run(0.15f);
+		Assert.Equal(Vector3.one, block.transform.localScale);
+		NoErrors();
 	}
 
 	// Board rules: a shape goes only on empty cells, a full row bursts, blocks with vitality take

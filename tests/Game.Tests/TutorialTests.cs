@@ -171,6 +171,23 @@ public class TutorialTests
 		Assert.Equal(MasterData.instance.getString("TUTORIAL_TYPE2_04").Substring(7), TestGame.Find<UILabel>(Type2 + "/Center/Right/TextBG/text").text);
 		Assert.Empty(EngineHost.Errors);
 	}
+	// The next tutorial's first bubble is typed out once, at the bubbles' own pace.
+	[Fact]
+	public void TheNextTutorialsFirstBubbleTypesOutOnce()
+	{
+		TutorialManager.showCompleteTutorials.Clear();
+		StartStage(Stage(20, 1, 2));
+		Assert.True(EngineHost.RunUntil(() => TestGame.Find(Type2) != null, 5f), string.Join("\n", EngineHost.Errors));
+		for (int i = 0; i < 4; i++)                           // the first tutorial's two bubbles: shown whole, then on
+			EngineHost.Invoke(() => TestGame.Find<TutorType2>(Type2).onClick());
+		EngineHost.Run(1f);
+		string first = MasterData.instance.getString("TUTORIAL_TYPE2_02").Split('\t')[0];
+		string typed = TestGame.Find<UILabel>(Type2 + "/Bottom/Left/TextBG/text").text;
+		Assert.StartsWith(typed, first.Substring(first.IndexOf(')') + 1));
+		Assert.InRange(typed.Count(c => c != ' '), 1, 7);    // 0.5 s in, one letter each 0.1 s
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	// Waits for the tutorial, checks its first step's text (typed out fully by a tap), then taps it through.
 	static void TapThrough(string key)
 	{
