@@ -354,16 +354,16 @@ public class ClearFailScreen : MonoBehaviour
                 if (eff_LvUp.activeSelf == false) eff_LvUp.SetActive(true);
                 txt_LevelUpDesc.gameObject.SetActive(true);
 
+                img_ExpBar.value = 0f;
+                txt_ExpValue.text = "0%";
+
                 if (prevLv == MasterData.instance.getMaxLv(tier, GlobalDataManager.UserData.playChaData.breakCount)) {
                     txt_Level.Format("COM_LV", MasterData.instance.getLevel(curExp, tier));
                     txt_ExpValue.text = "MAX";
                 }
                 else {
-                    txt_Level.Format("COM_LV", curLv);
+                    txt_Level.Format("COM_LV", prevLv);
                 }
-                
-                img_ExpBar.value = 0f;
-                txt_ExpValue.text = "0%";
 
                 curVal = 0f;
                 curTime = 0f;

@@ -26,6 +26,7 @@ public class FailUI : MonoBehaviour
     /// before creating the next, whichever panel it was parented to.
     /// </summary>
     SkeletonAnimation fail_CHA;
+    SkeletonAnimation bottom_CHA;
 
     public Transform speech;
     public Transform motionSpeech;
@@ -94,8 +95,12 @@ public class FailUI : MonoBehaviour
 
     void SetBottomMotionCharacter()
     {
-       SkeletonAnimation a = GOHelper.InstantiateCharacter("GoodJob", continuePopup.transform, new Vector3(-490, -615, 0), new Vector3(1f, 1f, 1f), 16);
-       a.AnimationState.SetAnimation(1, "FAIL", true);
+       if (bottom_CHA != null)
+       {
+           GameObject.Destroy(bottom_CHA.gameObject);
+       }
+       bottom_CHA = GOHelper.InstantiateCharacter("GoodJob", continuePopup.transform, new Vector3(-490, -615, 0), new Vector3(1f, 1f, 1f), 16);
+       bottom_CHA.AnimationState.SetAnimation(1, "FAIL", true);
     }
 
     /// <summary>

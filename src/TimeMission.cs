@@ -50,7 +50,7 @@ public class TimeMission
     public void initTimeMission( Level leveldata )
     {
         // 通常モードの場合は、タイムミッションを初期化しない
-        if ( leveldata.optionset == null || Singleton<UIManager>.instance.stageType != "TIMELIMIT" ){
+        if ( leveldata.optionset == null || leveldata.optionset.Length == 0 || Singleton<UIManager>.instance.stageType != "TIMELIMIT" ){
             return;
         }
 
