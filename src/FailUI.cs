@@ -26,6 +26,7 @@ public class FailUI : MonoBehaviour
     /// before creating the next, whichever panel it was parented to.
     /// </summary>
     SkeletonAnimation fail_CHA;
+    SkeletonAnimation bottom_CHA;
 
     public Transform speech;
     public Transform motionSpeech;
@@ -94,8 +95,12 @@ public class FailUI : MonoBehaviour
 
     void SetBottomMotionCharacter()
     {
-       SkeletonAnimation a = GOHelper.InstantiateCharacter("GoodJob", continuePopup.transform, new Vector3(-490, -615, 0), new Vector3(1f, 1f, 1f), 16);
-       a.AnimationState.SetAnimation(1, "FAIL", true);
+       if (bottom_CHA != null)
+       {
+           GameObject.Destroy(bottom_CHA.gameObject);
+       }
+       bottom_CHA = GOHelper.InstantiateCharacter("GoodJob", continuePopup.transform, new Vector3(-490, -615, 0), new Vector3(1f, 1f, 1f), 16);
+       bottom_CHA.AnimationState.SetAnimation(1, "FAIL", true);
     }
 
     /// <summary>
@@ -177,8 +182,6 @@ public class FailUI : MonoBehaviour
 
 	public void ShowTryAgainPopup()
 	{
-        b_ButtonClicked = false; 
-
         ToS_stageranking packet = new ToS_stageranking();
         // Stage and episode are sent 1-based, so userCurStage 0 is requested as stage 1.
         packet.stage = GlobalDataManager.UserData.userCurStage + 1;
@@ -214,6 +217,7 @@ public class FailUI : MonoBehaviour
             Singleton<PopupManager>.instance.panelUITop.gameObject.SetActive(false);
             continuePopup.gameObject.SetActive (false);
             tryagainPopup.gameObject.SetActive(true);
+            b_ButtonClicked = false;
 
             Singleton<SoundManager>.instance.PlaySound("game_mission_fail", true);
             Singleton<SoundManager>.instance.PlaySound("vc_ui_try_again");
