@@ -364,10 +364,7 @@ public class PanelCharacterList : MonoBehaviour
             //2. 정렬 및 캐릭터 개수 설정
             Sort_CharacterList();
             //3. 선택된 캐릭터 리셋
-            obj_BuddySelectItem.gameObject.SetActive(false);
-            if(obj_BuddySelectedItem != null)
-                obj_BuddySelectedItem.obj_BadgeEvent.Set_Depth(10);
-            obj_BuddySelectedItem = null;
+            Clicked_UnselectedCharacter();
         }
         else
         {
@@ -953,10 +950,7 @@ public class PanelCharacterList : MonoBehaviour
             Sort_CharacterList();
 
             // Row indexes change after the rebuild, so the open selection menu is closed.
-            obj_BuddySelectItem.gameObject.SetActive(false);
-            if(obj_BuddySelectedItem != null)
-                obj_BuddySelectedItem.obj_BadgeEvent.Set_Depth(10);
-            obj_BuddySelectedItem = null;
+            Clicked_UnselectedCharacter();
         }
         else
         {
@@ -981,10 +975,7 @@ public class PanelCharacterList : MonoBehaviour
             Set_CharacterListData();
             Sort_CharacterList();
             
-            obj_BuddySelectItem.gameObject.SetActive(false);
-            if(obj_BuddySelectedItem != null)
-                obj_BuddySelectedItem.obj_BadgeEvent.Set_Depth(10);
-            obj_BuddySelectedItem = null;
+            Clicked_UnselectedCharacter();
         }
         else
         {
