@@ -49,6 +49,16 @@ public class AccountTests
 			&& EngineHost.RunUntil(() => TestGame.Find("UI Root/Intro") != null && TestGame.Find("UI Root/Intro").activeInHierarchy, 20f);
 	}
 
+	// Opens the link choice with sign-in `start` and closes it: the guest logs in again with a new token.
+	static void CloseTheChoice(User guest, Action start)
+	{
+		string token = guest.accessToken;
+		EngineHost.Invoke(start);
+		Assert.True(EngineHost.RunUntil(() => Popups.FindOpenPopup<PopupUserAccount>() != null, 5f));
+		EngineHost.Invoke(() => Popups.FindOpenPopup<PopupUserAccount>().Clicked_Close());
+		Assert.True(EngineHost.RunUntil(() => GlobalDataManager.UserData.accessToken != token, 5f));
+	}
+
 	[Fact]
 	public void LinkingANewFacebookIdKeepsTheGuestsProgressAndTheTitleLogsInWithIt()
 	{
@@ -91,13 +101,7 @@ public class AccountTests
 		string id = NewId("fb");
 		User owner = SnsUser(id);
 		User guest = TitleTests.GuestInEpisode();
-		string token = guest.accessToken;
-		WithEnv("FB_USER", id, () => {
-			EngineHost.Invoke(() => PopupFriendRank.sendFaceBookLogin());
-			Assert.True(EngineHost.RunUntil(() => Popups.FindOpenPopup<PopupUserAccount>() != null, 5f));
-			EngineHost.Invoke(() => Popups.FindOpenPopup<PopupUserAccount>().Clicked_Close());
-			Assert.True(EngineHost.RunUntil(() => GlobalDataManager.UserData.accessToken != token, 5f));
-		});
+		WithEnv("FB_USER", id, () => CloseTheChoice(guest, () => PopupFriendRank.sendFaceBookLogin()));
 		bool answered = false;
 		EngineHost.Invoke(() => Singleton<NetworkManager>.instance.sendPacket(new ToS_heartbeat(), res => answered = true));
 		Assert.True(EngineHost.RunUntil(() => answered, 5f), string.Join("\n", EngineHost.Errors));
@@ -128,13 +132,7 @@ public class AccountTests
 		User owner = SnsUser(taken);
 		owner.snsType = (int)LOGINTYPE.GPGS;
 		User guest = TitleTests.GuestInEpisode();
-		string token = guest.accessToken;
-		WithEnv("GOOGLE_USER", taken, () => {
-			EngineHost.Invoke(() => PopupFriendRank.sendGoogleLogin());
-			Assert.True(EngineHost.RunUntil(() => Popups.FindOpenPopup<PopupUserAccount>() != null, 5f));
-			EngineHost.Invoke(() => Popups.FindOpenPopup<PopupUserAccount>().Clicked_Close());
-			Assert.True(EngineHost.RunUntil(() => GlobalDataManager.UserData.accessToken != token, 5f));
-		});
+		WithEnv("GOOGLE_USER", taken, () => CloseTheChoice(guest, () => PopupFriendRank.sendGoogleLogin()));
 		WithEnv("GOOGLE_USER", other, () => Assert.True(LinkAndRelogin(() => PopupFriendRank.sendGoogleLogin())));
 		Assert.Equal(other, guest.snsId);
 		Assert.Equal(taken, owner.snsId);
