@@ -132,7 +132,7 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(IEnumerator routine) => Stop(c => c.routine == routine);
-        public void StopCoroutine(Coroutine routine) => Stop(c => c == (object)routine);
+        public void StopCoroutine(Coroutine routine) => Stop(c => c == routine);
         public void StopCoroutine(string methodName) => Stop(c => c.method == methodName);
         public void StopAllCoroutines() => Stop(c => true);
 
