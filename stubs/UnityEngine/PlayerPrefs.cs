@@ -20,7 +20,7 @@ namespace UnityEngine
         static string FilePath => Path.Combine(Application.engineDataPath, "PlayerPrefs.json");
 
         // Read from the file on first use after start or EngineHost.Reset.
-        static Store S
+        static Store Loaded
         {
             get
             {
@@ -33,22 +33,22 @@ namespace UnityEngine
 
         internal static void Reload() => store = null;
 
-        static void Write() => File.WriteAllText(FilePath, JsonSerializer.Serialize(S, new JsonSerializerOptions { WriteIndented = true }));
+        static void Write() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Loaded, new JsonSerializerOptions { WriteIndented = true }));
 
         static void Remove(string key)
         {
-            S.ints.Remove(key);
-            S.floats.Remove(key);
-            S.strings.Remove(key);
+            Loaded.ints.Remove(key);
+            Loaded.floats.Remove(key);
+            Loaded.strings.Remove(key);
         }
 
-        public static void SetInt(string key, int value) { Remove(key); S.ints[key] = value; Write(); }
-        public static void SetFloat(string key, float value) { Remove(key); S.floats[key] = value; Write(); }
-        public static void SetString(string key, string value) { Remove(key); S.strings[key] = value ?? ""; Write(); }
-        public static int GetInt(string key, int defaultValue = 0) => S.ints.TryGetValue(key, out int v) ? v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => S.floats.TryGetValue(key, out float v) ? v : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => S.strings.TryGetValue(key, out string v) ? v : defaultValue;
-        public static bool HasKey(string key) => S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key);
+        public static void SetInt(string key, int value) { Remove(key); Loaded.ints[key] = value; Write(); }
+        public static void SetFloat(string key, float value) { Remove(key); Loaded.floats[key] = value; Write(); }
+        public static void SetString(string key, string value) { Remove(key); Loaded.strings[key] = value ?? ""; Write(); }
+        public static int GetInt(string key, int defaultValue = 0) => Loaded.ints.TryGetValue(key, out int v) ? v : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => Loaded.floats.TryGetValue(key, out float v) ? v : defaultValue;
+        public static string GetString(string key, string defaultValue = "") => Loaded.strings.TryGetValue(key, out string v) ? v : defaultValue;
+        public static bool HasKey(string key) => Loaded.ints.ContainsKey(key) || Loaded.floats.ContainsKey(key) || Loaded.strings.ContainsKey(key);
         public static void DeleteKey(string key) { Remove(key); Write(); }
         public static void DeleteAll() { store = new Store(); Write(); }
         public static void Save() => Write();
