@@ -45,7 +45,7 @@ namespace GameServer
 		public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
 		public string GatewayUrl { get { return BaseUrl + "gateway"; } }
 
-		public static readonly JsonSerializerSettings json = new JsonSerializerSettings {
+		public static readonly JsonSerializerSettings jsonSettings = new JsonSerializerSettings {
 			NullValueHandling = NullValueHandling.Include,
 			MissingMemberHandling = MissingMemberHandling.Ignore,
 		};
@@ -139,7 +139,7 @@ namespace GameServer
 				Type request = typeof(ToS_Base).Assembly.GetType("ToS_" + code);
 				if (handler == null || request == null)
 					throw new ServerError((int)ServerResultCode.INVALID_REQUEST_VALUES, "ERROR_UNKNOWN_PACKET", code);
-				object data = (frame["data"] ?? new JObject()).ToObject(request, JsonSerializer.Create(json));
+				object data = (frame["data"] ?? new JObject()).ToObject(request, JsonSerializer.Create(jsonSettings));
 				object[] args;
 				if (handler.GetParameters().Length == 2) {
 					User user = Authorize((ToS_UBase)data, accessToken, hmac, body);
@@ -154,13 +154,13 @@ namespace GameServer
 				catch (TargetInvocationException e) { throw e.InnerException; }
 				if (reply is ToC_UBase common && args[0] is User owner)
 					owner.FillCommon(common);
-				return JsonConvert.SerializeObject(reply, json);
+				return JsonConvert.SerializeObject(reply, jsonSettings);
 			}
 			catch (ServerError e) {
-				return JsonConvert.SerializeObject(new ToC_Error { errCode = e.errCode, errMsg = e.Message, errMsgEx = e.errMsgEx }, json);
+				return JsonConvert.SerializeObject(new ToC_Error { errCode = e.errCode, errMsg = e.Message, errMsgEx = e.errMsgEx }, jsonSettings);
 			}
 			catch (JsonException e) {
-				return JsonConvert.SerializeObject(new ToC_Error { errCode = (int)ServerResultCode.INVALID_REQUEST_VALUES, errMsg = "ERROR_INVALID_REQUEST", errMsgEx = e.Message }, json);
+				return JsonConvert.SerializeObject(new ToC_Error { errCode = (int)ServerResultCode.INVALID_REQUEST_VALUES, errMsg = "ERROR_INVALID_REQUEST", errMsgEx = e.Message }, jsonSettings);
 			}
 		}
 
