@@ -19,6 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MultiLanguage;
+using TMDefine;
 
 namespace GameServer
 {
@@ -137,7 +138,7 @@ namespace GameServer
 			res.eventList.Add(new EventInfoData { eventId = 1, eventType = "EV_STAGE_CLEAR", rmnTime = (long)(stageEventEnd - DateTime.UtcNow).TotalSeconds, updTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
 			foreach (EventStageClearData ev in stageEvent) {
 				StageEventReward(user, ev.stage);
-				res.stageClearEvent.Add(new EventStageClearData { stage = ev.stage, clearFlag = user.stageEventDone.Contains(ev.stage) ? 1 : 0,
+				res.stageClearEvent.Add(new EventStageClearData { stage = ev.stage, clearFlag = user.stageEventDone.Contains(ev.stage) ? TM_CLEAR_FLAG.CLEARED : 0,
 					rewardType = ev.rewardType, rewardCode = ev.rewardCode, rewardCount = ev.rewardCount });
 			}
 		}
@@ -153,7 +154,7 @@ namespace GameServer
 			ATTACH_TYPE type = ev.rewardType == "CHAR" ? ATTACH_TYPE.AT_CHARACTER : ev.rewardType == "ITEM" || ev.rewardType == "BOOST" ? ATTACH_TYPE.AT_ITEM
 				: Enum.Parse<ATTACH_TYPE>("AT_" + ev.rewardType);
 			SendMail(user, MAIL_TYPE.MT_EVENT, type, ev.rewardCode, ev.rewardCount, "MAIL_EVENT_REWARD");
-			return new EventStageClearData { stage = stage, clearFlag = 1, rewardType = ev.rewardType, rewardCode = ev.rewardCode, rewardCount = ev.rewardCount };
+			return new EventStageClearData { stage = stage, clearFlag = TM_CLEAR_FLAG.CLEARED, rewardType = ev.rewardType, rewardCode = ev.rewardCode, rewardCount = ev.rewardCount };
 		}
 
 		ToC_mailbox mailbox(User user, ToS_mailbox req)
