@@ -272,7 +272,7 @@ public class FailUI : MonoBehaviour
                     p.panelUITop.SetPanelDepth(6001);
                     MasterData.instance.GetListSellData("RUBY"); // 20171019 그룹화 (RUBY224) 를 위한 추가
 
-                    PopupGoods popup_Goods = p.Open<PopupGoods>() as PopupGoods;
+                    PopupGoods popup_Goods = p.Open<PopupGoods>();
 
                     popup_Goods.Init(GoodsTableType.RUBY, () =>
                     {

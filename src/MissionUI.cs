@@ -162,7 +162,7 @@ public class MissionUI : MonoBehaviour
             while (timer < _duration)
             {
                 float progress = timer / _duration;
-                txt_Current.text = ((int)Mathf.Lerp((float)_count, (float)_target, progress)).ToString();
+                txt_Current.text = ((int)Mathf.Lerp(_count, _target, progress)).ToString();
 
                 yield return null;
                 timer += Time.deltaTime;

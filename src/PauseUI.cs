@@ -238,7 +238,7 @@ public class PauseUI : MonoBehaviour
                 // OK ends the stage with 1, unpauses and opens the start popup for the same stage;
                 // closing that popup goes through onCloseStartPopup to the Episode scene. The
                 // popup's close callback only clears the guard.
-                PopupSystem popup = Singleton<PopupManager>.instance.Open<PopupSystem>() as PopupSystem;
+                PopupSystem popup = Singleton<PopupManager>.instance.Open<PopupSystem>();
 
                 popup.Init(SYSTEMPOPUP_TYPE.SYSTEM_OK_CLOSE, false, 0, 
                 ()=>{
@@ -277,7 +277,7 @@ public class PauseUI : MonoBehaviour
         Singleton<UIManager>.instance.DelayOperation(0.3f,
 			()=>{
 
-                PopupSystem popup = Singleton<PopupManager>.instance.Open<PopupSystem>() as PopupSystem;
+                PopupSystem popup = Singleton<PopupManager>.instance.Open<PopupSystem>();
 
                 popup.Init(SYSTEMPOPUP_TYPE.SYSTEM_OK_CLOSE, false, 0, 
                 ()=>{

@@ -186,11 +186,11 @@ public class ScoreUI : MonoBehaviour {
         var barUIWidth = list_Star[2].transform.localPosition.x;
 
         // 2, 3 star
-        float percent = (barUIWidth * (float)_Star2Score) / (float)_Star3Score;
+        float percent = (barUIWidth * _Star2Score) / _Star3Score;
         list_Star[1].transform.localPosition = new Vector3(percent, -11, 0);
 
         // 1 star
-        percent = (barUIWidth * (float)_Star1Score) / (float)_Star3Score;
+        percent = (barUIWidth * _Star1Score) / _Star3Score;
         list_Star[0].transform.localPosition = new Vector3(percent, -11, 0);
     }
 

@@ -197,7 +197,7 @@ public class TutorType2 : MonoBehaviour
 					animObject = null;
 				}
 				canBeClick = true;
-				animObject = Instantiate( originalAnim, animAnchor ) as GameObject;
+				animObject = Instantiate( originalAnim, animAnchor );
 				animObject.transform.localPosition = Vector3.zero;
 				GOHelper.setLayerRecursive( animObject, LayerMask.NameToLayer( "PopupLayer" ) );
 				animObject.SetActive( true );
