@@ -548,8 +548,6 @@ public class Block : MonoBehaviour
 
             case FirmType.firm:
             {
-                bool b = false;
-
                 bool placeQ = false;
                 if (isBlockMoving)
                 {
@@ -561,7 +559,7 @@ public class Block : MonoBehaviour
                     doFirmEffect();
                 }
 
-                b = setBlockAnimation(BlockAnimationState.FIRM, placeQ);
+                setBlockAnimation(BlockAnimationState.FIRM, placeQ);
             }
             break;
         }

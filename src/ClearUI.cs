@@ -48,12 +48,11 @@ public class ClearUI : MonoBehaviour {
 
     void setupMysteryBoxResult()
     {
-        bool w = true;
         int reduceHeight = GlobalDataManager.keyBlockGen ? 800 : 750;
         int pushUpBtnY = GlobalDataManager.keyBlockGen ? 0 : 50;
         int reduceBoardInside = GlobalDataManager.keyBlockGen ? 178 : 126;
-        txtStageBonus.SetActive(GlobalDataManager.keyBlockGen == w);
-        objKey.SetActive(GlobalDataManager.keyBlockGen == w);
+        txtStageBonus.SetActive(GlobalDataManager.keyBlockGen);
+        objKey.SetActive(GlobalDataManager.keyBlockGen);
         bg.height = reduceHeight;
         btns.transform.localPosition = new Vector3(btns.transform.localPosition.x, pushUpBtnY,btns.transform.localPosition.z);
         imgBoard.height = reduceBoardInside;

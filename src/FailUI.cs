@@ -326,8 +326,6 @@ public class FailUI : MonoBehaviour
 
                         GlobalDataManager.b_ForceFail = true;
 
-                        ToC_stagecontinue res = (ToC_stagecontinue)base_res;
-
                         Singleton<SoundManager>.instance.StopAllSound();
                         gm.playGameBGM();
 
@@ -344,10 +342,9 @@ public class FailUI : MonoBehaviour
                             // 보상 해머의 Default 위치를 설정하자
                             float centerX = ((gm.board.validRight - gm.board.validLeft) / 2) + gm.board.validLeft;
                             float rowY =  ((gm.board.validTop - gm.board.validBtm) / 2) + gm.board.validBtm;
-                            Vector2 vec2 = new Vector2(centerX, rowY);
 
                             // 보상 해머를 표시하자
-                            gm.hammerUI.showSelect(Board.idxToPosition(vec2));
+                            gm.hammerUI.showSelect(Board.idxToPosition(new Vector2(centerX, rowY)));
                         }
                         else if (endReason == EndReason.TurnEnd)
                         {

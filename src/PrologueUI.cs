@@ -158,8 +158,6 @@ public class PrologueUI : MonoBehaviour {
 		size.x *= label.transform.localScale.x;
 		size.y *= label.transform.localScale.y;
 
-		Vector3 c = Vector3.zero;
-
 		textBG.height = (int)size.y + 40;
 
 		int height = textBG.height - 28;

@@ -148,8 +148,6 @@ public class ScoreUI : MonoBehaviour {
     }
 
     private void CheckFillStar(float _fillAmount) {
-        var width = img_Bar.width;
-
         for(int i = 0; i < list_Star.Count; i++) {
             if(_fillAmount >= list_Star[i].transform.localPosition.x / img_Bar.width) {
                 if(!list_StarOn[i].activeSelf) {

@@ -55,7 +55,6 @@ public class TimeMission
         }
 
         // シナリオ設定
-        Board _board = GameManager.instance.board;
         scenario = new IntervalType[ leveldata.optionset.Length ];
         for( int i = 0; i < scenario.Length; i++ ){
             scenario[ i ] = optToIntervalType( (OptionType)leveldata.optionset[ i ] );

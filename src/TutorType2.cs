@@ -238,8 +238,6 @@ public class TutorType2 : MonoBehaviour
 		size.x *= label.transform.localScale.x;
 		size.y *= label.transform.localScale.y;
 
-		Vector3 c = new Vector3( 0, 0, 0 );
-
 		textBG.height = (int)size.y + 40;
 
 		int height = textBG.height - 28;
@@ -464,8 +462,7 @@ public class TutorType2 : MonoBehaviour
 	public IEnumerator waitForTutorEnd() {
 		yield return new WaitUntil(()=>
 		                           {
-									bool t = true;
-									return tutorEnd == t;
+									return tutorEnd;
 									});
 	}
 }
