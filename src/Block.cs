@@ -200,10 +200,9 @@ public class Block : MonoBehaviour
     {
         // 블록 종류에따라 다른 애니메이션 함수.
         // CRACK애니는 블록종류가 가진 데이터에 따라 약간씩 다름. 갯수, 깨어지는 단계 등.
-        EN_DOL dpKind = dolKind;
-        string kindStr = dpKind.ToString();
+        string kindStr = dolKind.ToString();
 
-        if (dpKind == EN_DOL.BONUS)
+        if (dolKind == EN_DOL.BONUS)
         {
             showBaseSprite(false);
         }
@@ -212,19 +211,19 @@ public class Block : MonoBehaviour
             showBaseSprite(true);
         }
 
-        if (dpKind == EN_DOL.JUNK)
+        if (dolKind == EN_DOL.JUNK)
         {
             return string.Format("{0}_{1}_{2}", kindStr, vitalStat, animState.ToString());
         }
-        else if (dpKind == EN_DOL.TITANIUM)
+        else if (dolKind == EN_DOL.TITANIUM)
         {
             return string.Format("{0}_{1}_{2}", kindStr, vitalStat, animState.ToString());
         }
-        else if (dpKind == EN_DOL.CRACKER_RED || dpKind == EN_DOL.CRACKER_BLUE)
+        else if (dolKind == EN_DOL.CRACKER_RED || dolKind == EN_DOL.CRACKER_BLUE)
         {
             return string.Format("{0}_{1}_{2}", kindStr, vitalStat, animState.ToString());
         }
-        else if (dpKind == EN_DOL.MUSICNOTE)
+        else if (dolKind == EN_DOL.MUSICNOTE)
         {
             return string.Format("{0}_{1}_{2}", kindStr, vitalStat, animState.ToString());
         }
@@ -678,8 +677,8 @@ public class Block : MonoBehaviour
         if (dolKind == EN_DOL.BONUS || dolKind == EN_DOL.MUSICNOTE)
             return;
 
-        GameObject upEnd = EffectHelper.instantiateEffect("Particle_block_dim");
-        upEnd.transform.localPosition = transform.position;
+        GameObject effect = EffectHelper.instantiateEffect("Particle_block_dim");
+        effect.transform.localPosition = transform.position;
     }
 
     public void PlaySupply(Vector3 toPos, bool firm)
