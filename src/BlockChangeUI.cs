@@ -17,9 +17,9 @@ public class BlockChangeUI : MonoBehaviour
     //==============================================================
     void Awake()
     {
-        this.blocks = new BlockChangeItem[7];
+        this.blocks = new BlockChangeItem[maxBlockCount];
 
-        for (int i = 0; i < 7; ++i)
+        for (int i = 0; i < maxBlockCount; ++i)
         {
             string layerName = string.Format("Block{0}", i);
             blocks[i] = transform.Find(layerName).GetComponent<BlockChangeItem>();
