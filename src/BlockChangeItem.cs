@@ -10,7 +10,7 @@ public class BlockChangeItem : MonoBehaviour
     //==============================================================
     // Variables.
     //==============================================================
-    private EN_CNST settedBlock;
+    private EN_CNST blockType;
 
     //==============================================================
     // MonoBehaviour methods.
@@ -30,7 +30,7 @@ public class BlockChangeItem : MonoBehaviour
     /// <param name="cnst"></param>
     public void setBlock( EN_CNST cnst )
     {
-        this.settedBlock = cnst;
+        this.blockType = cnst;
 
         // スプライト設定
         string blockSprite = BlockUI.getBlockSpriteName(cnst);
@@ -46,6 +46,6 @@ public class BlockChangeItem : MonoBehaviour
     /// <returns></returns>
     public EN_CNST getBlockType()
     {
-        return this.settedBlock;
+        return this.blockType;
     }
 }

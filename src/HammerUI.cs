@@ -88,14 +88,14 @@ public class HammerUI : MonoBehaviour
 
         select.transform.localPosition = new Vector3(0, hitPos.y, 0);
         var line = select.transform.Find("Square_line").GetComponent<UISprite>();
-        var isLine = select.transform.Find("Square_line_add").GetComponent<UISprite>();
+        var lineAdd = select.transform.Find("Square_line_add").GetComponent<UISprite>();
 
         // n counts valid columns, and each line is gap times n plus 60 wide. The particle offset
         // is 0.2 per column short of xSize, never below 0.2, so a board 3 columns narrower gives
         // 0.6; it is taken off the particle boxes once, while the marker is still hidden.
         int n = gm.board.validRight - gm.board.validLeft + 1;
         line.width = (int)IngameDefines.gap * n + 60;
-        isLine.width = (int)IngameDefines.gap * n + 60;
+        lineAdd.width = (int)IngameDefines.gap * n + 60;
 
         if (select.activeSelf == false)
         {
@@ -109,15 +109,15 @@ public class HammerUI : MonoBehaviour
             particle = select.transform.Find("Particle_violet").GetComponent<ParticleSystem>();
             // ShapeModule.box is a Vector3 property, so it is changed on a copy and written back.
             var shape = particle.shape;
-            var shaper = shape.box;
-            shaper.x -= offset;
-            shape.box = shaper;
+            var box = shape.box;
+            box.x -= offset;
+            shape.box = box;
 
             particle = select.transform.Find("Particle_blue").GetComponent<ParticleSystem>();
             shape = particle.shape;
-            shaper = shape.box;
-            shaper.x -= offset;
-            shape.box = shaper;
+            box = shape.box;
+            box.x -= offset;
+            shape.box = box;
         }
 
         select.gameObject.SetActive(true);
