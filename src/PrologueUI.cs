@@ -135,15 +135,15 @@ public class PrologueUI : MonoBehaviour {
 		setText(string.Format("TUTORIAL_TYPE1_{0:D2}_{1:D2}", step + 1, subStep));
 	}
 	public void setText(string str) {
-		string tmp = MasterData.instance.getString(str);
+		string text = MasterData.instance.getString(str);
 
-		if( string.IsNullOrEmpty(tmp) ) {
+		if( string.IsNullOrEmpty(text) ) {
 			CancelInvoke("showNext");
 			nextIndicator.gameObject.SetActive(false);
 			return;
 		}
 
-		completeText = tmp;
+		completeText = text;
 		speech.usingStrTable = false;
 
 		UILabel label = speech.GetComponent<UILabel>();

@@ -245,15 +245,15 @@ public class TutorType2 : MonoBehaviour
 		Invoke("showNext", 0.7f);
 
 		if( textType == Type2TextType.left ) {
-			BTLabel temp = nextIndicator.Find("Next").GetComponent<BTLabel>();
-			temp.pivot = UIWidget.Pivot.Right;
-			temp.transform.localPosition = Vector3.zero;
+			BTLabel nextLabel = nextIndicator.Find("Next").GetComponent<BTLabel>();
+			nextLabel.pivot = UIWidget.Pivot.Right;
+			nextLabel.transform.localPosition = Vector3.zero;
 			nextIndicator.SetParent(textBG.transform);
 			nextIndicator.localPosition = new Vector3( textBG.width * 0.5f - 20 - 35, textBG.height + 20 );
 		} else if( textType == Type2TextType.right ) {
-			BTLabel temp = nextIndicator.Find("Next").GetComponent<BTLabel>();
-			temp.pivot = UIWidget.Pivot.Left;
-			temp.transform.localPosition = Vector3.zero;
+			BTLabel nextLabel = nextIndicator.Find("Next").GetComponent<BTLabel>();
+			nextLabel.pivot = UIWidget.Pivot.Left;
+			nextLabel.transform.localPosition = Vector3.zero;
 			nextIndicator.SetParent(textBG.transform);
 			nextIndicator.localPosition = new Vector3( -textBG.width * 0.5f + 20, textBG.height + 20 );
 		}
