@@ -258,7 +258,7 @@ public class FailUI : MonoBehaviour
 
         b_ButtonClicked = true;
 
-        PopupManager p = Singleton<PopupManager>.instance ;
+        PopupManager popupManager = Singleton<PopupManager>.instance ;
 
         Singleton<UIManager>.instance.DelayOperation(0.3f, 
             ()=>{
@@ -268,23 +268,23 @@ public class FailUI : MonoBehaviour
                 // again.
                 if (GlobalDataManager.UserData.userRuby < 5)
                 {
-                    p.showTopPanel(true);
-                    p.panelUITop.SetPanelDepth(6001);
+                    popupManager.showTopPanel(true);
+                    popupManager.panelUITop.SetPanelDepth(6001);
                     MasterData.instance.GetListSellData("RUBY"); // 20171019 그룹화 (RUBY224) 를 위한 추가
 
-                    PopupGoods popup_Goods = p.Open<PopupGoods>();
+                    PopupGoods popup_Goods = popupManager.Open<PopupGoods>();
 
                     popup_Goods.Init(GoodsTableType.RUBY, () =>
                     {
-                        p.panelUITop.SetPanelDepth(5001);
-                        p.showTopPanel(false);
+                        popupManager.panelUITop.SetPanelDepth(5001);
+                        popupManager.showTopPanel(false);
 
                         b_ButtonClicked = false;
 
                     }, () =>
                     {
-                        p.panelUITop.SetPanelDepth(5001);
-                        p.showTopPanel(false);
+                        popupManager.panelUITop.SetPanelDepth(5001);
+                        popupManager.showTopPanel(false);
 
                         b_ButtonClicked = false;
 
@@ -318,7 +318,7 @@ public class FailUI : MonoBehaviour
                             this.frontUICloseCallBack.Invoke();
                         }
 
-                        p.showTopPanel(false);
+                        popupManager.showTopPanel(false);
                         gameObject.SetActive(false);
                         continuePopup.SetActive(false);
 

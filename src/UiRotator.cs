@@ -12,10 +12,10 @@ public class UIRotator : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        Vector3 pos = transform.position - prevPos;
-        if (pos != Vector3.zero)
+        Vector3 delta = transform.position - prevPos;
+        if (delta != Vector3.zero)
         {
-            float angle = Mathf.Atan2(pos.y, pos.x) * Mathf.Rad2Deg;
+            float angle = Mathf.Atan2(delta.y, delta.x) * Mathf.Rad2Deg;
             angle -= 90;
             transform.rotation = Quaternion.AngleAxis(angle, Vector3.forward);
         }
