@@ -135,15 +135,15 @@ public class PrologueUI : MonoBehaviour {
 		setText(string.Format("TUTORIAL_TYPE1_{0:D2}_{1:D2}", step + 1, subStep));
 	}
 	public void setText(string str) {
-		string tmp = MasterData.instance.getString(str);
+		string text = MasterData.instance.getString(str);
 
-		if( string.IsNullOrEmpty(tmp) ) {
+		if( string.IsNullOrEmpty(text) ) {
 			CancelInvoke("showNext");
 			nextIndicator.gameObject.SetActive(false);
 			return;
 		}
 
-		completeText = tmp;
+		completeText = text;
 		speech.usingStrTable = false;
 
 		UILabel label = speech.GetComponent<UILabel>();
@@ -157,8 +157,6 @@ public class PrologueUI : MonoBehaviour {
 		// calc scale
 		size.x *= label.transform.localScale.x;
 		size.y *= label.transform.localScale.y;
-
-		Vector3 c = Vector3.zero;
 
 		textBG.height = (int)size.y + 40;
 

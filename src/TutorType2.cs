@@ -197,7 +197,7 @@ public class TutorType2 : MonoBehaviour
 					animObject = null;
 				}
 				canBeClick = true;
-				animObject = Instantiate( originalAnim, animAnchor ) as GameObject;
+				animObject = Instantiate( originalAnim, animAnchor );
 				animObject.transform.localPosition = Vector3.zero;
 				GOHelper.setLayerRecursive( animObject, LayerMask.NameToLayer( "PopupLayer" ) );
 				animObject.SetActive( true );
@@ -238,8 +238,6 @@ public class TutorType2 : MonoBehaviour
 		size.x *= label.transform.localScale.x;
 		size.y *= label.transform.localScale.y;
 
-		Vector3 c = new Vector3( 0, 0, 0 );
-
 		textBG.height = (int)size.y + 40;
 
 		int height = textBG.height - 28;
@@ -247,15 +245,15 @@ public class TutorType2 : MonoBehaviour
 		Invoke("showNext", 0.7f);
 
 		if( textType == Type2TextType.left ) {
-			BTLabel temp = nextIndicator.Find("Next").GetComponent<BTLabel>();
-			temp.pivot = UIWidget.Pivot.Right;
-			temp.transform.localPosition = Vector3.zero;
+			BTLabel nextLabel = nextIndicator.Find("Next").GetComponent<BTLabel>();
+			nextLabel.pivot = UIWidget.Pivot.Right;
+			nextLabel.transform.localPosition = Vector3.zero;
 			nextIndicator.SetParent(textBG.transform);
 			nextIndicator.localPosition = new Vector3( textBG.width * 0.5f - 20 - 35, textBG.height + 20 );
 		} else if( textType == Type2TextType.right ) {
-			BTLabel temp = nextIndicator.Find("Next").GetComponent<BTLabel>();
-			temp.pivot = UIWidget.Pivot.Left;
-			temp.transform.localPosition = Vector3.zero;
+			BTLabel nextLabel = nextIndicator.Find("Next").GetComponent<BTLabel>();
+			nextLabel.pivot = UIWidget.Pivot.Left;
+			nextLabel.transform.localPosition = Vector3.zero;
 			nextIndicator.SetParent(textBG.transform);
 			nextIndicator.localPosition = new Vector3( -textBG.width * 0.5f + 20, textBG.height + 20 );
 		}
@@ -464,8 +462,7 @@ public class TutorType2 : MonoBehaviour
 	public IEnumerator waitForTutorEnd() {
 		yield return new WaitUntil(()=>
 		                           {
-									bool t = true;
-									return tutorEnd == t;
+									return tutorEnd;
 									});
 	}
 }
