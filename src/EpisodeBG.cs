@@ -28,7 +28,7 @@ public class EpisodeBG : MonoBehaviour {
 		GameObject		prefabEffect = Singleton<ResourceManager>.instance.Load<GameObject>("episodeeffect",pathName, false);
 		if(prefabEffect != null)
 		{
-			effect					= (GameObject)GameObject.Instantiate(prefabEffect, transform.parent);
+			effect					= GameObject.Instantiate(prefabEffect, transform.parent);
 			GOHelper.setLayerRecursive(effect, LayerMask.NameToLayer("UI"));
 		}
 	}

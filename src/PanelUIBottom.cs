@@ -92,7 +92,7 @@ public class PanelUIBottom : MonoBehaviour
         PushBoard push = EpisodeManager.pushBoard;
         push.turnOff();
 
-        var gachaUI = Singleton<PopupManager>.instance.Open<PopupGacha>() as PopupGacha;
+        var gachaUI = Singleton<PopupManager>.instance.Open<PopupGacha>();
         gachaUI.SetGachaInfo(null);
         gachaUI.SetAnimationType(GachaAnimationType.IDLE);
     }
