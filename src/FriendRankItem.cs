@@ -288,12 +288,12 @@ public class FriendRankItem : MonoBehaviour
               {
                 // The request reply carries the same friend heart fields as a send and updates the
                 // row the same way.
-                ToC_requestingheart sendingheart = res as ToC_requestingheart;
+                ToC_requestingheart requestingheart = res as ToC_requestingheart;
 
                 RankFriendData tmpFriend = Singleton<UIManager>.instance.list_FriendRanking[index];
-                tmpFriend.heartFlag = sendingheart.friend.heartFlag;
-                tmpFriend.cooltime = sendingheart.friend.cooltime;
-                tmpFriend.reqCooltime = sendingheart.friend.reqCooltime;
+                tmpFriend.heartFlag = requestingheart.friend.heartFlag;
+                tmpFriend.cooltime = requestingheart.friend.cooltime;
+                tmpFriend.reqCooltime = requestingheart.friend.reqCooltime;
                 Set_Heart(tmpFriend);
               });
         });
