@@ -188,10 +188,10 @@ public class FriendProfile : MonoBehaviour
 
     // When closed, the pictures overlap 8 units apart behind entry 0, and all but entry 0 are
     // hidden.
-    float magin = 8f;
+    float margin = 8f;
     for (int i = 0; i < friendCount; i++)
     {
-      list_Profile[i].transform.localPosition = new Vector3(magin * i, 0f, 0f);
+      list_Profile[i].transform.localPosition = new Vector3(margin * i, 0f, 0f);
       
       if (i != 0)
       {
