@@ -56,7 +56,7 @@ public class FriendProfile : MonoBehaviour
             // Records with userType 0 pass a null SNS id to SetProfile, and isMine marks the
             // player's own record.
             string snsID = list_StageData[i].userType == 0 ? null : list_StageData[i].snsId;
-            bool isMine = GlobalDataManager.UserData.userID == list_StageData[i].userId ? true : false;
+            bool isMine = GlobalDataManager.UserData.userID == list_StageData[i].userId;
 
             list_Profile[i].gameObject.SetActive(true);
             // Only the episode view sets character icons and spaces the open row 78 apart; the
@@ -111,7 +111,7 @@ public class FriendProfile : MonoBehaviour
         for (int i = 0; i < friendCount; i++)
         {
           string snsID = list_StageData[i].userType == 0 ? null : list_StageData[i].snsId;
-          bool isMine = GlobalDataManager.UserData.userID == list_StageData[i].userId ? true : false;
+          bool isMine = GlobalDataManager.UserData.userID == list_StageData[i].userId;
 
           list_Profile[i].gameObject.SetActive(true);
           list_Profile[i].SetProfile(snsID, isMine, new Color(0.5177f, 0.5726f, 0.596f, 1f));

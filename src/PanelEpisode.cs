@@ -727,7 +727,7 @@ public class PanelEpisode : MonoBehaviour {
         {
             MassMessage data = Singleton<UIManager>.instance.list_MassMessage[0];
 
-            bool rewardTypeIsMsgKey = data.msgType.Equals("STR_KEY") ? true : false;
+            bool rewardTypeIsMsgKey = data.msgType.Equals("STR_KEY");
             string msgText = data.msgType.Equals("STR_KEY") ? data.msgKey : data.msgInput;
             SYSTEMPOPUP_TYPE rewardTypeToPopupType = string.IsNullOrEmpty(data.rewardType) ? SYSTEMPOPUP_TYPE.REWARD : SYSTEMPOPUP_TYPE.SYSTEM_OK_REWARD;
             
