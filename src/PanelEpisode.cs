@@ -35,7 +35,7 @@ public class PanelEpisode : MonoBehaviour {
 	private bool isPrologueEnd = true;
 	private List<GameObject> storyCuts = new List<GameObject>();
 	private Coroutine storyCutCoroutine = null;
-	private bool showStroyCutEnd = false;
+	private bool showStoryCutEnd = false;
 
 	private UnityEngine.Object[] all_Assets;
 	private int stageIconCount;
@@ -303,7 +303,7 @@ public class PanelEpisode : MonoBehaviour {
 		
 		Singleton<PopupManager>.instance.showTopPanel(true);
 
-        yield return new WaitUntil(()=> showStroyCutEnd == true);
+        yield return new WaitUntil(()=> showStoryCutEnd == true);
         if(TutorialManager.type1Step == TutorialManager.Type1Step.noNeed && !GlobalDataManager.clearFromFinale)
         {
             SetEpisodePopupState(EPISODEPOPUP_STATE.NOTICEDETAIL);
@@ -334,13 +334,13 @@ public class PanelEpisode : MonoBehaviour {
 	{
 		if(GlobalDataManager.clearFromFinale == false)
 		{
-			showStroyCutEnd = true;
+			showStoryCutEnd = true;
 			return;
 		}
 
 		GlobalDataManager.clearFromFinale = false;
 		++Singleton<PopupManager>.instance.disableEscapeKey;
-		showStroyCutEnd = false;
+		showStoryCutEnd = false;
 		int episodeIdx = GlobalDataManager.UserData.userCurEpisode + 1;
 		int cutIdx = 1;
 
@@ -407,7 +407,7 @@ public class PanelEpisode : MonoBehaviour {
 			Destroy(cut);
 		}
 		storyCutCoroutine = null;
-		showStroyCutEnd = true;
+		showStoryCutEnd = true;
 		--Singleton<PopupManager>.instance.disableEscapeKey;
 	}
 
