@@ -39,9 +39,9 @@ public class EpisodeManager
     //푸쉬 이미지
     GameObject resource = Resources.Load<GameObject>("Prefabs/Popup/PushBoard");
 
-    GameObject Load = Singleton<ResourceManager>.instance.Instantiate(resource, Singleton<PopupManager>.instance.panelUITop.transform, false);
-    GOHelper.setLayerRecursive(Load, LayerMask.NameToLayer("PopupLayer"));
-    pushBoard = Load.GetComponent<PushBoard>();
+    GameObject pushBoardObject = Singleton<ResourceManager>.instance.Instantiate(resource, Singleton<PopupManager>.instance.panelUITop.transform, false);
+    GOHelper.setLayerRecursive(pushBoardObject, LayerMask.NameToLayer("PopupLayer"));
+    pushBoard = pushBoardObject.GetComponent<PushBoard>();
 
     //블러 텍스쳐
     Singleton<PopupManager>.instance.addBlur(GameObject.Find("UI Root/UICam"));
