@@ -21,9 +21,6 @@ public class EpisodeManager
 
   public static PushBoard pushBoard;
 
-
-  static System.Action pz = null;
-
   public static void InitEpisodeManager()
   {
     Singleton<PopupManager>.instance.initPopupManager();
