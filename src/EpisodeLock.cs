@@ -10,7 +10,7 @@ public class EpisodeLock : MonoBehaviour {
 
 	private EpisodeData			epData;
 	private bool				b_OpenState;
-	private bool				b_ing;
+	private bool				b_Unlocking;
 
 	public void Set_Position(int _index)
 	{
@@ -63,7 +63,7 @@ public class EpisodeLock : MonoBehaviour {
 	public void CheckEpisoceUnlock()
 	{
 		// 에피소드 잠금해제를 체크 하려고 함. 잠금해제가 이미 진행되면 패스
-		if(b_ing) return;
+		if(b_Unlocking) return;
 		// 최종 에피소드라면 패스
 		if(EpisodeManager.episode.focusEpisode == GlobalDataManager.maxEpisodeCount - 1) return;
 		// 포커스가 유저의 최대 에피소드이고 최종 스테이지를 클리어 했을때만 서버에 요청
@@ -71,18 +71,18 @@ public class EpisodeLock : MonoBehaviour {
 		   GlobalDataManager.UserData.userMaxStage == EpisodeManager.episode.focusEpisode * 17 + 16 &&
 		   Singleton<UIManager>.instance.GetStageData(GlobalDataManager.UserData.userMaxStage).star > 0)
 		{
-			b_ing = true;
+			b_Unlocking = true;
 			RequestEpisodeOpen();
 		}
 		else if(EpisodeManager.episode.focusEpisode < GlobalDataManager.UserData.userMaxEpisode)
 		{
 			// 다음 에피소드를 열어준다.
-			b_ing = true;
+			b_Unlocking = true;
 			EpisodeManager.episode.focusEpisode = GlobalDataManager.UserData.userCurEpisode + 1;
 			GlobalDataManager.UserData.userCurEpisode++;
 			GlobalDataManager.UserData.userCurStage = GlobalDataManager.UserData.userCurEpisode * 17;
 			EpisodeManager.episode.Init(GlobalDataManager.UserData.userCurEpisode, true);
-			b_ing = false;
+			b_Unlocking = false;
 		}
 	}
 
@@ -101,7 +101,7 @@ public class EpisodeLock : MonoBehaviour {
 				GlobalDataManager.UserData.userCurStage = response.maxStage-1;
 				Singleton<UIManager>.instance.b_UnlockFlag = true;
 				EpisodeManager.Guard.SetActive(false);
-				b_ing = false;
+				b_Unlocking = false;
 
 				pe.bridgeComplete = null;
 				Singleton<SceneManager>.instance.ChangeScene("Episode", null);
