@@ -277,7 +277,7 @@ public class GiftBoxItem : MonoBehaviour
 	/// </summary>
 	public void Clicked_Accept()
 	{
-		bool cond = false;
+		bool acceptNow = false;
 		
 		if(mailData.mailType == (int)MailBoxData.MessageType.BLESS)
 		{
@@ -305,7 +305,7 @@ public class GiftBoxItem : MonoBehaviour
 			}
 			else
 			{
-				cond = true;
+				acceptNow = true;
 			}
 		}
 		else if(mailData.attachType == (int)BonusDataList.BonusType.FREE_HEART)
@@ -332,11 +332,11 @@ public class GiftBoxItem : MonoBehaviour
 			foreach(ItemStateData itemStateData in  Singleton<UIManager>.instance.list_ItemStateData)
 				if(itemStateData.itemCode == mailData.attachCode && itemStateData.itemAmount + mailData.attachCount < 100)
 				{
-					cond = true;
+					acceptNow = true;
 					break;
 				}
 			
-			if(!cond)
+			if(!acceptNow)
 			{
 				PopupSystem popupSystem = Singleton<PopupManager>.instance.Open<PopupSystem>();
 				popupSystem.Init(SYSTEMPOPUP_TYPE.SYSTEM_OK, false, 0.0f, null, null);
@@ -347,7 +347,7 @@ public class GiftBoxItem : MonoBehaviour
 		{
 			if(GlobalDataManager.UserData.userGachaTicket + mailData.attachCount < 99)
 			{
-				cond = true;
+				acceptNow = true;
 			}
 			else
 			{
@@ -360,7 +360,7 @@ public class GiftBoxItem : MonoBehaviour
 		{
 			if(GlobalDataManager.UserData.userCoinGachaTicket + mailData.attachCount < 99)
 			{
-				cond = true;
+				acceptNow = true;
 			}
 			else
 			{
@@ -371,9 +371,9 @@ public class GiftBoxItem : MonoBehaviour
 		}
 		else
 		{
-			cond = true;
+			acceptNow = true;
 		}
-		if(cond)
+		if(acceptNow)
 		{
 			RequestAcceptMail();
 		}
