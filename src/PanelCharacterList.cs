@@ -190,7 +190,6 @@ public class PanelCharacterList : MonoBehaviour
             foreach (var character in resMybuddyscene.myBuddy)
                 list_Buddy.Add(character.charCode, character);
 
-			var time = DateTimeOffset.Now;
             list_Collection.Clear();
             foreach (var collection in resMybuddyscene.collection)
             {

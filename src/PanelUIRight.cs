@@ -49,7 +49,7 @@ public class PanelUIRight : MonoBehaviour
         int collectPieceCount = getRequireCount(currentBoxState);
         if (currentBoxState.boxGrade == 5)
         {
-            var ui = Singleton<PopupManager>.instance.Open<PopupBtBoxComplete>();
+            Singleton<PopupManager>.instance.Open<PopupBtBoxComplete>();
         }
         else if (currentBoxState.key < collectPieceCount)
         {
