@@ -16,8 +16,8 @@ public class PanelShortCut : MonoBehaviour
     {
         UIRoot uiroot = GameObject.Find("UI Root").GetComponent<UIRoot>();
 
-        float scaleHeight = (float)Screen.height;
-		if( (float)Screen.height / (float)Screen.width > 1.775f)
+        float scaleHeight = Screen.height;
+		if( (float)Screen.height / Screen.width > 1.775f)
 		{
 			scaleHeight = Screen.width * 1.775f;
 		}
