@@ -22,8 +22,8 @@ public class PanelShortCut : MonoBehaviour
 			scaleHeight = Screen.width * 1.775f;
 		}
 
-        float scale_height = uiroot.activeHeight / scaleHeight;
-        float scaleWidth   = Mathf.Ceil(Screen.width * scale_height);
+        float uiUnitsPerPixel = uiroot.activeHeight / scaleHeight;
+        float scaleWidth   = Mathf.Ceil(Screen.width * uiUnitsPerPixel);
 
         posX = -scaleWidth * 0.5f;
 
