@@ -16,14 +16,14 @@ public class PanelShortCut : MonoBehaviour
     {
         UIRoot uiroot = GameObject.Find("UI Root").GetComponent<UIRoot>();
 
-        float scaleHeight = (float)Screen.height;
-		if( (float)Screen.height / (float)Screen.width > 1.775f)
+        float scaleHeight = Screen.height;
+		if( (float)Screen.height / Screen.width > 1.775f)
 		{
 			scaleHeight = Screen.width * 1.775f;
 		}
 
-        float scale_height = uiroot.activeHeight / scaleHeight;
-        float scaleWidth   = Mathf.Ceil(Screen.width * scale_height);
+        float uiUnitsPerPixel = uiroot.activeHeight / scaleHeight;
+        float scaleWidth   = Mathf.Ceil(Screen.width * uiUnitsPerPixel);
 
         posX = -scaleWidth * 0.5f;
 
