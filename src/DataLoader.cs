@@ -127,12 +127,12 @@ public class DataLoader
 			}
 
 			this.loadingStatus = LoadingStatus.startDownloadFile;
-			yield return Coroutines.TinyWWW.getBytes(streamingPath, timeout, (isSuccess, bytes )=>
+			yield return Coroutines.TinyWWW.getBytes(streamingPath, timeout, (resultCode, bytes )=>
 			{
-				if (isSuccess >= 1)
+				if (resultCode >= 1)
 				{
 					this.loadingStatus = LoadingStatus.failDownloadFile;
-					if (isSuccess == 1)
+					if (resultCode == 1)
 					{
 						this.loadingStatus = LoadingStatus.timeOut;
 					}
@@ -336,12 +336,12 @@ public class DataLoader
 			IsCheckTime = BTBuildHelper.b_HighFlag;
 		}
 
-		yield return Coroutines.TinyWWW.getBytes(fileUrl, timeout, IsCheckTime, (isSuccess, bytes, www) =>
+		yield return Coroutines.TinyWWW.getBytes(fileUrl, timeout, IsCheckTime, (resultCode, bytes, www) =>
 		{
-			if (isSuccess >= 1)
+			if (resultCode >= 1)
 			{
 				this.loadingStatus = LoadingStatus.failDownloadFile;
-				if (isSuccess == 1)
+				if (resultCode == 1)
 				{
 					this.loadingStatus = LoadingStatus.timeOut;
 				}
@@ -499,12 +499,12 @@ public class DataLoader
 		UnityEngine.Debug.Log("info.json address : " + infoFileUrl);
 
 		// 서버로부터 info.json 파일 가져오기
-		yield return Coroutines.TinyWWW.getText(infoFileUrl, timeout, (isSuccess, resultText) =>
+		yield return Coroutines.TinyWWW.getText(infoFileUrl, timeout, (resultCode, resultText) =>
 		{
-			if (isSuccess != 0)
+			if (resultCode != 0)
 			{
 				this.loadingStatus = LoadingStatus.failDownloadFileList;
-				if (isSuccess == 1)
+				if (resultCode == 1)
 				{
 					this.loadingStatus = LoadingStatus.timeOut;
 				}
@@ -546,12 +546,12 @@ public class DataLoader
 
 		// 폰내에 있는 info.json 로드
 
-		yield return Coroutines.TinyWWW.getText(streamingPath, timeout, (isSuccess, resultText) =>
+		yield return Coroutines.TinyWWW.getText(streamingPath, timeout, (resultCode, resultText) =>
 			{
-				if (isSuccess >= 1)
+				if (resultCode >= 1)
 				{
 					loadingStatus = LoadingStatus.failDownloadFileList;
-					if (isSuccess == 1)
+					if (resultCode == 1)
 					{
 						loadingStatus = LoadingStatus.timeOut;
 					}
