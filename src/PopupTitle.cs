@@ -190,8 +190,8 @@ public class PopupTitle : MonoBehaviour
     {
         if (camObj == null)
         {
-            GameObject camobj = Resources.Load("BackSolidCam") as GameObject;
-            camObj = Singleton<ResourceManager>.instance.Instantiate(camobj) as GameObject;
+            GameObject camPrefab = Resources.Load("BackSolidCam") as GameObject;
+            camObj = Singleton<ResourceManager>.instance.Instantiate(camPrefab) as GameObject;
 
             GameObject.DontDestroyOnLoad(camObj);
 
@@ -530,22 +530,22 @@ public class PopupTitle : MonoBehaviour
                 PopupSystem pop = Singleton<PopupManager>.instance.Open<PopupSystem>();
                 
                 pop.Init( SYSTEMPOPUP_TYPE.SERVER_MAINTAINANCE, false, 0f, () => {
-                   string platform = string.Empty;
+                   string lang = string.Empty;
                     switch (Singleton<Localizer>.instance.getCurrentLocale()) {
                         case Localizer.Locale.KR :
-                            platform = "kr";
+                            lang = "kr";
                             break;
                         case Localizer.Locale.EN : 
-                            platform = "en";
+                            lang = "en";
                             break;
                         case Localizer.Locale.TW : 
-                            platform = "tw";
+                            lang = "tw";
                             break;
                         case Localizer.Locale.JP : 
-                            platform = "jp";
+                            lang = "jp";
                             break;
                     }
-                    string url = string.Format("{0}?lang={1}", resBT21EndPoint.noticeUrl, platform );
+                    string url = string.Format("{0}?lang={1}", resBT21EndPoint.noticeUrl, lang );
                     
                     Application.OpenURL(url);
                     Application.Quit();
