@@ -202,7 +202,7 @@ public class PopupTitle : MonoBehaviour
     }
 
     public void setTitleState( TitleState newState ) {
-        if ( (int) titleState == (int) TitleState.LFLogo )
+        if ( titleState == TitleState.LFLogo )
         {
             Singleton<SoundManager>.instance.PlayBGM( "bgm_home", true ); 
             Singleton<SoundManager>.instance.PlaySound( "home_sfx" ); 
@@ -821,7 +821,7 @@ public class PopupTitle : MonoBehaviour
 
     public void setLoadingProgress(int curVal)
     {
-        float progress = (float)(curVal/(float)maxProgress);
+        float progress = curVal/(float)maxProgress;
         prg_LoadingBar.value = progress;
         txt_LoadingBar.text = string.Format("Read Data... ({0}/{1})", curVal, maxProgress);
     }
@@ -829,14 +829,14 @@ public class PopupTitle : MonoBehaviour
 
     public void SetDownloadProgress(int CurCnt, int Max)
     {
-        float progress = (float)(CurCnt/(float)Max);
+        float progress = CurCnt/(float)Max;
         prg_LoadingBar.value = progress;
         txt_LoadingBar.text = string.Format("Download Data... ({0}/{1})", CurCnt, Max);
     }
 
     public void SetLoadProgress(int CurCnt, int Max)
     {
-        float progress = (float)(CurCnt/(float)Max);
+        float progress = CurCnt/(float)Max;
         prg_LoadingBar.value = progress;
         txt_LoadingBar.text = string.Format("Load Data... ({0}/{1})", CurCnt, Max);
     }

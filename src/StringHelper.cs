@@ -60,8 +60,8 @@ public class StringHelper {
 	}
 
     public static string convertSecToMSstr(int totalSec) {
-        int min = totalSec / (int)MathHelper.minInSec;
-        int sec = totalSec % (int)MathHelper.minInSec;
+        int min = totalSec / MathHelper.minInSec;
+        int sec = totalSec % MathHelper.minInSec;
 
         return string.Format ("{0}:{1:D2}", min, sec);
     }
