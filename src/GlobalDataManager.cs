@@ -38,7 +38,7 @@ public static class GlobalDataManager
 		public static CharacterData playChaData = new CharacterData();
 
 		// Unlimited heart time can be stacked up to this many seconds.
-		public const int maxInfHeartTime = 24 * 60 * 60;
+		public const int maxInfHeartTime = MathHelper.dayInSec;
 
 		// Whether an unlimited heart coupon ("HEART_30M", "HEART_1H", ...) still fits under the cap.
 		public static bool checkAddUserInfHeartTime(string code)
@@ -47,7 +47,7 @@ public static class GlobalDataManager
 			if (!m.Success)
 				return false;
 
-			int couponTime = int.Parse(m.Groups[1].Value) * (m.Groups[2].Value == "H" ? 3600 : 60);
+			int couponTime = int.Parse(m.Groups[1].Value) * (m.Groups[2].Value == "H" ? MathHelper.hourInSec : MathHelper.minInSec);
 			long remain = Math.Max(0, userinfHeartTime - (GOHelper.GetUnixTimeAtNow() - packetUpdTime));
 			return remain + couponTime <= maxInfHeartTime;
 		}

@@ -201,7 +201,7 @@ public class SocialFacebook : Singleton<SocialFacebook>
         FBMyData myData = JsonReader.Deserialize<FBMyData>(result.RawResult);
 
         SNSFriendInfo mInfo = new SNSFriendInfo();
-        mInfo.userType = 2;
+        mInfo.userType = (int)LOGINTYPE.FACEBOOK;
         mInfo.snsId = UserFB_Id;
         mInfo.url = myData.picture.data.url;
 
@@ -232,7 +232,7 @@ public class SocialFacebook : Singleton<SocialFacebook>
             SNSFriendInfo sInfo = new SNSFriendInfo();
             sInfo.snsId = friendData.data[i].id;
             sInfo.url = friendData.data[i].picture.data.url;
-            sInfo.userType = 2;
+            sInfo.userType = (int)LOGINTYPE.FACEBOOK;
 
             UIManager.instance.list_SNSFriendInfo.Add(sInfo);
         }
