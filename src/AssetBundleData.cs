@@ -300,9 +300,7 @@ public class AssetBundleData
 			return null;
 		}
 
-		string[] dependencies = abManifest.GetAllDependencies(bundleName);
-
-		return dependencies;
+		return abManifest.GetAllDependencies(bundleName);
 	}
 
 	public void SetPlatformBundle(ServerFileList.ServerFile _svFile)

@@ -364,12 +364,8 @@ public class SocialFacebook : Singleton<SocialFacebook>
     {
         FB.LogOut();
 
-        float waitTime = 0f;
-
         while (FB.IsLoggedIn)
         {
-            waitTime += Time.deltaTime;
-
             yield return null;
         }
     }
@@ -383,12 +379,8 @@ public class SocialFacebook : Singleton<SocialFacebook>
     {
         FB.LogOut();
 
-        float waitTime = 0f;
-
         while (FB.IsLoggedIn)
         {
-            waitTime += Time.deltaTime;
-
             yield return null;
         }
 

@@ -15,8 +15,7 @@ public class SqliteHelper
     public static string GetGamedataDBConnStr()
     {
         string dbName = "/GameData.db";
-        string connStr = "URI=file:" + Application.persistentDataPath + dbName;
-        return connStr;
+        return "URI=file:" + Application.persistentDataPath + dbName;
     }
 
     private static string EscapeSqlValue(object value)

@@ -90,8 +90,7 @@ public class StringHelper {
     /// </summary>
     public static byte[] Base64DecodingToBytes(String DecodingText)
     {
-        byte[] bytes = Convert.FromBase64String(DecodingText);
-        return bytes;
+        return Convert.FromBase64String(DecodingText);
     }
     /// <summary>
     /// DateTime to unix timestamp.
