@@ -177,7 +177,7 @@ public class SocialFacebook : Singleton<SocialFacebook>
         //로그인이 되었지만 리스트가 없을때
         if(FB.IsLoggedIn && UIManager.instance.list_SNSFriendInfo.Count == 0)
         {
-            FB.API("/me?fields=name,picture", HttpMethod.GET, DisplayUserName);
+            FB.API("/me?fields=name,picture", HttpMethod.GET, SetUserProfile);
         }
 
         //로그인이 되었고 리스트가 있을때
@@ -188,7 +188,7 @@ public class SocialFacebook : Singleton<SocialFacebook>
         }
     }
 
-    private void DisplayUserName(IResult result)
+    private void SetUserProfile(IResult result)
     {
         if (result.Error != null)
         {
