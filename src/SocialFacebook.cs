@@ -177,7 +177,7 @@ public class SocialFacebook : Singleton<SocialFacebook>
         //로그인이 되었지만 리스트가 없을때
         if(FB.IsLoggedIn && UIManager.instance.list_SNSFriendInfo.Count == 0)
         {
-            FB.API("/me?fields=name,picture", HttpMethod.GET, DisplayUserName);
+            FB.API("/me?fields=name,picture", HttpMethod.GET, SetUserProfile);
         }
 
         //로그인이 되었고 리스트가 있을때
@@ -188,7 +188,7 @@ public class SocialFacebook : Singleton<SocialFacebook>
         }
     }
 
-    private void DisplayUserName(IResult result)
+    private void SetUserProfile(IResult result)
     {
         if (result.Error != null)
         {
@@ -201,7 +201,7 @@ public class SocialFacebook : Singleton<SocialFacebook>
         FBMyData myData = JsonReader.Deserialize<FBMyData>(result.RawResult);
 
         SNSFriendInfo mInfo = new SNSFriendInfo();
-        mInfo.userType = 2;
+        mInfo.userType = (int)LOGINTYPE.FACEBOOK;
         mInfo.snsId = UserFB_Id;
         mInfo.url = myData.picture.data.url;
 
@@ -232,7 +232,7 @@ public class SocialFacebook : Singleton<SocialFacebook>
             SNSFriendInfo sInfo = new SNSFriendInfo();
             sInfo.snsId = friendData.data[i].id;
             sInfo.url = friendData.data[i].picture.data.url;
-            sInfo.userType = 2;
+            sInfo.userType = (int)LOGINTYPE.FACEBOOK;
 
             UIManager.instance.list_SNSFriendInfo.Add(sInfo);
         }
@@ -364,12 +364,8 @@ public class SocialFacebook : Singleton<SocialFacebook>
     {
         FB.LogOut();
 
-        float waitTime = 0f;
-
         while (FB.IsLoggedIn)
         {
-            waitTime += Time.deltaTime;
-
             yield return null;
         }
     }
@@ -383,12 +379,8 @@ public class SocialFacebook : Singleton<SocialFacebook>
     {
         FB.LogOut();
 
-        float waitTime = 0f;
-
         while (FB.IsLoggedIn)
         {
-            waitTime += Time.deltaTime;
-
             yield return null;
         }
 

@@ -60,8 +60,8 @@ public class StringHelper {
 	}
 
     public static string convertSecToMSstr(int totalSec) {
-        int min = totalSec / (int)MathHelper.minInSec;
-        int sec = totalSec % (int)MathHelper.minInSec;
+        int min = totalSec / MathHelper.minInSec;
+        int sec = totalSec % MathHelper.minInSec;
 
         return string.Format ("{0}:{1:D2}", min, sec);
     }
@@ -90,8 +90,7 @@ public class StringHelper {
     /// </summary>
     public static byte[] Base64DecodingToBytes(String DecodingText)
     {
-        byte[] bytes = Convert.FromBase64String(DecodingText);
-        return bytes;
+        return Convert.FromBase64String(DecodingText);
     }
     /// <summary>
     /// DateTime to unix timestamp.

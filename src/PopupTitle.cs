@@ -190,8 +190,8 @@ public class PopupTitle : MonoBehaviour
     {
         if (camObj == null)
         {
-            GameObject camobj = Resources.Load("BackSolidCam") as GameObject;
-            camObj = Singleton<ResourceManager>.instance.Instantiate(camobj) as GameObject;
+            GameObject camPrefab = Resources.Load("BackSolidCam") as GameObject;
+            camObj = Singleton<ResourceManager>.instance.Instantiate(camPrefab) as GameObject;
 
             GameObject.DontDestroyOnLoad(camObj);
 
@@ -202,7 +202,7 @@ public class PopupTitle : MonoBehaviour
     }
 
     public void setTitleState( TitleState newState ) {
-        if ( (int) titleState == (int) TitleState.LFLogo )
+        if ( titleState == TitleState.LFLogo )
         {
             Singleton<SoundManager>.instance.PlayBGM( "bgm_home", true ); 
             Singleton<SoundManager>.instance.PlaySound( "home_sfx" ); 
@@ -530,22 +530,22 @@ public class PopupTitle : MonoBehaviour
                 PopupSystem pop = Singleton<PopupManager>.instance.Open<PopupSystem>();
                 
                 pop.Init( SYSTEMPOPUP_TYPE.SERVER_MAINTAINANCE, false, 0f, () => {
-                   string platform = string.Empty;
+                   string lang = string.Empty;
                     switch (Singleton<Localizer>.instance.getCurrentLocale()) {
                         case Localizer.Locale.KR :
-                            platform = "kr";
+                            lang = "kr";
                             break;
                         case Localizer.Locale.EN : 
-                            platform = "en";
+                            lang = "en";
                             break;
                         case Localizer.Locale.TW : 
-                            platform = "tw";
+                            lang = "tw";
                             break;
                         case Localizer.Locale.JP : 
-                            platform = "jp";
+                            lang = "jp";
                             break;
                     }
-                    string url = string.Format("{0}?lang={1}", resBT21EndPoint.noticeUrl, platform );
+                    string url = string.Format("{0}?lang={1}", resBT21EndPoint.noticeUrl, lang );
                     
                     Application.OpenURL(url);
                     Application.Quit();
@@ -821,7 +821,7 @@ public class PopupTitle : MonoBehaviour
 
     public void setLoadingProgress(int curVal)
     {
-        float progress = (float)(curVal/(float)maxProgress);
+        float progress = curVal/(float)maxProgress;
         prg_LoadingBar.value = progress;
         txt_LoadingBar.text = string.Format("Read Data... ({0}/{1})", curVal, maxProgress);
     }
@@ -829,14 +829,14 @@ public class PopupTitle : MonoBehaviour
 
     public void SetDownloadProgress(int CurCnt, int Max)
     {
-        float progress = (float)(CurCnt/(float)Max);
+        float progress = CurCnt/(float)Max;
         prg_LoadingBar.value = progress;
         txt_LoadingBar.text = string.Format("Download Data... ({0}/{1})", CurCnt, Max);
     }
 
     public void SetLoadProgress(int CurCnt, int Max)
     {
-        float progress = (float)(CurCnt/(float)Max);
+        float progress = CurCnt/(float)Max;
         prg_LoadingBar.value = progress;
         txt_LoadingBar.text = string.Format("Load Data... ({0}/{1})", CurCnt, Max);
     }
