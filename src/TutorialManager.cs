@@ -56,7 +56,6 @@ public enum Type2AppearType{
     public static Type1Step type1Step = Type1Step.noNeed;
     public static List<int> type2Tutorials = new List<int>();
     public static int missionCount ;
-    private static Action aak;
     public static List<int> showCompleteTutorials =  new List<int>();
     
     /**
