@@ -37,8 +37,8 @@ public class PopupLoading : MonoBehaviour
         int maxCharacterCount = 7;
         // The integer Random.Range excludes its upper bound, so the name runs from C_Move_0 to
         // C_Move_6.
-        int values = UnityEngine.Random.Range(0, maxCharacterCount);
-		string newCharName = string.Format("C_Move_{0}", values);
+        int characterIndex = UnityEngine.Random.Range(0, maxCharacterCount);
+		string newCharName = string.Format("C_Move_{0}", characterIndex);
         // Drawing the same name as the last call keeps the existing character object.
         if(currentCharName != newCharName )
         {
@@ -58,13 +58,12 @@ public class PopupLoading : MonoBehaviour
         foreach (Transform oldTip in tipParent)
             Destroy(oldTip.gameObject);
         GameObject tip = Resources.Load<GameObject>(string.Format("ForLoadingPopup/{0}", tipData.tipcode));
-        GameObject popup = GameObject.Instantiate(tip, tipParent);
-        popup.SetActive(true);
-        GOHelper.setLayerRecursive(popup, LayerMask.NameToLayer("PopupLayer"));
-        Transform showData = popup.transform;
+        GameObject tipObject = GameObject.Instantiate(tip, tipParent);
+        tipObject.SetActive(true);
+        GOHelper.setLayerRecursive(tipObject, LayerMask.NameToLayer("PopupLayer"));
 
         
-        Transform bottomParent = showData.Find("Sub_Label");
+        Transform bottomParent = tipObject.transform.Find("Sub_Label");
         // A prefab without Sub_Label is logged, and Init returns before forcing high quality.
         if(bottomParent == null)
         {
