@@ -24,9 +24,6 @@ public class StageClearEventItem : MonoBehaviour
 	private int stageNum;
 	private Action goCallBack;
 
-	// Show Profile
-	static Action<GameObject> sf;
-
     public void SetData(EventStageClearData _data, bool _curStage = false)
     {
 		stageNum = _data.stage;
