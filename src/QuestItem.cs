@@ -118,9 +118,6 @@ public class QuestItem : MonoBehaviour
 	private void SetDesc(int _completeFlag, string _desc, int _maxVal)
 	{
 		txt_Desc.Format(_desc, _maxVal);
-
-		string localstring_temp = MasterData.instance.getString(_desc);
-		localstring_temp = string.Format(_desc, _maxVal);
 	}
 
 	private void SetGauge(int _completeFlag, int _curValue, int _maxValue)
@@ -141,7 +138,7 @@ public class QuestItem : MonoBehaviour
 			gauge = inCompleteProgressBar.transform.Find("IMG_bar").GetComponent<UIProgressBar>();
 			gaugeText = inCompleteProgressBar.transform.Find("TXT_count").GetComponent<BTLabel>();
 		}
-		gauge.value = ((float)_curValue / (float)_maxValue);
+		gauge.value = ((float)_curValue / _maxValue);
 		gaugeText.text = string.Format("{0}/{1}", _curValue, _maxValue);
 	}
 
