@@ -59,9 +59,9 @@ public class PopupSetting : MonoBehaviour
 
     private void Awake()
     {
-        pushHeart = PlayerPrefs.GetInt("pushHeart", 1) == 1 ? true : false;
-        pushCollectionProd = PlayerPrefs.GetInt("pushCollection", 1) == 1 ? true : false;
-        pushEvent = PlayerPrefs.GetInt("pushEvent", 1) == 1 ? true : false;
+        pushHeart = PlayerPrefs.GetInt("pushHeart", 1) == 1;
+        pushCollectionProd = PlayerPrefs.GetInt("pushCollection", 1) == 1;
+        pushEvent = PlayerPrefs.GetInt("pushEvent", 1) == 1;
     }
 
     public static System.Collections.IEnumerator getClientVersion(System.Action<string> onComplete)
@@ -73,9 +73,9 @@ public class PopupSetting : MonoBehaviour
         }
 
         string version = "1.0.0";
-        yield return Coroutines.TinyWWW.getText(streamingPath, 3, (isSuccess, str) =>
+        yield return Coroutines.TinyWWW.getText(streamingPath, 3, (resultCode, str) =>
         {
-            if (isSuccess != 0)
+            if (resultCode != 0)
             {
                 version = "unknown";
                 return;
@@ -103,8 +103,7 @@ public class PopupSetting : MonoBehaviour
         Set_Sfx(SoundManager.instance.sfxEnable, false);
         Set_Resolution(BTBuildHelper.b_HighFlag, false);
 
-        int temp = PlayerPrefs.GetInt("SaveBattery", 0);
-        Set_Battery(temp == 1 ? true : false, false);
+        Set_Battery(PlayerPrefs.GetInt("SaveBattery", 0) == 1, false);
 
         Set_LoginBtn();
 
@@ -408,12 +407,12 @@ public class PopupSetting : MonoBehaviour
     #region BATTERY
     public void Clicked_Battery()
     {
-        bool temp = PlayerPrefs.GetInt("SaveBattery", 0) == 1 ? true : false;
-        temp = !temp;
-        PlayerPrefs.SetInt("SaveBattery", System.Convert.ToInt32(temp));
-        Set_Battery(temp);
+        bool saveBattery = PlayerPrefs.GetInt("SaveBattery", 0) == 1;
+        saveBattery = !saveBattery;
+        PlayerPrefs.SetInt("SaveBattery", System.Convert.ToInt32(saveBattery));
+        Set_Battery(saveBattery);
 
-        Application.targetFrameRate = (temp) ? 30 : 60;
+        Application.targetFrameRate = (saveBattery) ? 30 : 60;
     }
     #endregion
 
