@@ -271,7 +271,7 @@ public class PopupGoods : MonoBehaviour
 	{
 		// Before switching, GetListSellData is called with the tab's kind, then the headers and
 		// the table are redrawn.
-		if((int)tabIndex == (int)GoodsTableType.RUBY)
+		if(tabIndex == GoodsTableType.RUBY)
 			return;
 		// 현재 보여지는 가격 정보를 가져온다.
 		MasterData.instance.GetListSellData("RUBY");
