@@ -51,12 +51,10 @@ public class PopupFriendRank : MonoBehaviour {
 
 	public void Init(ToC_friendranking res)
     {
-        ToC_friendranking recvPacket = res as ToC_friendranking;
-
-        myData = recvPacket.me;
+        myData = res.me;
 
         Singleton<UIManager>.instance.list_FriendRanking.Clear();
-        Singleton<UIManager>.instance.list_FriendRanking.AddRange(recvPacket.friends);
+        Singleton<UIManager>.instance.list_FriendRanking.AddRange(res.friends);
 
         foreach (RankFriendData item in Singleton<UIManager>.instance.list_FriendRanking)
         {
@@ -436,7 +434,7 @@ public class PopupFriendRank : MonoBehaviour {
                     {
                         if (texture2D != null)
                         {
-                            Sprite sprite = Sprite.Create(texture2D, new Rect(Vector2.zero, new Vector2((float)texture2D.width, (float)texture2D.height)), Vector2.zero);
+                            Sprite sprite = Sprite.Create(texture2D, new Rect(Vector2.zero, new Vector2(texture2D.width, texture2D.height)), Vector2.zero);
                             if (Singleton<UIManager>.instance.list_Profile.ContainsKey(snsID))
                                 Singleton<UIManager>.instance.list_Profile[snsID] = sprite;
                             else
@@ -464,15 +462,15 @@ public class PopupFriendRank : MonoBehaviour {
 
         Singleton<NetworkManager>.instance.sendPacket(toS, (ToC_Base res) =>
         {
-            ToC_guestlogin recvPacekt = res as ToC_guestlogin;
+            ToC_guestlogin recvPacket = res as ToC_guestlogin;
 
-            GlobalDataManager.UserData.userID = recvPacekt.userId;
-            GlobalDataManager.UserData.accessToken = recvPacekt.accessToken;
-            GlobalDataManager.UserData.mid = recvPacekt.mid;
-            GlobalDataManager.UserData.gameId = recvPacekt.gameId;
-            Singleton<NetworkManager>.instance.hmac = StringHelper.Base64DecodingToBytes(recvPacekt.hmacKey);
+            GlobalDataManager.UserData.userID = recvPacket.userId;
+            GlobalDataManager.UserData.accessToken = recvPacket.accessToken;
+            GlobalDataManager.UserData.mid = recvPacket.mid;
+            GlobalDataManager.UserData.gameId = recvPacket.gameId;
+            Singleton<NetworkManager>.instance.hmac = StringHelper.Base64DecodingToBytes(recvPacket.hmacKey);
 
-            PlayerPrefs.SetString("UserKey", AES.AESEncrypt256(recvPacekt.mid, AesCryptKey));
+            PlayerPrefs.SetString("UserKey", AES.AESEncrypt256(recvPacket.mid, AesCryptKey));
 
             if (type == LOGINTYPE.GPGS)
             {
