@@ -316,7 +316,6 @@ public class PopupManager : Singleton<PopupManager>
             GameObject.Destroy(_go);
             isGuardCount = true;
             wait = null;
-			isGuardCount = true;
         }
 
 		if (isGuardCount == false && wasOpen) {
