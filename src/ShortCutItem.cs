@@ -114,7 +114,7 @@ public class ShortCutItem : MonoBehaviour
 		img_DisableThumb.spriteName = string.Format("ep_map_{0:00}", index + 1);
 		img_DisableLockBg.spriteName = string.Format("ep_map_{0:00}", index + 1);
 		// Title
-		txt_DisableTitle.GetComponent<BTLabel>().text = string.Format("WORLDMAP_EPI_NM_{0}", index + 1);
+		txt_DisableTitle.text = string.Format("WORLDMAP_EPI_NM_{0}", index + 1);
 		// CurrStar
 		txt_DisableCurrStar.text = _data.star.ToString();
 		// MaxStar
@@ -138,7 +138,7 @@ public class ShortCutItem : MonoBehaviour
 		// Thumb Img
 		img_CurrentThumb.spriteName = string.Format("ep_map_{0:00}", index + 1);
 		// Title
-		txt_CurrentTitle.GetComponent<BTLabel>().text = string.Format("WORLDMAP_EPI_NM_{0}", index + 1);
+		txt_CurrentTitle.text = string.Format("WORLDMAP_EPI_NM_{0}", index + 1);
 		// CurrStar
 		txt_CurrentCurrStar.text = _data.star.ToString();
 		// MaxStar
@@ -163,7 +163,7 @@ public class ShortCutItem : MonoBehaviour
 		img_EnableThumb.spriteName = string.Format("ep_map_{0:00}", index + 1);
 
 		// Title
-		txt_EnableTitle.GetComponent<BTLabel>().text = string.Format("WORLDMAP_EPI_NM_{0}", index + 1);
+		txt_EnableTitle.text = string.Format("WORLDMAP_EPI_NM_{0}", index + 1);
 		// CurrStar
 		txt_EnableCurrStar.text = _data.star.ToString();
 		// MaxStar
