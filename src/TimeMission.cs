@@ -40,7 +40,7 @@ public class TimeMission
     /// <returns>有効true、無効false</returns>
     public bool isActive()
     {
-        return (this.scenario == null) ? false : true;
+        return this.scenario != null;
     }
 
     /// <summary>
