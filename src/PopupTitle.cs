@@ -131,7 +131,7 @@ public class PopupTitle : MonoBehaviour
             }
             else
             {
-                BTBuildHelper.b_HighFlag = (highQuality == 1) ? true : false;
+                BTBuildHelper.b_HighFlag = highQuality == 1;
             }
 
             int saveBattery = PlayerPrefs.GetInt("SaveBattery", 0);
